@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+
+namespace Algorithms2
+{
+    internal struct NamedCheck
+    {
+        public string Name;
+
+        public Func<bool> check;
+
+        public string message;
+
+        public NamedCheck(string name, Func<bool> check, string message)
+        {
+            this.Name = name;
+            this.check = check;
+            this.message = message;
+        }
+    }
+
+    internal static class CheckRunner
+    {
+        /// <summary>
+        /// failure is null on success and "Name: message" on failure. An exception thrown by the
+        /// check propagates.
+        /// </summary>
+        public static bool Run(NamedCheck namedCheck, out string failure)
+        {
+            failure = null;
+            if (namedCheck.check())
+            {
+                return true;
+            }
+
+            failure = namedCheck.Name + ": " + namedCheck.message;
+            return false;
+        }
+
+        /// <summary>
+        /// Every check runs even after one fails. Failures keep the input order.
+        /// </summary>
+        public static List<string> CollectFailures(IReadOnlyList<NamedCheck> checks)
+        {
+            List<string> failures = new List<string>();
+            foreach (NamedCheck namedCheck in checks)
+            {
+                string failure;
+                if (!Run(namedCheck, out failure))
+                {
+                    failures.Add(failure);
+                }
+            }
+
+            return failures;
+        }
+    }
+}

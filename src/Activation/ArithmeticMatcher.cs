@@ -16,7 +16,7 @@ namespace Activation
 		{
 			List<MatchRecord> matches = new List<MatchRecord>();
 			Dictionary<int, Instruction> definitions = Simplifier.IndexNodesById(graph);
-			foreach (int header in loops.LoopHeaders())
+			foreach (int header in loops.LoopHeaders)
 			{
 				foreach (Instruction phi in graph.Blocks()[header].Steps())
 				{
@@ -63,7 +63,7 @@ namespace Activation
 			{
 				return true;
 			}
-			if (definition.IsCall() || definition.Kind() == Stage.Value12 || definition.Kind() == Stage.Value3)
+			if (definition.IsCall || definition.Kind() == Stage.Value12 || definition.Kind() == Stage.Value3)
 			{
 				return !IsDefinedIn(register, loopBlocks, graph);
 			}

@@ -244,7 +244,7 @@ namespace Activation
                 // The lattice constant takes precedence. Otherwise, only a Value2 definition
                 // yields a constant, through its immediate. A negative register never has an
                 // entry, so an absent operand is never constant.
-                if (register >= 0 && register < KnownValues.Length && KnownValues[register].IsConstant()) return KnownValues[register].constant;
+                if (register >= 0 && register < KnownValues.Length && KnownValues[register].IsConstant) return KnownValues[register].constant;
                 if (!NodesById.TryGetValue(register, out Instruction node) || node.Kind() != Stage.Value2) return null;
                 return node.Immediate();
             }

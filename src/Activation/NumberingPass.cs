@@ -11,7 +11,7 @@ internal static class NumberingPass
 {
     public static NumberingResult Number(ControlFlowGraph graph, Dominators dominators)
     {
-        int registerCount = graph.RegisterCount;
+        int registerCount = graph.RegisterCount();
         int[] locations = new int[registerCount];
         List<LatticeValue> constants = new();
         Dictionary<int, int> copies = new();
@@ -57,7 +57,7 @@ internal static class NumberingPass
         // The scope opened here stays open across all dominated children, so its entries are
         // visible exactly in this dominator subtree.
         numbering.PushScope();
-        foreach (Instruction instruction in graph.Blocks[blockIndex].Steps)
+        foreach (Instruction instruction in graph.Blocks()[blockIndex].Steps())
         {
             NumberInstruction(instruction, locations, constants, copies, numbering, ref redundant);
         }
@@ -78,22 +78,22 @@ internal static class NumberingPass
         ValueNumbering numbering,
         ref int redundant)
     {
-        int target = instruction.Target;
+        int target = instruction.Target();
         // Targets outside the register range get no number.
         if (target < 0 || target >= locations.Length)
         {
             return;
         }
 
-        switch (instruction.Kind)
+        switch (instruction.Kind())
         {
             case Stage.Value2:
-                locations[target] = NumberConstant(instruction.Immediate, constants, copies, numbering, target);
+                locations[target] = NumberConstant(instruction.Immediate(), constants, copies, numbering, target);
                 return;
             // The target takes the operand's number and becomes an alias of it, with no new
             // number.
             case Stage.Value1:
-                locations[target] = LookupOperand(instruction.Left, locations, constants, numbering);
+                locations[target] = LookupOperand(instruction.Left(), locations, constants, numbering);
                 return;
             case Stage.Value12:
                 locations[target] = NumberPhi(instruction, locations, constants, copies, numbering);
@@ -170,9 +170,9 @@ internal static class NumberingPass
         ValueNumbering numbering)
     {
         int common = -1;
-        bool allSame = instruction.Extras.Count > 0;
+        bool allSame = instruction.Extras().Count > 0;
         LatticeValue merged = LatticeValue.Undefined;
-        foreach (int operand in instruction.Extras)
+        foreach (int operand in instruction.Extras())
         {
             int number = operand >= 0 && operand < locations.Length ? locations[operand] : -1;
             if (number < 0)
@@ -201,7 +201,7 @@ internal static class NumberingPass
         }
 
         int fresh = Record(numbering.Fresh(), merged, constants);
-        copies[fresh] = instruction.Target;
+        copies[fresh] = instruction.Target();
         return fresh;
     }
 
@@ -213,14 +213,14 @@ internal static class NumberingPass
         ValueNumbering numbering,
         ref int redundant)
     {
-        int left = LookupOperand(instruction.Left, locations, constants, numbering);
-        int right = LookupOperand(instruction.Right, locations, constants, numbering);
+        int left = LookupOperand(instruction.Left(), locations, constants, numbering);
+        int right = LookupOperand(instruction.Right(), locations, constants, numbering);
         // Folding happens before the key lookup, so a constant result shares its number with any
         // equal constant in scope.
         LatticeValue value = Evaluate(instruction, constants[left], constants[right]);
         if (value.IsConstant)
         {
-            return NumberConstant(value.constant, constants, copies, numbering, instruction.Target);
+            return NumberConstant(value.constant, constants, copies, numbering, instruction.Target());
         }
 
         ValueKey key = ValueKey.Create(instruction, left, right);
@@ -234,7 +234,7 @@ internal static class NumberingPass
 
         int number = numbering.Assign(key);
         Record(number, value, constants);
-        copies[number] = instruction.Target;
+        copies[number] = instruction.Target();
         return number;
     }
 
@@ -254,14 +254,14 @@ internal static class NumberingPass
 
         // If TryFold refuses, for example on division by zero, the result falls through to
         // overdefined.
-        if (instruction.Kind == Stage.Value5 &&
-            ConstantFolder.TryFold((Role)instruction.Flags, left.constant, right.constant, out long folded))
+        if (instruction.Kind() == Stage.Value5 &&
+            ConstantFolder.TryFold((Role)instruction.Flags(), left.constant, right.constant, out long folded))
         {
             return LatticeValue.OfConstant(folded);
         }
 
-        if (instruction.Kind == Stage.Value7 &&
-            ConstantFolder.TryCompare((Level)instruction.Flags, left.constant, right.constant, out long compared))
+        if (instruction.Kind() == Stage.Value7 &&
+            ConstantFolder.TryCompare((Level)instruction.Flags(), left.constant, right.constant, out long compared))
         {
             return LatticeValue.OfConstant(compared);
         }
@@ -288,30 +288,30 @@ internal static class NumberingPass
     /// </summary>
     public static ControlFlowGraph Rewrite(ControlFlowGraph graph, NumberingResult numbering)
     {
-        List<BasicBlock> blocks = new(graph.BlockCount);
-        foreach (BasicBlock block in graph.Blocks)
+        List<BasicBlock> blocks = new(graph.BlockCount());
+        foreach (BasicBlock block in graph.Blocks())
         {
-            List<Instruction> steps = new(block.Steps.Count);
-            foreach (Instruction instruction in block.Steps)
+            List<Instruction> steps = new(block.Steps().Count);
+            foreach (Instruction instruction in block.Steps())
             {
-                int left = instruction.Left >= 0 ? numbering.Resolve(instruction.Left) : instruction.Left;
-                int right = instruction.Right >= 0 ? numbering.Resolve(instruction.Right) : instruction.Right;
+                int left = instruction.Left() >= 0 ? numbering.Resolve(instruction.Left()) : instruction.Left();
+                int right = instruction.Right() >= 0 ? numbering.Resolve(instruction.Right()) : instruction.Right();
                 Instruction rewritten = instruction.WithOperands(left, right);
-                int target = instruction.Target;
+                int target = instruction.Target();
                 // The copy check runs first, so a constant whose number is held by another
                 // register is copied from that register rather than reloaded.
                 if (target >= 0 &&
                     numbering.Resolve(target) != target &&
                     !instruction.IsCall &&
-                    instruction.Kind != Stage.Value12)
+                    instruction.Kind() != Stage.Value12)
                 {
                     rewritten = Instruction.CreateRegister(target, numbering.Resolve(target));
                 }
                 else if (target >= 0 &&
                          numbering.TryGetConstant(target, out long value) &&
-                         instruction.Kind != Stage.Value2 &&
+                         instruction.Kind() != Stage.Value2 &&
                          !instruction.IsCall &&
-                         instruction.Kind != Stage.Value12)
+                         instruction.Kind() != Stage.Value12)
                 {
                     // Existing constant loads are left as they are.
                     rewritten = Instruction.CreateConstant(target, value);
@@ -324,6 +324,6 @@ internal static class NumberingPass
         }
 
         // Registers are only redirected, never removed, so the count stays the same.
-        return new ControlFlowGraph(blocks, graph.RegisterCount);
+        return new ControlFlowGraph(blocks, graph.RegisterCount());
     }
 }

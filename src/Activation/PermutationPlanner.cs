@@ -219,7 +219,7 @@ namespace Activation
 					successors[index] = newTarget;
 				}
 			}
-			return new BasicBlock(block.Id(), steps, successors, block.Predecessors());
+			return new BasicBlock(block.Id, steps, successors, block.Predecessors());
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace Activation
             Queue<int> registerWork = new Queue<int>();
 
             Dictionary<int, List<KeyValuePair<int, int>>> uses = BuildUseIndex(graph);
-            for (int i = 0; i < registerCount; i++) values[i] = LatticeValue.Undefined();
+            for (int i = 0; i < registerCount; i++) values[i] = LatticeValue.Undefined;
             // An empty graph returns every register as Undefined.
             if (graph.BlockCount() == 0) return values;
 
@@ -103,7 +103,7 @@ namespace Activation
                 default:
                     // Kinds the analysis does not model make their target Overdefined.
                     // Instructions with a negative target are left alone.
-                    if (instruction.Target() >= 0) Raise(instruction.Target(), LatticeValue.Overdefined(), values, registerWork);
+                    if (instruction.Target() >= 0) Raise(instruction.Target(), LatticeValue.Overdefined, values, registerWork);
                     break;
             }
             // last instruction of a block without its own terminator: fall through to the successors
@@ -115,17 +115,17 @@ namespace Activation
         /// A negative or out-of-range register reads as Overdefined, so a missing operand never
         /// folds to a constant.
         /// </summary>
-        private static LatticeValue ValueOf(int register, LatticeValue[] values) => (register < 0 || register >= values.Length) ? LatticeValue.Overdefined() : values[register];
+        private static LatticeValue ValueOf(int register, LatticeValue[] values) => (register < 0 || register >= values.Length) ? LatticeValue.Overdefined : values[register];
 
         private static LatticeValue EvaluateBinary(Instruction instruction, LatticeValue[] values)
         {
             LatticeValue left = ValueOf(instruction.Left(), values), right = ValueOf(instruction.Right(), values);
             // Overdefined is checked before Undefined. An Undefined operand paired with an
             // Overdefined one can only escape Overdefined through the annihilator rule.
-            if (left.IsOverdefined() || right.IsOverdefined()) return EvaluateAnnihilator(instruction, left, right);
-            if (left.IsUndefined() || right.IsUndefined()) return LatticeValue.Undefined();
+            if (left.IsOverdefined || right.IsOverdefined) return EvaluateAnnihilator(instruction, left, right);
+            if (left.IsUndefined || right.IsUndefined) return LatticeValue.Undefined;
             // When TryFold refuses the operands, the result is Overdefined rather than a constant.
-            if (!ConstantFolder.TryFold((Role)instruction.Flags(), left.constant, right.constant, out long folded)) return LatticeValue.Overdefined();
+            if (!ConstantFolder.TryFold((Role)instruction.Flags(), left.constant, right.constant, out long folded)) return LatticeValue.Overdefined;
             return LatticeValue.OfConstant(folded);
         }
 
@@ -134,9 +134,9 @@ namespace Activation
             Role role = (Role)instruction.Flags();
             // For roles Value2 and Value5, a constant 0 on either side fixes the result at 0. For
             // Value6, a constant -1 fixes it at -1.
-            if (role == Role.Value2 || role == Role.Value5) { if (left.IsConstant() && left.constant == 0L) return LatticeValue.OfConstant(0L); if (right.IsConstant() && right.constant == 0L) return LatticeValue.OfConstant(0L); }
-            if (role == Role.Value6) { if (left.IsConstant() && left.constant == -1L) return LatticeValue.OfConstant(-1L); if (right.IsConstant() && right.constant == -1L) return LatticeValue.OfConstant(-1L); }
-            return LatticeValue.Overdefined();
+            if (role == Role.Value2 || role == Role.Value5) { if (left.IsConstant && left.constant == 0L) return LatticeValue.OfConstant(0L); if (right.IsConstant && right.constant == 0L) return LatticeValue.OfConstant(0L); }
+            if (role == Role.Value6) { if (left.IsConstant && left.constant == -1L) return LatticeValue.OfConstant(-1L); if (right.IsConstant && right.constant == -1L) return LatticeValue.OfConstant(-1L); }
+            return LatticeValue.Overdefined;
         }
 
         private static LatticeValue EvaluateCompare(Instruction instruction, LatticeValue[] values)
@@ -144,15 +144,15 @@ namespace Activation
             LatticeValue left = ValueOf(instruction.Left(), values), right = ValueOf(instruction.Right(), values);
             // Comparisons have no annihilating operand, so any Overdefined input makes the result
             // Overdefined.
-            if (left.IsOverdefined() || right.IsOverdefined()) return LatticeValue.Overdefined();
-            if (left.IsUndefined() || right.IsUndefined()) return LatticeValue.Undefined();
-            if (!ConstantFolder.TryCompare((Level)instruction.Flags(), left.constant, right.constant, out long folded)) return LatticeValue.Overdefined();
+            if (left.IsOverdefined || right.IsOverdefined) return LatticeValue.Overdefined;
+            if (left.IsUndefined || right.IsUndefined) return LatticeValue.Undefined;
+            if (!ConstantFolder.TryCompare((Level)instruction.Flags(), left.constant, right.constant, out long folded)) return LatticeValue.Overdefined;
             return LatticeValue.OfConstant(folded);
         }
 
         private static LatticeValue EvaluatePhi(ControlFlowGraph graph, int block, Instruction instruction, LatticeValue[] values, HashSet<long> edges)
         {
-            LatticeValue result = LatticeValue.Undefined();
+            LatticeValue result = LatticeValue.Undefined;
             System.Collections.Generic.IReadOnlyList<int> predecessors = graph.Blocks()[block].Predecessors();
             // Extras()[i] pairs with Predecessors()[i] by position, and the loop stops at the
             // shorter list. With no executable incoming edge, the result stays Undefined.
@@ -168,10 +168,10 @@ namespace Activation
             if (instruction.Operands().Count < 2) return;
             // An Undefined condition marks no edge yet. The branch is revisited when its condition
             // register is raised.
-            if (condition.IsUndefined()) return;
+            if (condition.IsUndefined) return;
             // A nonzero constant takes Operands()[0] and zero takes Operands()[1]. An Overdefined
             // condition makes both edges executable.
-            if (condition.IsConstant()) MarkEdge(block, condition.constant != 0L ? instruction.Operands()[0] : instruction.Operands()[1], reachable, edges, blockWork);
+            if (condition.IsConstant) MarkEdge(block, condition.constant != 0L ? instruction.Operands()[0] : instruction.Operands()[1], reachable, edges, blockWork);
             else { MarkEdge(block, instruction.Operands()[0], reachable, edges, blockWork); MarkEdge(block, instruction.Operands()[1], reachable, edges, blockWork); }
         }
 

@@ -19,7 +19,7 @@ namespace Algorithms
                 int current = queue.Dequeue();
                 int distance = distances[current];
                 // Successors are indices into graph.Blocks.
-                foreach (int next in graph.Blocks[current].Successors)
+                foreach (int next in graph.Blocks()[current].Successors())
                 {
                     // The first distance set is final, because BFS dequeues nodes in nondecreasing
                     // distance.

@@ -29,7 +29,7 @@ namespace Algorithms
             return new Interval(Math.Max(Low, other.Low), Math.Min(High, other.High));
         }
 
-        public bool IsEmpty => Low > High;
+        public bool IsEmpty() => Low > High;
 
         public bool Contains(long value)
         {

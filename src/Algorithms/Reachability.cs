@@ -22,7 +22,7 @@ namespace Algorithms
                 // A node can be pushed several times before it is visited; Add skips the repeats.
                 if (visited.Add(current))
                 {
-                    foreach (int next in graph.Blocks[current].Successors)
+                    foreach (int next in graph.Blocks()[current].Successors())
                     {
                         if (!visited.Contains(next))
                             stack.Push(next);

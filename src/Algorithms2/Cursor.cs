@@ -43,8 +43,8 @@ namespace Algorithms2
                 return false;
             }
 
-            BasicBlock node = graph.Blocks[cursor.Group];
-            if (cursor.Item + 1 < node.Steps.Count)
+            BasicBlock node = graph.Blocks()[cursor.Group];
+            if (cursor.Item + 1 < node.Steps().Count)
             {
                 cursor = new Cursor
                 {
@@ -57,7 +57,7 @@ namespace Algorithms2
             for (int i = bufferPosition + 1; i < bufferOrder.Count; i++)
             {
                 int nodeIndex = bufferOrder[i];
-                if (graph.Blocks[nodeIndex].Steps.Count > 0)
+                if (graph.Blocks()[nodeIndex].Steps().Count > 0)
                 {
                     cursor = new Cursor
                     {
@@ -77,7 +77,7 @@ namespace Algorithms2
         /// </summary>
         public static Instruction Resolve(ControlFlowGraph graph, Cursor cursor)
         {
-            return graph.Blocks[cursor.Group].Steps[cursor.Item];
+            return graph.Blocks()[cursor.Group].Steps()[cursor.Item];
         }
     }
 }

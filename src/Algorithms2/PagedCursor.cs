@@ -74,7 +74,7 @@ namespace Algorithms2
         public static List<int> FindWindows(BasicBlock block, int windowSize, Func<IReadOnlyList<Instruction>, bool> predicate)
         {
             List<int> positions = new List<int>();
-            PagedCursor cursor = new PagedCursor(block.Steps, windowSize);
+            PagedCursor cursor = new PagedCursor(block.Steps(), windowSize);
             while (!cursor.AtEnd)
             {
                 // Shorter windows near the end are skipped. predicate gets a new list on each

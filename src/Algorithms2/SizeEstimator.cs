@@ -17,22 +17,22 @@ namespace Algorithms2
         public static int EstimateSize(Instruction instruction)
         {
             int size = HeaderSize;
-            if (instruction.Left >= 0)
+            if (instruction.Left() >= 0)
             {
                 size += WordSize;
             }
 
-            if (instruction.Right >= 0)
+            if (instruction.Right() >= 0)
             {
                 size += WordSize;
             }
 
-            if (instruction.Kind == Stage.Value13 && instruction.Label != null)
+            if (instruction.Kind() == Stage.Value13 && instruction.Label() != null)
             {
-                size += instruction.Label.Length;
+                size += instruction.Label().Length;
             }
 
-            size += instruction.Operands.Count * WordSize;
+            size += instruction.Operands().Count * WordSize;
             return size;
         }
 
@@ -42,9 +42,9 @@ namespace Algorithms2
         public static int EstimateTotal(ControlFlowGraph graph)
         {
             int total = 0;
-            foreach (BasicBlock block in graph.Blocks)
+            foreach (BasicBlock block in graph.Blocks())
             {
-                foreach (Instruction instruction in block.Steps)
+                foreach (Instruction instruction in block.Steps())
                 {
                     total += EstimateSize(instruction);
                 }
@@ -64,7 +64,7 @@ namespace Algorithms2
             int total = 0;
             foreach (MethodSignature signature in signatures)
             {
-                foreach (string parameterType in signature.ParameterTypes)
+                foreach (string parameterType in signature.ParameterTypes())
                 {
                     total += TypeConversions.SizeOf(parameterType);
                 }

@@ -311,7 +311,7 @@ namespace Planning
         /// </summary>
         public static bool TryAcquire(global::Algorithms.WeightedMembership membership, global::Algorithms.TrialCounter trials, int id, out int weight)
         {
-            if (trials.ReachedTarget() && membership.TryGet(id, out weight, out var present))
+            if (trials.ReachedTarget && membership.TryGet(id, out weight, out var present))
             {
                 membership.Remove(id);
                 return true;

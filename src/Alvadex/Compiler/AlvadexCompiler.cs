@@ -12,6 +12,8 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Alvadex.Compiler.Diagnostics;
 using Alvadex.Compiler.Udon;
+using Diagnostic = Microsoft.CodeAnalysis.Diagnostic;
+using DiagnosticSeverity = Microsoft.CodeAnalysis.DiagnosticSeverity;
 
 namespace Alvadex.Compiler
 {
@@ -37,6 +39,14 @@ namespace Alvadex.Compiler
                 return refusal;
             }
 
+            return CompileLicensed(request);
+        }
+
+        /// <summary>
+        /// Compile's work behind the licence check.
+        /// </summary>
+        internal static CompilationResult CompileLicensed(CompilationRequest request)
+        {
             var compilation = CreateCompilation(request);
             var refusals = new DiagnosticBag();
             // Any compiler error in any source refuses the request before the root is looked at.
@@ -103,6 +113,18 @@ namespace Alvadex.Compiler
                 return rootTypeNames.Select(_ => earlyResult).ToArray();
             }
 
+            return CompileAllLicensed(request, rootTypeNames, rootCompiled, cancellation);
+        }
+
+        /// <summary>
+        /// CompileAll's work behind the licence check.
+        /// </summary>
+        internal static IReadOnlyList<CompilationResult> CompileAllLicensed(
+            CompilationRequest request,
+            IReadOnlyList<string> rootTypeNames,
+            Action<int> rootCompiled,
+            CancellationToken cancellation)
+        {
             var compilation = CreateCompilation(request, cancellation);
             var refusals = new DiagnosticBag();
             if (!AssertNoReferenceErrors(compilation, refusals, cancellation))

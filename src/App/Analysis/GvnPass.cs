@@ -66,7 +66,7 @@ namespace App.Analysis
 			{
 				return false;
 			}
-			if(step.IsCall())
+			if(step.IsCall)
 			{
 				return false;
 			}
@@ -92,7 +92,7 @@ namespace App.Analysis
 						used.Add(operand);
 					}
 					// A call's Left operand also counts as read when it is non-negative.
-					if(step.IsCall() && step.Left() >= 0)
+					if(step.IsCall && step.Left() >= 0)
 					{
 						used.Add(step.Left());
 					}

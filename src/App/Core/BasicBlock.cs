@@ -14,9 +14,9 @@ internal sealed class BasicBlock
     private readonly IReadOnlyList<int> _conditional;
 
     public int Id => _index;
-    public IReadOnlyList<Instruction> Steps => _statements;
-    public IReadOnlyList<int> Successors => _unconditional;
-    public IReadOnlyList<int> Predecessors => _conditional;
+    public IReadOnlyList<Instruction> Steps() => _statements;
+    public IReadOnlyList<int> Successors() => _unconditional;
+    public IReadOnlyList<int> Predecessors() => _conditional;
 
     public BasicBlock(int index, IReadOnlyList<Instruction> statements, IReadOnlyList<int> unconditional, IReadOnlyList<int> conditional)
     {
@@ -34,13 +34,13 @@ internal sealed class BasicBlock
     {
         get
         {
-            if (Steps.Count == 0)
+            if (Steps().Count == 0)
             {
                 return null;
             }
 
-            Instruction last = Steps[Steps.Count - 1];
-            return last.IsTerminator ? last : null;
+            Instruction last = Steps()[Steps().Count - 1];
+            return last.IsTerminator() ? last : null;
         }
     }
 
@@ -48,8 +48,8 @@ internal sealed class BasicBlock
     /// The edge lists are passed on as the same references, not copied.
     /// </summary>
     public BasicBlock WithSteps(IReadOnlyList<Instruction> statements)
-        => new BasicBlock(Id, statements, Successors, Predecessors);
+        => new BasicBlock(Id, statements, Successors(), Predecessors());
 
     public BasicBlock WithEdges(IReadOnlyList<int> unconditional, IReadOnlyList<int> conditional)
-        => new BasicBlock(Id, Steps, unconditional, conditional);
+        => new BasicBlock(Id, Steps(), unconditional, conditional);
 }

@@ -25,6 +25,7 @@ internal struct BitSet
     }
 
     public int Capacity => _words == null ? 0 : _words.Length << 6;
+    public IEnumerable<int> Values => ToList();
 
     public bool Contains(int index)
     {

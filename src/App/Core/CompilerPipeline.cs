@@ -52,7 +52,7 @@ namespace App.Core
             // A zero or negative limit falls back to 32, the same value as DefaultLimit.
             AllocationResult allocation = AllocatorSelector.SelectAndAllocate(graph, liveness, loops, registerLimit > 0 ? registerLimit : 32, signatureCost, rematerializable);
             int fingerprint = ComputeFingerprint(graph, numbering, allocation, context.SignatureCache, opcodeCounts);
-            return new AllocationReport(graph.BlockCount(), graph.RegisterCount(), numbering.SlotCount(), expanded, rounds, liveness.Iterations(), pressure, allocation, opcodeCounts, fingerprint);
+            return new AllocationReport(graph.BlockCount(), graph.RegisterCount(), numbering.SlotCount, expanded, rounds, liveness.Iterations, pressure, allocation, opcodeCounts, fingerprint);
         }
 
         private static Dictionary<int, string> CollectLabels(ControlFlowGraph graph)
@@ -86,9 +86,9 @@ namespace App.Core
                     num = HashMixer.Combine(num, (int)item.Kind() << 24 ^ (item.Target() & 0xFFFF) ^ (item.Flags() << 16));
                 }
             }
-            for (int i = 0; i < numbering.Constants().Length; i++)
+            for (int i = 0; i < numbering.Constants.Length; i++)
             {
-                num = HashMixer.Combine(num, numbering.Constants()[i].HashValue());
+                num = HashMixer.Combine(num, numbering.Constants[i].HashValue());
             }
             num = HashMixer.Combine(num, allocation.Fingerprint());
             num = HashMixer.Combine(num, cache.Fingerprint());

@@ -50,25 +50,25 @@ internal static class ControlFlowBuilder
             // Targets outside the instruction list become -1, which edge creation skips. For
             // example, targets [4, 9] in an 8-instruction list, where instruction 4 starts block
             // 2, become [2, -1]. Value11 terminators keep their Operands unchanged.
-            if (statement.IsTerminator && statement.Kind != Stage.Value11)
+            if (statement.IsTerminator() && statement.Kind() != Stage.Value11)
             {
-                List<int> remapped = new List<int>(statement.Operands.Count);
-                foreach (int t in statement.Operands)
+                List<int> remapped = new List<int>(statement.Operands().Count);
+                foreach (int t in statement.Operands())
                 {
                     remapped.Add(t >= 0 && t < statements.Count ? blockFor[t] : -1);
                 }
 
                 granular[b].Add(
                     new Instruction(
-                        statement.Kind,
-                        statement.Target,
-                        statement.Left,
-                        statement.Right,
-                        statement.Immediate,
-                        statement.Flags,
+                        statement.Kind(),
+                        statement.Target(),
+                        statement.Left(),
+                        statement.Right(),
+                        statement.Immediate(),
+                        statement.Flags(),
                         remapped,
-                        statement.Extras,
-                        statement.Label));
+                        statement.Extras(),
+                        statement.Label()));
             }
             else
             {
@@ -83,9 +83,9 @@ internal static class ControlFlowBuilder
         {
             List<Instruction> block = granular[b];
             Instruction? tail = block.Count > 0 ? block[block.Count - 1] : null;
-            if (tail != null && tail.IsTerminator)
+            if (tail != null && tail.IsTerminator())
             {
-                foreach (int target in tail.Operands)
+                foreach (int target in tail.Operands())
                 {
                     if (target >= 0)
                     {
@@ -119,7 +119,7 @@ internal static class ControlFlowBuilder
         for (int i = 0; i < statements.Count; i++)
         {
             Instruction statement = statements[i];
-            if (!statement.IsTerminator)
+            if (!statement.IsTerminator())
             {
                 continue;
             }
@@ -129,7 +129,7 @@ internal static class ControlFlowBuilder
                 leaders[i + 1] = true;
             }
 
-            foreach (int target in statement.Operands)
+            foreach (int target in statement.Operands())
             {
                 if (target >= 0 && target < statements.Count)
                 {
@@ -168,9 +168,9 @@ internal static class ControlFlowBuilder
         List<int> edges = new List<int>();
         foreach (Instruction statement in statements)
         {
-            if (statement.Target > max)
+            if (statement.Target() > max)
             {
-                max = statement.Target;
+                max = statement.Target();
             }
 
             edges.Clear();

@@ -10,8 +10,8 @@ internal sealed class ControlFlowGraph
     private readonly IReadOnlyList<BasicBlock> _blocks;
     private readonly int _instructionCount;
 
-    public IReadOnlyList<BasicBlock> Blocks => _blocks;
-    public int RegisterCount => _instructionCount;
+    public IReadOnlyList<BasicBlock> Blocks() => _blocks;
+    public int RegisterCount() => _instructionCount;
 
     public ControlFlowGraph(IReadOnlyList<BasicBlock> blocks, int instructionCount)
     {
@@ -21,10 +21,10 @@ internal sealed class ControlFlowGraph
 
     public BasicBlock? Entry
     {
-        get { return Blocks.Count > 0 ? Blocks[0] : null; }
+        get { return Blocks().Count > 0 ? Blocks()[0] : null; }
     }
 
-    public int BlockCount => Blocks.Count;
+    public int BlockCount() => Blocks().Count;
 
     /// <summary>
     /// Iterative depth-first search from block 0. Each stack entry pairs a block with the index of
@@ -34,10 +34,10 @@ internal sealed class ControlFlowGraph
     /// </summary>
     public IReadOnlyList<int> ReversePostOrder()
     {
-        List<int> order = new List<int>(Blocks.Count);
-        bool[] seen = new bool[Blocks.Count];
+        List<int> order = new List<int>(Blocks().Count);
+        bool[] seen = new bool[Blocks().Count];
         Stack<KeyValuePair<int, int>> stack = new Stack<KeyValuePair<int, int>>();
-        if (Blocks.Count == 0)
+        if (Blocks().Count == 0)
         {
             return order;
         }
@@ -49,12 +49,12 @@ internal sealed class ControlFlowGraph
         while (stack.Count > 0)
         {
             KeyValuePair<int, int> top = stack.Pop();
-            IReadOnlyList<int> edges = Blocks[top.Key].Successors;
+            IReadOnlyList<int> edges = Blocks()[top.Key].Successors();
             if (top.Value < edges.Count)
             {
                 stack.Push(new KeyValuePair<int, int>(top.Key, top.Value + 1));
                 int next = edges[top.Value];
-                if (next >= 0 && next < Blocks.Count && !seen[next])
+                if (next >= 0 && next < Blocks().Count && !seen[next])
                 {
                     seen[next] = true;
                     stack.Push(new KeyValuePair<int, int>(next, 0));
@@ -75,7 +75,7 @@ internal sealed class ControlFlowGraph
     /// </summary>
     public List<int> UnreachableBlocks()
     {
-        bool[] visited = new bool[Blocks.Count];
+        bool[] visited = new bool[Blocks().Count];
         foreach (int index in ReversePostOrder())
         {
             visited[index] = true;
@@ -96,6 +96,6 @@ internal sealed class ControlFlowGraph
     public ControlFlowGraph WithBlock(int index, BasicBlock block)
     {
         // Copies the block list and replaces one slot, so the original graph is unchanged.
-        return new ControlFlowGraph(new List<BasicBlock>(Blocks) { [index] = block }, RegisterCount);
+        return new ControlFlowGraph(new List<BasicBlock>(Blocks()) { [index] = block }, RegisterCount());
     }
 }

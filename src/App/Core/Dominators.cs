@@ -28,7 +28,7 @@ internal sealed class Dominators
 
     public static Dominators Compute(ControlFlowGraph graph)
     {
-        int blocks = graph.BlockCount;
+        int blocks = graph.BlockCount();
         int[] idom = new int[blocks];
         int[] postIndex = new int[blocks];
         IReadOnlyList<int> order = graph.ReversePostOrder();
@@ -61,7 +61,7 @@ internal sealed class Dominators
             {
                 int block = order[rank];
                 int candidate = Unresolved;
-                foreach (int pred in graph.Blocks[block].Predecessors)
+                foreach (int pred in graph.Blocks()[block].Predecessors())
                 {
                     // Predecessors not yet resolved are skipped for now. A later pass picks them
                     // up once they have a value.
@@ -213,7 +213,7 @@ internal sealed class Dominators
 
         for (int block = 0; block < _immediateDominators.Length; block++)
         {
-            IReadOnlyList<int> preds = _graph.Blocks[block].Predecessors;
+            IReadOnlyList<int> preds = _graph.Blocks()[block].Predecessors();
             if (preds.Count < 2 || !IsReachable(block))
             {
                 continue;

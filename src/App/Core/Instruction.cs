@@ -43,15 +43,15 @@ internal sealed class Instruction
         _ident = ident;
     }
 
-    public Stage Kind => _kind;
-    public int Target => _successor;
-    public int Left => _frontierDest;
-    public int Right => _visitCount;
-    public long Immediate => _cost;
-    public int Flags => _gateMask;
-    public IReadOnlyList<int> Operands => _switchTargets;
-    public IReadOnlyList<int> Extras => _bitIndices;
-    public string? Label => _ident;
+    public Stage Kind() => _kind;
+    public int Target() => _successor;
+    public int Left() => _frontierDest;
+    public int Right() => _visitCount;
+    public long Immediate() => _cost;
+    public int Flags() => _gateMask;
+    public IReadOnlyList<int> Operands() => _switchTargets;
+    public IReadOnlyList<int> Extras() => _bitIndices;
+    public string? Label() => _ident;
 
     public static Instruction CreateRegister(int dest, int visitCount)
         => new(Stage.Value1, dest, visitCount, -1, 0, 0, null, null, null);
@@ -83,18 +83,18 @@ internal sealed class Instruction
     /// <summary>
     /// A negative Target means the instruction writes no register.
     /// </summary>
-    public bool HasTarget
-        => Target >= 0;
+    public bool HasTarget()
+        => Target() >= 0;
 
     /// <summary>
     /// Only these three kinds end a block. The builder reads their Operands as jump targets, first
     /// as instruction indices and later as block indices.
     /// </summary>
-    public bool IsTerminator
-        => Kind is Stage.Value8 or Stage.Value9 or Stage.Value11;
+    public bool IsTerminator()
+        => Kind() is Stage.Value8 or Stage.Value9 or Stage.Value11;
 
     public bool IsCall
-        => Kind is Stage.Value4 or Stage.Value10 or Stage.Value13;
+        => Kind() is Stage.Value4 or Stage.Value10 or Stage.Value13;
 
     /// <summary>
     /// Appends the non-negative Left, Right and Extras values without clearing the list, so callers
@@ -103,21 +103,21 @@ internal sealed class Instruction
     /// </summary>
     public void CollectOperands(List<int> into)
     {
-        if (Left >= 0)
+        if (Left() >= 0)
         {
-            into.Add(Left);
+            into.Add(Left());
         }
 
-        if (Right >= 0)
+        if (Right() >= 0)
         {
-            into.Add(Right);
+            into.Add(Right());
         }
 
-        for (int i = 0; i < Extras.Count; i++)
+        for (int i = 0; i < Extras().Count; i++)
         {
-            if (Extras[i] >= 0)
+            if (Extras()[i] >= 0)
             {
-                into.Add(Extras[i]);
+                into.Add(Extras()[i]);
             }
         }
     }
@@ -127,8 +127,8 @@ internal sealed class Instruction
     /// Extras list references.
     /// </summary>
     public Instruction WithOperands(int left, int right)
-        => new(Kind, Target, left, right, Immediate, Flags, Operands, Extras, Label);
+        => new(Kind(), Target(), left, right, Immediate(), Flags(), Operands(), Extras(), Label());
 
     public Instruction WithTarget(int successor)
-        => new(Kind, successor, Left, Right, Immediate, Flags, Operands, Extras, Label);
+        => new(Kind(), successor, Left(), Right(), Immediate(), Flags(), Operands(), Extras(), Label());
 }

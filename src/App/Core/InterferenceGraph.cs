@@ -97,7 +97,7 @@ internal sealed class InterferenceGraph
 
             foreach (LiveInterval other in active)
             {
-                AddEdge(neighbors, degrees, interval.Id, other.Id);
+                AddEdge(neighbors, degrees, interval.Id(), other.Id());
             }
 
             active.Add(interval);

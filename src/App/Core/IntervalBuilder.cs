@@ -19,20 +19,20 @@ internal static class IntervalBuilder
         LivenessResult liveness,
         LoopInfo loops)
     {
-        IReadOnlyList<int> order = graph.ReversePostOrder;
-        int[] startByBlock = new int[graph.BlockCount];
-        int[] endByBlock = new int[graph.BlockCount];
+        IReadOnlyList<int> order = graph.ReversePostOrder();
+        int[] startByBlock = new int[graph.BlockCount()];
+        int[] endByBlock = new int[graph.BlockCount()];
         int position = 0;
         foreach (int blockIndex in order)
         {
             startByBlock[blockIndex] = position;
             // An empty block still gets one slot, so its start and end differ. Example: a 3-step
             // block starting at 10 covers 10..15 and the next block starts at 16.
-            position += Math.Max(1, graph.Blocks[blockIndex].Steps.Count) * Stride;
+            position += Math.Max(1, graph.Blocks()[blockIndex].Steps().Count) * Stride;
             endByBlock[blockIndex] = position - 1;
         }
 
-        int registerCount = graph.RegisterCount;
+        int registerCount = graph.RegisterCount();
         int[] start = new int[registerCount];
         int[] end = new int[registerCount];
         int[] weight = new int[registerCount];
@@ -50,7 +50,7 @@ internal static class IntervalBuilder
         List<int> operands = new();
         foreach (int blockIndex in order)
         {
-            BasicBlock block = graph.Blocks[blockIndex];
+            BasicBlock block = graph.Blocks()[blockIndex];
             int depth = loops.LoopDepthOf(blockIndex);
             // A register live out of a block is stretched over the whole span of that block.
             foreach (int liveOut in liveness.LiveOut[blockIndex].Values)
@@ -59,11 +59,11 @@ internal static class IntervalBuilder
                 Extend(start, end, weight, liveOut, endByBlock[blockIndex], depth);
             }
 
-            for (int stepIndex = 0; stepIndex < block.Steps.Count; stepIndex++)
+            for (int stepIndex = 0; stepIndex < block.Steps().Count; stepIndex++)
             {
-                Instruction instruction = block.Steps[stepIndex];
+                Instruction instruction = block.Steps()[stepIndex];
                 int at = startByBlock[blockIndex] + stepIndex * Stride;
-                int target = instruction.Target;
+                int target = instruction.Target();
                 // Targets outside 0..registerCount-1 are not tracked.
                 if (target >= 0 && target < registerCount)
                 {
@@ -85,7 +85,7 @@ internal static class IntervalBuilder
 
                 // For these two kinds, every register live into the block except the target is
                 // marked pinned.
-                if (instruction.Kind == Stage.Value10 || instruction.Kind == Stage.Value13)
+                if (instruction.Kind() == Stage.Value10 || instruction.Kind() == Stage.Value13)
                 {
                     foreach (int liveIn in liveness.LiveIn[blockIndex].Values)
                     {
@@ -125,13 +125,13 @@ internal static class IntervalBuilder
     public static int CompareByStart(LiveInterval left, LiveInterval right)
     {
         int byStart = left.Start.CompareTo(right.Start);
-        return byStart != 0 ? byStart : left.Id.CompareTo(right.Id);
+        return byStart != 0 ? byStart : left.Id().CompareTo(right.Id());
     }
 
     public static int CompareByEnd(LiveInterval left, LiveInterval right)
     {
         int byEnd = left.End.CompareTo(right.End);
-        return byEnd != 0 ? byEnd : left.Id.CompareTo(right.Id);
+        return byEnd != 0 ? byEnd : left.Id().CompareTo(right.Id());
     }
 
     /// <summary>

@@ -22,7 +22,7 @@ namespace App.Core
             {
                 // Frees registers of active intervals that ended before this start. The list is
                 // sorted by end, so the scan stops at the first one still live.
-                ExpireBefore(ready, current.Start(), assigned, free);
+                ExpireBefore(ready, current.Start, assigned, free);
                 int subtreeCost = SpillCostModel.SpillWeight(current, loops, extraCost(current.Id()), rematerializable(current.Id()));
                 if (free.Count > 0)
                 {
@@ -64,7 +64,7 @@ namespace App.Core
 
         private static void ExpireBefore(List<LiveInterval> active, int position, Dictionary<int, int> assigned, Stack<int> free)
         {
-            while (active.Count > 0 && active[0].End() < position)
+            while (active.Count > 0 && active[0].End < position)
             {
                 LiveInterval popped = active[0];
                 active.RemoveAt(0);
@@ -91,7 +91,7 @@ namespace App.Core
                 int cost = SpillCostModel.Density(o, subtree);
                 // Picks the lowest density. Among equal densities, the interval that ends last
                 // wins.
-                if (cost < bestCost || (cost == bestCost && victim != null && o.End() > victim.End())) { victim = o; bestCost = cost; victimCost = subtree; }
+                if (cost < bestCost || (cost == bestCost && victim != null && o.End > victim.End)) { victim = o; bestCost = cost; victimCost = subtree; }
             }
             return victim;
         }

@@ -9,6 +9,8 @@ namespace App.Core;
 /// </summary>
 internal sealed class LiveInterval
 {
+    private readonly int _id;
+
     public LiveInterval(
         int id,
         int start,
@@ -17,7 +19,7 @@ internal sealed class LiveInterval
         int weight,
         bool isPinned)
     {
-        Id = id;
+        _id = id;
         Start = start;
         End = end;
         UsePositions = usePositions;
@@ -25,7 +27,7 @@ internal sealed class LiveInterval
         IsPinned = isPinned;
     }
 
-    public int Id { get; }
+    public int Id() => _id;
 
     public int Start { get; }
 
@@ -69,7 +71,7 @@ internal sealed class LiveInterval
     public LiveInterval ExtendTo(int position)
     {
         return new LiveInterval(
-            Id,
+            Id(),
             Math.Min(Start, position),
             Math.Max(End, position),
             UsePositions,
@@ -91,14 +93,14 @@ internal sealed class LiveInterval
         }
 
         second = new LiveInterval(
-            Id,
+            Id(),
             splitPosition,
             End,
             secondUses,
             Weight,
             IsPinned);
         return new LiveInterval(
-            Id,
+            Id(),
             Start,
             splitPosition - 1,
             firstUses,

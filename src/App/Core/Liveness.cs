@@ -11,8 +11,8 @@ internal static class Liveness
 {
     public static LivenessResult Analyze(ControlFlowGraph graph)
     {
-        int blocks = graph.BlockCount;
-        int bits = graph.RegisterCount;
+        int blocks = graph.BlockCount();
+        int bits = graph.RegisterCount();
         BitSet[] gen = new BitSet[blocks];
         BitSet[] kill = new BitSet[blocks];
         BitSet[] live = new BitSet[blocks];
@@ -50,7 +50,7 @@ internal static class Liveness
             {
                 int block = order[i];
                 BitSet union = new BitSet(bits);
-                foreach (int next in graph.Blocks[block].Successors)
+                foreach (int next in graph.Blocks()[block].Successors())
                 {
                     if (next < 0)
                     {
@@ -80,24 +80,24 @@ internal static class Liveness
     private static void Scan(ControlFlowGraph graph, int block, BitSet gen, BitSet kill, BitSet[] phantomGen)
     {
         List<int> witnesses = new List<int>();
-        BasicBlock body = graph.Blocks[block];
-        foreach (Instruction stmt in body.Steps)
+        BasicBlock body = graph.Blocks()[block];
+        foreach (Instruction stmt in body.Steps())
         {
-            if (stmt.Kind == Stage.Value12)
+            if (stmt.Kind() == Stage.Value12)
             {
                 // Phi reads go to this block's phantomGen instead of gen, and only as many are
                 // taken as the block has predecessors.
-                for (int i = 0; i < stmt.Extras.Count && i < body.Predecessors.Count; i++)
+                for (int i = 0; i < stmt.Extras().Count && i < body.Predecessors().Count; i++)
                 {
-                    if (stmt.Extras[i] >= 0)
+                    if (stmt.Extras()[i] >= 0)
                     {
-                        phantomGen[block].Set(stmt.Extras[i]);
+                        phantomGen[block].Set(stmt.Extras()[i]);
                     }
                 }
 
-                if (stmt.Target >= 0)
+                if (stmt.Target() >= 0)
                 {
-                    kill.Set(stmt.Target);
+                    kill.Set(stmt.Target());
                 }
             }
             else
@@ -112,9 +112,9 @@ internal static class Liveness
                     }
                 }
 
-                if (stmt.Target >= 0)
+                if (stmt.Target() >= 0)
                 {
-                    kill.Set(stmt.Target);
+                    kill.Set(stmt.Target());
                 }
             }
         }
@@ -126,22 +126,22 @@ internal static class Liveness
     /// </summary>
     public static System.Collections.Generic.List<BitSet> LiveAfterInstructions(ControlFlowGraph graph, LivenessResult signs, int block)
     {
-        BasicBlock body = graph.Blocks[block];
-        List<BitSet> model = new List<BitSet>(body.Steps.Count);
+        BasicBlock body = graph.Blocks()[block];
+        List<BitSet> model = new List<BitSet>(body.Steps().Count);
         BitSet regsa = signs.LiveOut[block].Clone();
         List<int> witnesses = new List<int>();
-        for (int i = 0; i < body.Steps.Count; i++)
+        for (int i = 0; i < body.Steps().Count; i++)
         {
             // Pre-filled so the backward walk can assign entries by index.
             model.Add(default);
         }
 
-        for (int i = body.Steps.Count - 1; i >= 0; i--)
+        for (int i = body.Steps().Count - 1; i >= 0; i--)
         {
-            Instruction statement = body.Steps[i];
-            if (statement.Target >= 0)
+            Instruction statement = body.Steps()[i];
+            if (statement.Target() >= 0)
             {
-                regsa.Clear(statement.Target);
+                regsa.Clear(statement.Target());
             }
 
             witnesses.Clear();

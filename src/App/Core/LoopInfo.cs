@@ -51,12 +51,12 @@ internal sealed class LoopInfo
     public static LoopInfo Analyze(Dominators dominators)
     {
         ControlFlowGraph graph = dominators.Graph;
-        int[] depths = new int[graph.BlockCount];
+        int[] depths = new int[graph.BlockCount()];
         List<KeyValuePair<int, int>> backEdges = new List<KeyValuePair<int, int>>();
         List<int> headers = new List<int>();
-        for (int block = 0; block < graph.BlockCount; block++)
+        for (int block = 0; block < graph.BlockCount(); block++)
         {
-            foreach (int successor in graph.Blocks[block].Successors)
+            foreach (int successor in graph.Blocks()[block].Successors())
             {
                 // An edge whose target dominates its source is a back edge, and this includes a
                 // self-loop. Unreachable blocks never yield back edges because Dominates returns
@@ -102,7 +102,7 @@ internal sealed class LoopInfo
         while (pending.Count > 0)
         {
             int block = pending.Pop();
-            foreach (int pred in graph.Blocks[block].Predecessors)
+            foreach (int pred in graph.Blocks()[block].Predecessors())
             {
                 if (!members.Contains(pred))
                 {

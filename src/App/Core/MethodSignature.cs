@@ -19,7 +19,7 @@ namespace App.Core
 
         public IReadOnlyList<string> ParameterTypes() { return parameterTypes; }
 
-        public string ReturnType() { return returnType; }
+        public string ReturnType { get { return returnType; } }
 
         public bool IsInstance() { return isInstance; }
 

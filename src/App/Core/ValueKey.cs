@@ -22,17 +22,17 @@ internal struct ValueKey : IEquatable<ValueKey>
     {
         ValueKey key = new ValueKey
         {
-            Kind = (int)instruction.Kind,
-            Operation = instruction.Flags,
+            Kind = (int)instruction.Kind(),
+            Operation = instruction.Flags(),
             Left = left,
             Right = right,
-            Payload = instruction.Immediate
+            Payload = instruction.Immediate()
         };
 
         // Operands of commutative roles are put in ascending order, so that a op b and b op a get
         // one key.
-        if (instruction.Kind == Stage.Value5 &&
-            IsCommutative((Role)instruction.Flags) &&
+        if (instruction.Kind() == Stage.Value5 &&
+            IsCommutative((Role)instruction.Flags()) &&
             key.Left > key.Right)
         {
             (key.Left, key.Right) = (key.Right, key.Left);
@@ -40,8 +40,8 @@ internal struct ValueKey : IEquatable<ValueKey>
 
         // Only these two comparison flags are symmetric. Other comparisons keep their operand
         // order because swapping would change the result.
-        if (instruction.Kind == Stage.Value7 &&
-            (instruction.Flags == (int)Level.Value0 || instruction.Flags == (int)Level.Value1) &&
+        if (instruction.Kind() == Stage.Value7 &&
+            (instruction.Flags() == (int)Level.Value0 || instruction.Flags() == (int)Level.Value1) &&
             key.Left > key.Right)
         {
             (key.Left, key.Right) = (key.Right, key.Left);

@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.CodeAnalysis;
 using Alvadex.Compiler.Diagnostics;
-using Alvadex.Compiler.Scope.Activation;
+using TypeSymbols = Activation.BehaviourScanner;
+using DiagnosticCollector = Activation.DiagnosticBag;
+using ReferenceGraph = Activation.ScanCache;
+using ClosureWalker = Activation.ClosureBuilder;
 
 namespace Alvadex.Compiler.Scope
 {

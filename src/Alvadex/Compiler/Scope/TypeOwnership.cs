@@ -3,6 +3,7 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Alvadex.Compiler.Diagnostics;
 using Activation;
+using Diagnostic = Alvadex.Compiler.Diagnostics.Diagnostic;
 
 namespace Alvadex.Compiler.Scope
 {

@@ -1,0 +1,145 @@
+using System.Collections.Generic;
+using Activation;
+using Alvadex.Compiler.Udon;
+
+namespace SyntaxNodes;
+
+/// <summary>
+/// One instruction of a laid-out program. UdonAssemblyEmitter says what each kind writes.
+/// </summary>
+internal abstract class NodeBase
+{
+}
+
+/// <summary>PUSH First, PUSH Second, COPY: copies First into Second.</summary>
+internal sealed class PairNode : NodeBase
+{
+    public PairNode(ValueSpec first, ValueSpec second)
+    {
+        First = first;
+        Second = second;
+    }
+
+    public ValueSpec First { get; }
+
+    public ValueSpec Second { get; }
+}
+
+/// <summary>PUSH each item, then EXTERN Name; a result slot, if any, is the last item.</summary>
+internal sealed class ListNode : NodeBase
+{
+    public ListNode(string name, ValueSpec[] items)
+    {
+        Name = name;
+        Items = items;
+    }
+
+    public string Name { get; }
+
+    public IReadOnlyList<ValueSpec> Items { get; }
+}
+
+/// <summary>PUSH ValueType, then JUMP_IF_FALSE Label.</summary>
+internal sealed class TypedNode : NodeBase
+{
+    public TypedNode(ValueSpec valueType, string label)
+    {
+        ValueType = valueType;
+        Label = label;
+    }
+
+    public ValueSpec ValueType { get; }
+
+    public string Label { get; }
+}
+
+/// <summary>JUMP Identifier.</summary>
+internal sealed class NameNode : NodeBase
+{
+    public NameNode(string identifier)
+    {
+        Identifier = identifier;
+    }
+
+    public string Identifier { get; }
+}
+
+/// <summary>Ends the program's run.</summary>
+internal sealed class EmptyNode : NodeBase
+{
+}
+
+/// <summary>PUSH Operand.</summary>
+internal sealed class UnaryNode : NodeBase
+{
+    public UnaryNode(ValueSpec operand)
+    {
+        Operand = operand;
+    }
+
+    public ValueSpec Operand { get; }
+}
+
+/// <summary>PUSH Inner, COPY: pops the value under it into Inner.</summary>
+internal sealed class ParenNode : NodeBase
+{
+    public ParenNode(ValueSpec inner)
+    {
+        Inner = inner;
+    }
+
+    public ValueSpec Inner { get; }
+}
+
+/// <summary>JUMP_INDIRECT Source.</summary>
+internal sealed class SpreadNode : NodeBase
+{
+    public SpreadNode(ValueSpec source)
+    {
+        Source = source;
+    }
+
+    public ValueSpec Source { get; }
+}
+
+/// <summary>A label; an optional one is exported as an entry point.</summary>
+internal sealed class TextNode : NodeBase
+{
+    public TextNode(string text, bool isOptional)
+    {
+        Text = text;
+        IsOptional = isOptional;
+    }
+
+    public string Text { get; }
+
+    public bool IsOptional { get; }
+}
+
+/// <summary>
+/// A compiled program before emission: its heap variables, its instructions, its sync mode and
+/// the layouts of its serialized fields.
+/// </summary>
+internal sealed class ProgramLayout
+{
+    public ProgramLayout(
+        List<ValueSpec> parameters,
+        List<NodeBase> outputs,
+        Access entry,
+        IReadOnlyDictionary<string, LayoutMember> layoutMembers)
+    {
+        Parameters = parameters;
+        Outputs = outputs;
+        Entry = entry;
+        LayoutMembers = layoutMembers;
+    }
+
+    public IReadOnlyList<ValueSpec> Parameters { get; }
+
+    public IEnumerable<NodeBase> Outputs { get; }
+
+    /// <summary>The sync mode: Value1 Continuous, Value2 Manual, otherwise None.</summary>
+    public Access Entry { get; }
+
+    public IReadOnlyDictionary<string, LayoutMember> LayoutMembers { get; }
+}

@@ -1,0 +1,20 @@
+// Stand-in for the world SDK's reference assemblies (VRC.SDKBase, VRC.Udon.Common): declarations
+// only, the types that the event registry and the extern signatures name. Nothing here runs.
+using System;
+
+namespace VRC.SDKBase
+{
+    public class VRCPlayerApi
+    {
+        public string displayName => throw new NotSupportedException();
+    }
+}
+
+namespace VRC.Udon.Common.Interfaces
+{
+    public enum NetworkEventTarget
+    {
+        All,
+        Owner
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Alvadex.Compiler;
+
+namespace Alvadex.Compiler.Tests;
+
+/// <summary>Requests for behaviour scripts compiled against the stand-in references.</summary>
+internal static class Scripts
+{
+    private static readonly string RuntimeFolder = Path.GetDirectoryName(typeof(object).Assembly.Location)!;
+
+    public static IReadOnlyList<string> References { get; } = new[]
+    {
+        Path.Combine(AppContext.BaseDirectory, "StubReferences.dll"),
+        typeof(object).Assembly.Location,
+        Path.Combine(RuntimeFolder, "System.Runtime.dll"),
+    };
+
+    /// <summary>Each source is named Script0.cs, Script1.cs and so on.</summary>
+    public static CompilationRequest Request(string rootTypeName, params string[] sources) =>
+        new CompilationRequest(
+            sources.Select((text, index) => new SourceFile($"Script{index}.cs", text)),
+            References,
+            rootTypeName: rootTypeName);
+}

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Alvadex.Compiler;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Xunit;
 
 namespace Alvadex.Compiler.Tests;
 
@@ -24,4 +27,17 @@ internal static class Scripts
             sources.Select((text, index) => new SourceFile($"Script{index}.cs", text)),
             References,
             rootTypeName: rootTypeName);
+
+    /// <summary>A Roslyn compilation of the files, each under its path; it must compile without errors.</summary>
+    public static Compilation Compile(params (string Path, string Text)[] files)
+    {
+        var compilation = CSharpCompilation.Create("Scripts",
+            files.Select(file => CSharpSyntaxTree.ParseText(file.Text, path: file.Path)),
+            References.Select(path => MetadataReference.CreateFromFile(path)),
+            new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+        Assert.DoesNotContain(compilation.GetDiagnostics(), d => d.Severity == Microsoft.CodeAnalysis.DiagnosticSeverity.Error);
+        return compilation;
+    }
+
+    public static string[] Names(IEnumerable<INamedTypeSymbol> types) => types.Select(type => type.ToDisplayString()).ToArray();
 }

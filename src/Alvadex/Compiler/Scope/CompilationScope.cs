@@ -109,6 +109,7 @@ namespace Alvadex.Compiler.Scope
             var excludedTypes = TypeSymbols.SortByName(types.Where(t => excludes.Classify(t) == ExclusionState.Excluded));
             // Contains is a linear scan, so this grows with types × compiled.
             var notCompiled = TypeSymbols.SortByName(types
+                .Where(t => compiledBases.Any(b => TypeSymbols.InheritsFromType(t, b)))
                 .Where(t => !compiled.Contains(t, SymbolEqualityComparer.Default))
                 .Where(t => !excludedTypes.Contains(t, SymbolEqualityComparer.Default)));
             // Sorted only after every root has been walked, so the report order doesn't depend on

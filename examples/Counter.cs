@@ -46,14 +46,15 @@ namespace Example
         }
     }
 
-    /// <summary>Turns its object a little every frame.</summary>
+    /// <summary>Turns the object it is given a little every frame.</summary>
     public class Spinner : MonoBehaviour
     {
+        public Transform target;
         public float speed = 90f;
 
         void Update()
         {
-            transform.Rotate(0f, speed * Time.deltaTime, 0f);
+            target.Rotate(0f, speed * Time.deltaTime, 0f);
         }
     }
 }

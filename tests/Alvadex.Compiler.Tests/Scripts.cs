@@ -28,6 +28,9 @@ internal static class Scripts
             References,
             rootTypeName: rootTypeName);
 
+    /// <summary>The README's example behaviours.</summary>
+    public static string Example { get; } = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "examples", "Counter.cs"));
+
     /// <summary>A Roslyn compilation of the files, each under its path; it must compile without errors.</summary>
     public static Compilation Compile(params (string Path, string Text)[] files)
     {

@@ -567,6 +567,8 @@ namespace Activation {
                 SendCustomNetworkEventSignature,
                 SendCustomNetworkEventWithValueSignature,
                 RequestSerializationSignature,
+                SendCustomEventDelayedSecondsSignature,
+                SendCustomEventDelayedFramesSignature,
             };
             // The order of adding does not change the resulting set. A string already present,
             // from the list above or from another source, is dropped by HashSet.Add without error.

@@ -214,6 +214,8 @@ internal sealed partial class AlvadexBehaviourCompilation
                 return slot;
             case IFieldReferenceOperation field:
                 return this.ReadField(field);
+            case IPropertyReferenceOperation property when property.Property.ContainingType.IsSynced():
+                return this.ReadSynced(property);
             case IPropertyReferenceOperation property:
                 return this.ReadProperty(property);
             case IInstanceReferenceOperation:
@@ -242,6 +244,8 @@ internal sealed partial class AlvadexBehaviourCompilation
                 return combined;
             case IConditionalOperation conditional when conditional.Type != null:
                 return this.Choose(conditional);
+            case IInvocationOperation invocation when IsNetworkCall(invocation):
+                return this.LowerNetworkCall(invocation);
             case IInvocationOperation invocation:
                 return this.Invoke(invocation);
             case IObjectCreationOperation creation when creation.Constructor != null && creation.Constructor.DeclaringSyntaxReferences.Length == 0 && creation.Initializer == null:
@@ -342,6 +346,9 @@ internal sealed partial class AlvadexBehaviourCompilation
             case IFieldReferenceOperation field when this.IsOwn(field.Field) && field.Instance is null or IInstanceReferenceOperation &&
                 this.slots.TryGetFieldSlot(field.Field.OriginalDefinition, out var fieldSlot):
                 this.Copy(value, fieldSlot);
+                return;
+            case IPropertyReferenceOperation property when property.Property.ContainingType.IsSynced():
+                this.WriteSynced(property, value);
                 return;
             case IPropertyReferenceOperation property when this.IsOwn(property.Property) && property.Instance is null or IInstanceReferenceOperation:
                 if (this.BackingField(property.Property) is { } backing)

@@ -125,7 +125,7 @@ internal sealed partial class AlvadexBehaviourCompilation
             return null;
         }
 
-        return new ProgramLayout(this.slots.GetSlots().ToList(), this.nodes, Access.Value0, new Dictionary<string, LayoutMember>());
+        return new ProgramLayout(this.slots.GetSlots().ToList(), this.nodes, this.SyncMode(), new Dictionary<string, LayoutMember>());
     }
 
     /// <summary>
@@ -178,6 +178,12 @@ internal sealed partial class AlvadexBehaviourCompilation
             .Where(field => field.ContainingType.DeclaringSyntaxReferences.Length > 0);
         foreach (var field in fields)
         {
+            if (field.Type.IsSynced())
+            {
+                this.DeclareSynced(field);
+                continue;
+            }
+
             var initializer = this.InitializerOf(field);
             object value = null;
             if (initializer != null && initializer.Value.ConstantValue.HasValue)
@@ -278,10 +284,13 @@ internal sealed partial class AlvadexBehaviourCompilation
                 this.Call(initializer.Label, initialized);
             }
 
+            this.CallSubscribers(label);
             var end = this.NewLabel(label + "_end");
             this.Call(this.FrameOf(method, null).Label, end);
             this.nodes.Add(new EmptyNode());
         }
+
+        this.DeclareDeserialization(exported, initializer, pending);
     }
 
     private void EmitInitializer(MethodFrame frame, ValueSpec pending)

@@ -6,9 +6,19 @@ using VRC.Udon.Common.Interfaces;
 
 namespace Alvadex
 {
+    /// <summary>How a synced value moves between the states that arrive.</summary>
+    public enum SyncInterpolation
+    {
+        None,
+        Linear,
+        Smooth
+    }
+
     /// <summary>A field kept in step across the network.</summary>
     public sealed class Synced<T>
     {
+        public Synced(SyncInterpolation interpolation = SyncInterpolation.None) => throw new NotSupportedException();
+
         public T Value { get; set; }
 
         public void Subscribe(Action handler) => throw new NotSupportedException();

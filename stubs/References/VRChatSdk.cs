@@ -18,3 +18,10 @@ namespace VRC.Udon.Common.Interfaces
         Owner
     }
 }
+
+namespace VRC.Udon.Common
+{
+    public struct DeserializationResult
+    {
+    }
+}

@@ -14,6 +14,7 @@ namespace Alvadex.Compiler.Tests;
 internal sealed class UdonMachine
 {
     private const string Halt = "0xFFFFFFFC";
+    private const string Receiver = "VRCUdonCommonInterfacesIUdonEventReceiver.";
 
     private readonly List<string[]> code = new List<string[]>();
     private readonly Dictionary<string, int> labels = new Dictionary<string, int>(StringComparer.Ordinal);
@@ -135,7 +136,8 @@ internal sealed class UdonMachine
         var parameters = parts.Length == 4 ? parts[2].Split('_').Length : 0;
         var result = parts[^1] == "SystemVoid" ? 0 : 1;
         var known = signature.Contains(".__op_") || signature.Contains("__ToString__") || signature.Contains("__Concat__") ||
-            signature.StartsWith("SystemConvert.") || signature.StartsWith("SystemMath.") || signature.StartsWith("UnityEngine");
+            signature.StartsWith("SystemConvert.") || signature.StartsWith("SystemMath.") || signature.StartsWith("UnityEngine") ||
+            signature.StartsWith(Receiver);
         return known ? parameters + result + (IsStatic(signature) ? 0 : 1) : -1;
     }
 
@@ -163,6 +165,7 @@ internal sealed class UdonMachine
             "Truncate" => Math.Truncate((double)values[0]),
             "get_deltaTime" => 0.5f,
             "Log" => Logged(values[0]),
+            _ when signature.StartsWith(Receiver) => Logged(name + "(" + string.Join(", ", names.Skip(1).Select(item => System.Convert.ToString(heap[item], CultureInfo.InvariantCulture))) + ")"),
             _ when name.StartsWith("To") => System.Convert.ChangeType(values[0], Type.GetType("System." + name.Substring(2))!, CultureInfo.InvariantCulture),
             _ => throw new InvalidOperationException("The machine has no extern " + signature),
         };

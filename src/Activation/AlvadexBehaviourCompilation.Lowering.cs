@@ -44,7 +44,7 @@ internal sealed partial class AlvadexBehaviourCompilation
                         var initializer = declarator.Initializer ?? declaration.Initializer;
                         if (initializer != null)
                         {
-                            this.Copy(this.Lower(initializer.Value), local);
+                            this.Copy(this.ValueOf(initializer.Value), local);
                         }
                     }
                 }
@@ -68,6 +68,9 @@ internal sealed partial class AlvadexBehaviourCompilation
                 break;
             case IForLoopOperation loop:
                 this.LowerFor(loop);
+                break;
+            case IForEachLoopOperation loop:
+                this.LowerForEach(loop);
                 break;
             case IBranchOperation { BranchKind: BranchKind.Break or BranchKind.Continue } branch:
                 this.nodes.Add(new NameNode(this.LabelOf(branch.Target)));
@@ -219,7 +222,11 @@ internal sealed partial class AlvadexBehaviourCompilation
             case IPropertyReferenceOperation property:
                 return this.ReadProperty(property);
             case IInstanceReferenceOperation:
-                return this.slots.GetThisSlot(UdonTypeDescriptor.UdonBehaviourComponent().UdonName());
+                return this.current.Self ?? this.slots.GetThisSlot(UdonTypeDescriptor.UdonBehaviourComponent().UdonName());
+            case IArrayCreationOperation creation:
+                return this.CreateArray(creation);
+            case IArrayElementReferenceOperation element:
+                return this.ReadElement(element);
             case ITypeOfOperation typeOf:
                 return this.TypeOf(typeOf);
             case IDefaultValueOperation:
@@ -235,7 +242,7 @@ internal sealed partial class AlvadexBehaviourCompilation
             case IIncrementOrDecrementOperation increment:
                 return this.Increment(increment);
             case ISimpleAssignmentOperation assignment:
-                var assigned = this.Lower(assignment.Value);
+                var assigned = this.ValueOf(assignment.Value);
                 this.Store(assignment.Target, assigned);
                 return assigned;
             case ICompoundAssignmentOperation compound when compound.InConversion.IsIdentity && compound.OutConversion.IsIdentity:
@@ -248,6 +255,8 @@ internal sealed partial class AlvadexBehaviourCompilation
                 return this.LowerNetworkCall(invocation);
             case IInvocationOperation invocation:
                 return this.Invoke(invocation);
+            case IObjectCreationOperation creation when IsObjectType(creation.Type):
+                return this.Create(creation);
             case IObjectCreationOperation creation when creation.Constructor != null && creation.Constructor.DeclaringSyntaxReferences.Length == 0 && creation.Initializer == null:
                 return this.ExternCall(creation.Constructor, null, this.Arguments(creation.Arguments), creation);
             default:
@@ -271,9 +280,10 @@ internal sealed partial class AlvadexBehaviourCompilation
         return value == null ? this.slots.GetNullSlot(name) : this.slots.GetConstantSlot(name, value);
     }
 
-    private ValueSpec TypeOf(ITypeOfOperation typeOf)
+    private ValueSpec TypeOf(ITypeOfOperation typeOf) => this.TypeOf(this.UdonType(typeOf.TypeOperand, LocationOf(typeOf)));
+
+    private ValueSpec TypeOf(string name)
     {
-        var name = this.UdonType(typeOf.TypeOperand, LocationOf(typeOf));
         if (!this.typeOfSlots.TryGetValue(name, out var slot))
         {
             this.typeOfSlots.Add(name, slot = this.slots.CreateTypedSlot("type_" + name, "SystemType", new TypeOfSymbol(name)));
@@ -286,10 +296,20 @@ internal sealed partial class AlvadexBehaviourCompilation
 
     private ValueSpec ReadField(IFieldReferenceOperation reference)
     {
-        if (this.IsOwn(reference.Field) && reference.Instance is null or IInstanceReferenceOperation &&
+        if ((this.IsOwn(reference.Field) || reference.Field.IsStatic) && reference.Instance is null or IInstanceReferenceOperation &&
             this.slots.TryGetFieldSlot(reference.Field.OriginalDefinition, out var slot))
         {
             return slot;
+        }
+
+        if (InSource(reference.Field) && this.IsRemote(reference.Instance))
+        {
+            return this.GetRemote(this.Lower(reference.Instance), reference.Field.Name, reference.Field.Type, reference);
+        }
+
+        if (IsObjectType(reference.Field.ContainingType) && !reference.Field.IsStatic)
+        {
+            return this.FieldValue(reference.Field, this.Lower(reference.Instance), reference);
         }
 
         if (reference.Field.DeclaringSyntaxReferences.Length == 0)
@@ -314,7 +334,18 @@ internal sealed partial class AlvadexBehaviourCompilation
                 return field;
             }
 
-            return this.CallOwn(property.GetMethod, this.Arguments(reference.Arguments), reference);
+            return this.CallOwn(property.GetMethod, null, this.Arguments(reference.Arguments), reference);
+        }
+
+        if (InSource(property) && this.IsRemote(reference.Instance))
+        {
+            return this.GetRemote(this.Lower(reference.Instance), property.Name, property.Type, reference);
+        }
+
+        if (InSource(property) && property.GetMethod != null)
+        {
+            var self = property.IsStatic ? null : this.Lower(reference.Instance);
+            return this.Dispatch(this.current.Substitution.SubstituteMethod(property.GetMethod), self, this.Arguments(reference.Arguments), reference, IsBase(reference.Instance));
         }
 
         if (property.DeclaringSyntaxReferences.Length == 0 && property.GetMethod != null)
@@ -325,12 +356,14 @@ internal sealed partial class AlvadexBehaviourCompilation
         return this.Unsupported(reference);
     }
 
-    private ValueSpec BackingField(IPropertySymbol property)
-    {
-        var field = property.ContainingType.GetMembers().OfType<IFieldSymbol>()
+    private ValueSpec BackingField(IPropertySymbol property) =>
+        this.BackingFieldOf(property) is { } field && this.slots.TryGetFieldSlot(field.OriginalDefinition, out var slot) ? slot : null;
+
+    private IFieldSymbol BackingFieldOf(IPropertySymbol property) =>
+        property.ContainingType.GetMembers().OfType<IFieldSymbol>()
             .FirstOrDefault(candidate => SymbolEqualityComparer.Default.Equals(candidate.AssociatedSymbol, property.OriginalDefinition));
-        return field != null && this.slots.TryGetFieldSlot(field.OriginalDefinition, out var slot) ? slot : null;
-    }
+
+    private static bool IsBase(IOperation instance) => instance?.Syntax is Microsoft.CodeAnalysis.CSharp.Syntax.BaseExpressionSyntax;
 
     /// <summary>Writes a value to a local, parameter, field of the program or property.</summary>
     private void Store(IOperation target, ValueSpec value)
@@ -343,9 +376,18 @@ internal sealed partial class AlvadexBehaviourCompilation
             case IParameterReferenceOperation parameter when this.current.Parameters.TryGetValue(parameter.Parameter.OriginalDefinition, out var slot):
                 this.Copy(value, slot);
                 return;
-            case IFieldReferenceOperation field when this.IsOwn(field.Field) && field.Instance is null or IInstanceReferenceOperation &&
+            case IFieldReferenceOperation field when (this.IsOwn(field.Field) || field.Field.IsStatic) && field.Instance is null or IInstanceReferenceOperation &&
                 this.slots.TryGetFieldSlot(field.Field.OriginalDefinition, out var fieldSlot):
                 this.Copy(value, fieldSlot);
+                return;
+            case IFieldReferenceOperation field when InSource(field.Field) && this.IsRemote(field.Instance):
+                this.SetRemote(this.Lower(field.Instance), field.Field.Name, value, target);
+                return;
+            case IFieldReferenceOperation field when IsObjectType(field.Field.ContainingType) && !field.Field.IsStatic:
+                this.SetFieldValue(field.Field, this.Lower(field.Instance), value, target);
+                return;
+            case IArrayElementReferenceOperation element when element.Indices.Length == 1:
+                this.Extern(UdonExternSignatures.ArraySetValueSignature, target, this.Lower(element.ArrayReference), new[] { value, this.Lower(element.Indices[0]) }, "SystemVoid");
                 return;
             case IPropertyReferenceOperation property when property.Property.ContainingType.IsSynced():
                 this.WriteSynced(property, value);
@@ -357,13 +399,21 @@ internal sealed partial class AlvadexBehaviourCompilation
                 }
                 else if (property.Property.SetMethod != null)
                 {
-                    this.CallOwn(property.Property.SetMethod, this.Arguments(property.Arguments).Append(value).ToList(), target);
+                    this.CallOwn(property.Property.SetMethod, null, this.Arguments(property.Arguments).Append(value).ToList(), target);
                 }
                 else
                 {
                     this.Unsupported(target);
                 }
 
+                return;
+            case IPropertyReferenceOperation property when InSource(property.Property) && this.IsRemote(property.Instance):
+                this.SetRemote(this.Lower(property.Instance), property.Property.Name, value, target);
+                return;
+            case IPropertyReferenceOperation property when InSource(property.Property) && property.Property.SetMethod != null:
+                var self = property.Property.IsStatic ? null : this.Lower(property.Instance);
+                var setter = this.current.Substitution.SubstituteMethod(property.Property.SetMethod);
+                this.Dispatch(setter, self, this.Arguments(property.Arguments).Append(value).ToList(), target, IsBase(property.Instance));
                 return;
             case IPropertyReferenceOperation property when property.Property.DeclaringSyntaxReferences.Length == 0 && property.Property.SetMethod != null:
                 this.ExternCall(
@@ -398,7 +448,7 @@ internal sealed partial class AlvadexBehaviourCompilation
         foreach (var argument in arguments.OrderBy(argument => argument.Parameter?.Ordinal ?? 0))
         {
             values.Add(argument.Parameter?.RefKind is null or RefKind.None
-                ? this.Lower(argument.Value)
+                ? this.ValueOf(argument.Value)
                 : this.Unsupported(argument));
         }
 
@@ -407,19 +457,25 @@ internal sealed partial class AlvadexBehaviourCompilation
 
     private ValueSpec Invoke(IInvocationOperation invocation)
     {
-        var method = invocation.TargetMethod;
+        var method = this.current.Substitution.SubstituteMethod(invocation.TargetMethod);
         if (this.IsOwn(method) && invocation.Instance is null or IInstanceReferenceOperation)
         {
-            return this.CallOwn(this.MostDerived(method), this.Arguments(invocation.Arguments), invocation);
+            return this.CallOwn(IsBase(invocation.Instance) ? method : this.MostDerived(method), null, this.Arguments(invocation.Arguments), invocation);
         }
 
-        if (method.DeclaringSyntaxReferences.Length == 0)
+        if (!InSource(method))
         {
             var instance = method.IsStatic ? null : this.Instance(invocation.Instance, method);
             return this.ExternCall(method.ReducedFrom ?? method, instance, this.Arguments(invocation.Arguments), invocation);
         }
 
-        return this.Unsupported(invocation);
+        var self = method.IsStatic ? null : this.Lower(invocation.Instance);
+        if (this.IsRemote(invocation.Instance))
+        {
+            return this.CallRemote(method, self, this.Arguments(invocation.Arguments), invocation);
+        }
+
+        return this.Dispatch(method, self, this.Arguments(invocation.Arguments), invocation, IsBase(invocation.Instance));
     }
 
     /// <summary>The override the root's own chain gives a virtual method, else the method itself.</summary>
@@ -430,28 +486,14 @@ internal sealed partial class AlvadexBehaviourCompilation
             return method;
         }
 
-        foreach (var type in this.ownTypes)
-        {
-            foreach (var candidate in type.GetMembers(method.Name).OfType<IMethodSymbol>())
-            {
-                for (var overridden = candidate; overridden != null; overridden = overridden.OverriddenMethod)
-                {
-                    if (SymbolEqualityComparer.Default.Equals(overridden.OriginalDefinition, method.OriginalDefinition))
-                    {
-                        return candidate;
-                    }
-                }
-            }
-        }
-
-        return method;
+        return OverrideIn(this.root, method) ?? method;
     }
 
     /// <summary>
     /// Calls one of the program's methods: arguments are all evaluated before any parameter is
     /// written, and the result is copied out before another call can overwrite it.
     /// </summary>
-    private ValueSpec CallOwn(IMethodSymbol method, IReadOnlyList<ValueSpec> arguments, IOperation at)
+    private ValueSpec CallOwn(IMethodSymbol method, ValueSpec self, IReadOnlyList<ValueSpec> arguments, IOperation at)
     {
         var frame = this.FrameOf(method, null);
         var values = arguments.Select(argument => argument != null && argument.Type != Priority.Value2 && argument.Type != Priority.Value3
@@ -459,9 +501,10 @@ internal sealed partial class AlvadexBehaviourCompilation
             : argument).ToList();
         for (var index = 0; index < values.Count; index++)
         {
-            this.Copy(values[index], frame.Parameters[frame.Method.Parameters[index]]);
+            this.Copy(values[index], frame.Parameters[frame.Method.Parameters[index].OriginalDefinition]);
         }
 
+        this.Copy(self, frame.Self);
         this.Call(frame.Label, this.NewLabel(frame.Method.Name + "_back"));
         if (frame.Result == null)
         {
@@ -503,8 +546,8 @@ internal sealed partial class AlvadexBehaviourCompilation
         {
             this.refusals.AddError(
                 DiagnosticCodes.Udn0005,
-                $"The extern '{signature}' is not one Udon exposes, so '{Snippet(at)}' cannot run in Udon.",
-                LocationOf(at));
+                $"The extern '{signature}' is not one Udon exposes, so '{(at == null ? this.current.Method.ToDisplayString() : Snippet(at))}' cannot run in Udon.",
+                at == null ? FirstLocation(this.current.Method) : LocationOf(at));
         }
 
         var items = new List<ValueSpec>();

@@ -125,7 +125,7 @@ internal sealed partial class AlvadexBehaviourCompilation
             return null;
         }
 
-        return new ProgramLayout(this.slots.GetSlots().ToList(), this.nodes, this.SyncMode(), new Dictionary<string, LayoutMember>());
+        return new ProgramLayout(this.slots.GetSlots().ToList(), this.nodes, this.SyncMode(), this.layoutMembers);
     }
 
     /// <summary>
@@ -135,7 +135,7 @@ internal sealed partial class AlvadexBehaviourCompilation
     private bool CheckScope()
     {
         var closure = new ClosureBuilder(new ScanCache(this.compilation, this.excluded), this.visibility);
-        var reached = BehaviourScanner.SortByName(closure.CollectReachableTypes(this.root));
+        this.reached = BehaviourScanner.SortByName(closure.CollectReachableTypes(this.root));
         var clean = true;
         foreach (var crossing in closure.Crossings())
         {
@@ -143,7 +143,7 @@ internal sealed partial class AlvadexBehaviourCompilation
             clean = false;
         }
 
-        foreach (var type in reached.Prepend(this.root))
+        foreach (var type in this.reached.Prepend(this.root))
         {
             if (this.excluded.Classify(type.OriginalDefinition) == ExclusionState.Split)
             {
@@ -167,14 +167,16 @@ internal sealed partial class AlvadexBehaviourCompilation
     }
 
     /// <summary>
-    /// One slot per field of the root and its source bases. A field the engine serializes is
-    /// exported, and a constant initializer is the slot's initial value; other initializers run in
-    /// a subroutine before the first event code.
+    /// One slot per field of the root and its source bases, and per static field of the program's
+    /// classes. A field the engine serializes is exported, and a constant initializer is the
+    /// slot's initial value; other initializers run in a subroutine before the first event code.
+    /// A serialized field of the program's serializable types starts as its layout's default.
     /// </summary>
     private void DeclareFields()
     {
         var fields = FieldEventLayout.CollectFields(this.root)
-            .Concat(this.ownTypes.SelectMany(type => type.GetMembers().OfType<IFieldSymbol>().Where(field => field.IsStatic && !field.IsConst)))
+            .Concat(this.ownTypes.Concat(this.reached.Where(type => IsObjectType(type) && !type.IsGenericType))
+                .SelectMany(type => type.GetMembers().OfType<IFieldSymbol>().Where(field => field.IsStatic && !field.IsConst)))
             .Where(field => field.ContainingType.DeclaringSyntaxReferences.Length > 0);
         foreach (var field in fields)
         {
@@ -185,18 +187,22 @@ internal sealed partial class AlvadexBehaviourCompilation
             }
 
             var initializer = this.InitializerOf(field);
-            object value = null;
-            if (initializer != null && initializer.Value.ConstantValue.HasValue)
+            var layout = IsSerialized(field) ? this.SerializedLayout(field.Type, FirstLocation(field)) : null;
+            object value = layout == null ? null : new SerializedDefault(layout);
+            if (layout == null && initializer != null && !TryStartingValue(initializer.Value, out value))
             {
-                value = initializer.Value.ConstantValue.Value;
-            }
-            else if (initializer != null)
-            {
+                value = null;
                 this.initializers.Add(initializer);
             }
 
-            var type = this.UdonType(field.Type, FirstLocation(field));
-            this.slots.GetFieldSlot(field.OriginalDefinition, type, IsSerialized(field), value, field.AssociatedSymbol?.Name);
+            var type = layout is LayoutMember.Array array ? array.UdonArrayType
+                : layout is LayoutMember.List list ? list.UdonArrayType
+                : this.UdonType(field.Type, FirstLocation(field));
+            var slot = this.slots.GetFieldSlot(field.OriginalDefinition, type, IsSerialized(field), value, field.AssociatedSymbol?.Name);
+            if (layout != null)
+            {
+                this.layoutMembers[slot.Name] = layout;
+            }
         }
     }
 
@@ -316,17 +322,28 @@ internal sealed partial class AlvadexBehaviourCompilation
         this.current = frame;
         this.slots.SetScope(frame.Label);
         this.nodes.Add(new TextNode(frame.Label, false));
-        var body = frame.Method.DeclaringSyntaxReferences
+        var operation = frame.Method.DeclaringSyntaxReferences
             .Select(reference => this.usage.GetSemanticModel(reference.SyntaxTree).GetOperation(reference.GetSyntax()))
-            .OfType<IMethodBodyBaseOperation>()
-            .FirstOrDefault();
-        if (body?.BlockBody != null)
+            .FirstOrDefault(found => found != null);
+        var body = operation as IMethodBodyBaseOperation;
+        if (frame.Method.MethodKind == MethodKind.Constructor)
+        {
+            this.InitializeInstance(frame, body as IConstructorBodyOperation);
+        }
+
+        var automatic = this.EmitAutoAccessor(frame);
+        if (!automatic && body?.BlockBody != null)
         {
             this.LowerStatement(body.BlockBody);
         }
-        else if (body?.ExpressionBody != null)
+        else if (!automatic && body?.ExpressionBody != null)
         {
             this.LowerStatement(body.ExpressionBody);
+        }
+        else if (!automatic && operation is IBlockOperation arrowBody)
+        {
+            // A property's expression body.
+            this.LowerStatement(arrowBody);
         }
 
         this.Return(frame);
@@ -350,25 +367,31 @@ internal sealed partial class AlvadexBehaviourCompilation
 
     /// <summary>
     /// The subroutine of one of the program's methods, made and queued for its body on first use.
-    /// An event's parameters are the slots the registry names.
+    /// An event's parameters are the slots the registry names. A generic method, or a method of a
+    /// generic type, has one subroutine per instantiation, its names suffixed with the type
+    /// arguments. A method of an own class keeps its instance in a slot of its own.
     /// </summary>
     private MethodFrame FrameOf(IMethodSymbol method, ExternMethod udonEvent)
     {
-        method = method.OriginalDefinition;
         if (this.frames.TryGetValue(method, out var frame))
         {
             return frame;
         }
 
         var location = FirstLocation(method);
-        var result = method.ReturnsVoid ? null : this.slots.CreateNamedSlot(method.Name + "_return", this.UdonType(method.ReturnType, location), null, false);
-        frame = new MethodFrame(method, this.NewLabel(method.Name), this.slots.CreateNamedSlot(method.Name + "_returnAddress", AddressType, null, false), result);
+        var name = (method.MethodKind == MethodKind.Constructor ? method.ContainingType.Name + "_ctor" : method.Name) + GenericSubstitution.MangleTypeArguments(method);
+        var result = method.ReturnsVoid ? null : this.slots.CreateNamedSlot(name + "_return", this.UdonType(method.ReturnType, location), null, false);
+        frame = new MethodFrame(method, this.NewLabel(name), this.slots.CreateNamedSlot(name + "_returnAddress", AddressType, null, false), result)
+        {
+            Substitution = GenericSubstitution.Create(this.compilation, method),
+            Self = method.IsStatic || !IsObjectType(method.ContainingType) ? null : this.slots.CreateNamedSlot(name + "_this", UdonTypeDescriptor.ObjectArray().UdonName(), null, false),
+        };
         for (var index = 0; index < method.Parameters.Length; index++)
         {
             var parameter = method.Parameters[index];
-            frame.Parameters[parameter] = udonEvent != null
+            frame.Parameters[parameter.OriginalDefinition] = udonEvent != null
                 ? this.slots.CreateNamedSlot(udonEvent.Parameters[index].Name, udonEvent.Parameters[index].TypeName, null, false)
-                : this.slots.CreateNamedSlot(method.Name + "_" + parameter.Name, this.UdonType(parameter.Type, location), null, false);
+                : this.slots.CreateNamedSlot(name + "_" + parameter.Name, this.UdonType(parameter.Type, location), null, false);
         }
 
         this.frames.Add(method, frame);
@@ -390,21 +413,23 @@ internal sealed partial class AlvadexBehaviourCompilation
 
     /// <summary>
     /// The Udon name of a type: another behaviour is an UdonBehaviour, the program's own classes
-    /// and structs are object arrays, and anything else is itself, in final form. With a registry,
-    /// a type it does not support is an error.
+    /// and structs (and arrays of them) are object arrays, and anything else is itself, in final
+    /// form. A type parameter is its current instantiation's argument. With a registry, a type it
+    /// does not support is an error.
     /// </summary>
     private string UdonType(ITypeSymbol type, SourceLocation location)
     {
         string name;
-        if (type is IArrayTypeSymbol array)
+        type = this.current == null ? type : this.current.Substitution.Substitute(type);
+        if (type is IArrayTypeSymbol array && !IsObjectType(array.ElementType))
         {
             name = this.UdonType(array.ElementType, location) + "Array";
         }
-        else if (BehaviourScanner.IsUnityBehaviour(type))
+        else if (BehaviourScanner.IsUnityBehaviour(type) || this.IsBehaviourInterface(type))
         {
             name = UdonTypeDescriptor.UdonBehaviourComponent().UdonName();
         }
-        else if (type.DeclaringSyntaxReferences.Length > 0 && type.TypeKind is TypeKind.Class or TypeKind.Struct)
+        else if (type.DeclaringSyntaxReferences.Length > 0 && type.TypeKind is TypeKind.Class or TypeKind.Struct or TypeKind.Interface || type is IArrayTypeSymbol)
         {
             name = UdonTypeDescriptor.ObjectArray().UdonName();
         }
@@ -472,5 +497,7 @@ internal sealed partial class AlvadexBehaviourCompilation
         public ValueSpec ReturnAddress { get; }
         public ValueSpec Result { get; }
         public Dictionary<IParameterSymbol, ValueSpec> Parameters { get; } = new Dictionary<IParameterSymbol, ValueSpec>(SymbolEqualityComparer.Default);
+        public GenericSubstitution Substitution { get; init; } = GenericSubstitution.Empty;
+        public ValueSpec Self { get; init; }
     }
 }

@@ -33,6 +33,7 @@ internal sealed class UdonMachine
                 var name = raw.Substring(0, raw.IndexOf(':'));
                 types[name] = raw.Substring(raw.IndexOf('%') + 1, raw.IndexOf(',') - raw.IndexOf('%') - 1);
                 heap[name] = raw.EndsWith(", this") ? "this" : program.InitialHeap.TryGetValue(name, out var value) ? value : Default(types[name]);
+                if (heap[name] is ArrayOfLength array) heap[name] = Array.CreateInstance(ClrType(types[name][..^"Array".Length]), array.Length);
             }
             else if (raw.EndsWith(":"))
             {
@@ -125,8 +126,10 @@ internal sealed class UdonMachine
         _ => null,
     };
 
+    private static Type ClrType(string udonType) => Type.GetType("System." + udonType.Substring("System".Length)) ?? typeof(object);
+
     private static bool IsStatic(string signature) =>
-        signature.Contains(".__op_") || signature.StartsWith("SystemConvert.") || signature.StartsWith("SystemMath.") ||
+        signature.Contains("__ctor__") || signature.Contains("__CreateInstance__") || signature.Contains("__Copy__") || signature.Contains(".__op_") || signature.StartsWith("SystemConvert.") || signature.StartsWith("SystemMath.") ||
         signature.StartsWith("UnityEngineDebug.") || signature.StartsWith("UnityEngineTime.") || signature.Contains("__Concat__");
 
     /// <summary>The heap names an extern takes: instance, parameters and result; -1 when not one of the tests'.</summary>
@@ -137,7 +140,7 @@ internal sealed class UdonMachine
         var result = parts[^1] == "SystemVoid" ? 0 : 1;
         var known = signature.Contains(".__op_") || signature.Contains("__ToString__") || signature.Contains("__Concat__") ||
             signature.StartsWith("SystemConvert.") || signature.StartsWith("SystemMath.") || signature.StartsWith("UnityEngine") ||
-            signature.StartsWith(Receiver);
+            signature.StartsWith(Receiver) || signature.StartsWith("SystemArray.") || signature.StartsWith("SystemObjectArray.");
         return known ? parameters + result + (IsStatic(signature) ? 0 : 1) : -1;
     }
 
@@ -165,11 +168,30 @@ internal sealed class UdonMachine
             "Truncate" => Math.Truncate((double)values[0]),
             "get_deltaTime" => 0.5f,
             "Log" => Logged(values[0]),
+            "ctor" => new object[values[0]],
+            "Get" or "GetValue" => ((Array)values[0]).GetValue((int)values[1]),
+            "Set" => Stored(values[0], values[2], values[1]),
+            "SetValue" => Stored(values[0], values[1], values[2]),
+            "get_Length" => ((Array)values[0]).Length,
+            "CreateInstance" => Array.CreateInstance(ClrType(((TypeOfSymbol)values[0]).Symbol), (int)values[1]),
+            "Copy" => Copied(values[0], values[1], values[2]),
             _ when signature.StartsWith(Receiver) => Logged(name + "(" + string.Join(", ", names.Skip(1).Select(item => System.Convert.ToString(heap[item], CultureInfo.InvariantCulture))) + ")"),
             _ when name.StartsWith("To") => System.Convert.ChangeType(values[0], Type.GetType("System." + name.Substring(2))!, CultureInfo.InvariantCulture),
             _ => throw new InvalidOperationException("The machine has no extern " + signature),
         };
         if (!signature.EndsWith("__SystemVoid")) heap[names[^1]] = result;
+    }
+
+    private static object Stored(Array array, object value, int index)
+    {
+        array.SetValue(value, index);
+        return null;
+    }
+
+    private static object Copied(Array from, Array to, int length)
+    {
+        Array.Copy(from, to, length);
+        return null;
     }
 
     private object Logged(object message)

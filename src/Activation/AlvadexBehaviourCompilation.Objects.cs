@@ -1,0 +1,386 @@
+/*
+ * The program's own classes and structs, arrays, generics and other behaviours in the compiler
+ * core. An instance of an own class or struct is an object array laid out by FieldEventLayout:
+ * element 0 holds its type's TypeGraph ordinal, on which a virtual or interface call dispatches,
+ * and its fields follow. Arrays go through System.Array. Another behaviour of the program is
+ * reached through its UdonBehaviour: its fields by name, and its methods as custom events whose
+ * parameters and result are the callee's slots.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.Operations;
+using SyntaxNodes;
+using Alvadex.Compiler.Diagnostics;
+using Alvadex.Compiler.Udon;
+
+namespace Activation;
+
+internal sealed partial class AlvadexBehaviourCompilation
+{
+    private const string IntType = "SystemInt32";
+
+    private readonly Dictionary<INamedTypeSymbol, FieldEventLayout> layouts = new Dictionary<INamedTypeSymbol, FieldEventLayout>(SymbolEqualityComparer.Default);
+    private readonly Dictionary<string, LayoutMember> layoutMembers = new Dictionary<string, LayoutMember>(StringComparer.Ordinal);
+    private readonly HashSet<ITypeSymbol> openLayouts = new HashSet<ITypeSymbol>(SymbolEqualityComparer.Default);
+    private IReadOnlyList<INamedTypeSymbol> reached = Array.Empty<INamedTypeSymbol>();
+
+    /// <summary>A class or struct of the program that is not a behaviour: an object array at run time.</summary>
+    private static bool IsObjectType(ITypeSymbol type) =>
+        type is INamedTypeSymbol { TypeKind: TypeKind.Class or TypeKind.Struct } named && named.DeclaringSyntaxReferences.Length > 0 && !BehaviourScanner.IsUnityBehaviour(named);
+
+    /// <summary>An interface of the program that behaviours implement and none of its classes does.</summary>
+    private bool IsBehaviourInterface(ITypeSymbol type) =>
+        type is INamedTypeSymbol { TypeKind: TypeKind.Interface } face && face.DeclaringSyntaxReferences.Length > 0 &&
+        this.visibility.GetImplementers(face).Count == 0 && this.usage.GetImplementors(face).Count > 0;
+
+    /// <summary>A member reached through another behaviour rather than this one.</summary>
+    private bool IsRemote(IOperation instance) =>
+        instance is not (null or IInstanceReferenceOperation) && (BehaviourScanner.IsUnityBehaviour(instance.Type) || this.IsBehaviourInterface(instance.Type));
+
+    private static bool InSource(ISymbol member) => member.ContainingType?.DeclaringSyntaxReferences.Length > 0;
+
+    private FieldEventLayout LayoutOf(ITypeSymbol type)
+    {
+        var named = ((INamedTypeSymbol)type).OriginalDefinition;
+        if (!this.layouts.TryGetValue(named, out var layout))
+        {
+            this.layouts.Add(named, layout = new FieldEventLayout(named, FieldEventLayout.CollectFields(named)));
+        }
+
+        return layout;
+    }
+
+    private ValueSpec Index(int index) => this.slots.GetConstantSlot(IntType, index);
+
+    private ValueSpec Element(ValueSpec instance, int index, string type, IOperation at) =>
+        this.Extern(UdonExternSignatures.ObjectArrayGetSignature, at, instance, new[] { this.Index(index) }, type);
+
+    private void SetElement(ValueSpec instance, int index, ValueSpec value, IOperation at) =>
+        this.Extern(UdonExternSignatures.ObjectArraySetSignature, at, instance, new[] { this.Index(index), value }, "SystemVoid");
+
+    private int FieldIndex(IFieldSymbol field)
+    {
+        this.LayoutOf(field.ContainingType).TryGetFieldIndex(field, out var index);
+        return index;
+    }
+
+    /// <summary>A field of an own object or a static field of the program, as a value.</summary>
+    private ValueSpec FieldValue(IFieldSymbol field, ValueSpec self, IOperation at)
+    {
+        if (field.IsStatic)
+        {
+            this.slots.TryGetFieldSlot(field.OriginalDefinition, out var slot);
+            return slot;
+        }
+
+        return this.Element(self, this.FieldIndex(field), this.UdonType(field.Type, at == null ? FirstLocation(field) : LocationOf(at)), at);
+    }
+
+    private void SetFieldValue(IFieldSymbol field, ValueSpec self, ValueSpec value, IOperation at)
+    {
+        if (field.IsStatic)
+        {
+            this.slots.TryGetFieldSlot(field.OriginalDefinition, out var slot);
+            this.Copy(value, slot);
+        }
+        else
+        {
+            this.SetElement(self, this.FieldIndex(field), value, at);
+        }
+    }
+
+    /// <summary>A new instance: its object array, its type's ordinal in element 0, then its constructor.</summary>
+    private ValueSpec Create(IObjectCreationOperation creation)
+    {
+        var type = this.current.Substitution.Substitute(creation.Type);
+        if (creation.Initializer != null)
+        {
+            return this.Unsupported(creation.Initializer);
+        }
+
+        var instance = this.Extern(UdonExternSignatures.ObjectArrayConstructorSignature, creation, null, new[] { this.Index(this.LayoutOf(type).GetLayoutSize()) }, UdonTypeDescriptor.ObjectArray().UdonName());
+        this.SetElement(instance, 0, this.Index(this.visibility.GetOrdinal((INamedTypeSymbol)type)), creation);
+        var constructor = this.current.Substitution.SubstituteMethod(creation.Constructor);
+        this.CallOwn(constructor, instance, this.Arguments(creation.Arguments), creation);
+        return instance;
+    }
+
+    /// <summary>
+    /// Before a constructor's body: the field initializers of its type (a number without one starts
+    /// at zero, as in C#), then the base type's constructor, the one the constructor names or else the parameterless one.
+    /// </summary>
+    private void InitializeInstance(MethodFrame frame, IConstructorBodyOperation body)
+    {
+        var type = frame.Method.ContainingType;
+        foreach (var field in type.GetMembers().OfType<IFieldSymbol>().Where(field => !field.IsStatic && !field.IsConst))
+        {
+            if (this.InitializerOf(field) is { } initializer)
+            {
+                this.SetElement(frame.Self, this.FieldIndex(field), this.ValueOf(initializer.Value), initializer);
+            }
+            else if (field.Type.IsValueType && Type.GetType("System." + field.Type.MetadataName) is { IsPrimitive: true } primitive)
+            {
+                var zero = this.slots.GetConstantSlot(this.UdonType(field.Type, FirstLocation(field)), Activator.CreateInstance(primitive));
+                this.SetElement(frame.Self, this.FieldIndex(field), zero, null);
+            }
+        }
+
+        var chained = body?.Initializer?.DescendantsAndSelf().OfType<IInvocationOperation>().FirstOrDefault();
+        if (chained != null && InSource(chained.TargetMethod))
+        {
+            this.Lower(chained);
+        }
+        else if (chained == null && IsObjectType(type.BaseType) && type.BaseType.InstanceConstructors.FirstOrDefault(constructor => constructor.Parameters.Length == 0) is { } baseConstructor)
+        {
+            this.CallOwn(baseConstructor, frame.Self, Array.Empty<ValueSpec>(), null);
+        }
+    }
+
+    /// <summary>An auto-property's accessor reads or writes its backing field.</summary>
+    private bool EmitAutoAccessor(MethodFrame frame)
+    {
+        if (frame.Method.AssociatedSymbol is not IPropertySymbol property || IsOwn(property) || this.BackingFieldOf(property) is not { } field)
+        {
+            return false;
+        }
+
+        if (frame.Result != null)
+        {
+            this.Copy(this.FieldValue(field, frame.Self, null), frame.Result);
+        }
+        else
+        {
+            this.SetFieldValue(field, frame.Self, frame.Parameters.Values.Last(), null);
+        }
+
+        return true;
+    }
+
+    /// <summary>
+    /// Calls a method of the program's own classes. A virtual or interface call compares the
+    /// instance's ordinal with each implementing type's and calls that type's implementation.
+    /// </summary>
+    private ValueSpec Dispatch(IMethodSymbol method, ValueSpec self, IReadOnlyList<ValueSpec> arguments, IOperation at, bool exact)
+    {
+        var targets = exact || !(method.IsVirtual || method.IsAbstract || method.IsOverride) ? null : this.Implementations(method);
+        if (targets == null || targets.Count <= 1)
+        {
+            return this.CallOwn(targets?.Count == 1 ? targets[0].Method : method, self, arguments, at);
+        }
+
+        var ordinal = this.Element(self, 0, IntType, at);
+        var result = method.ReturnsVoid ? null : this.slots.CreateTempSlot(this.UdonType(method.ReturnType, LocationOf(at)));
+        var end = this.NewLabel("dispatched");
+        foreach (var target in targets)
+        {
+            var next = this.NewLabel("notType");
+            var same = this.Operator(BinaryOperatorKind.Equals, this.compilation.GetSpecialType(SpecialType.System_Int32), ordinal, this.Index(target.Ordinal), at);
+            this.nodes.Add(new TypedNode(same, next));
+            this.Copy(this.CallOwn(target.Method, self, arguments, at), result);
+            this.nodes.Add(new NameNode(end));
+            this.nodes.Add(new TextNode(next, false));
+        }
+
+        this.nodes.Add(new TextNode(end, false));
+        return result;
+    }
+
+    /// <summary>An interface's implementers as TypeGraph lists them, or the reached classes that derive from the method's type.</summary>
+    private List<(int Ordinal, IMethodSymbol Method)> Implementations(IMethodSymbol method)
+    {
+        var declaring = method.ContainingType;
+        var types = declaring.TypeKind == TypeKind.Interface
+            ? this.visibility.GetImplementers(declaring)
+            : this.reached.Where(type => !type.IsAbstract && IsObjectType(type) && Inherits(type, declaring));
+        var result = new List<(int Ordinal, IMethodSymbol Method)>();
+        foreach (var type in types)
+        {
+            var implementation = declaring.TypeKind == TypeKind.Interface
+                ? type.FindImplementationForInterfaceMember(method) as IMethodSymbol
+                : OverrideIn(type, method);
+            if (implementation != null)
+            {
+                result.Add((this.visibility.GetOrdinal(type), implementation));
+            }
+        }
+
+        return result;
+    }
+
+    private static bool Inherits(INamedTypeSymbol type, INamedTypeSymbol ancestor)
+    {
+        for (var current = type; current != null; current = current.BaseType)
+        {
+            if (SymbolEqualityComparer.Default.Equals(current.OriginalDefinition, ancestor.OriginalDefinition))
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+
+    /// <summary>The method of the type or its nearest base that is, or overrides, the given one.</summary>
+    private static IMethodSymbol OverrideIn(INamedTypeSymbol type, IMethodSymbol method)
+    {
+        for (var current = type; current != null; current = current.BaseType)
+        {
+            foreach (var candidate in current.GetMembers(method.Name).OfType<IMethodSymbol>())
+            {
+                for (var overridden = candidate; overridden != null; overridden = overridden.OverriddenMethod)
+                {
+                    if (SymbolEqualityComparer.Default.Equals(overridden.OriginalDefinition, method.OriginalDefinition))
+                    {
+                        return candidate;
+                    }
+                }
+            }
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// A method of another behaviour as a custom event: its arguments go into the callee's
+    /// parameter slots first, and its result is read from the callee's result slot.
+    /// </summary>
+    private ValueSpec CallRemote(IMethodSymbol method, ValueSpec behaviour, IReadOnlyList<ValueSpec> arguments, IOperation at)
+    {
+        for (var index = 0; index < arguments.Count; index++)
+        {
+            this.SetRemote(behaviour, method.Name + "_" + method.Parameters[index].Name, arguments[index], at);
+        }
+
+        this.Extern(UdonExternSignatures.SendCustomEventSignature, at, behaviour, new[] { this.slots.GetConstantSlot("SystemString", method.Name) }, "SystemVoid");
+        return method.ReturnsVoid ? null : this.GetRemote(behaviour, method.Name + "_return", method.ReturnType, at);
+    }
+
+    private ValueSpec GetRemote(ValueSpec behaviour, string name, ITypeSymbol type, IOperation at) =>
+        this.Extern(UdonExternSignatures.GetProgramVariableSignature, at, behaviour, new[] { this.slots.GetConstantSlot("SystemString", name) }, this.UdonType(type, LocationOf(at)));
+
+    private void SetRemote(ValueSpec behaviour, string name, ValueSpec value, IOperation at) =>
+        this.Extern(UdonExternSignatures.SetProgramVariableSignature, at, behaviour, new[] { this.slots.GetConstantSlot("SystemString", name), value }, "SystemVoid");
+
+    private ValueSpec CreateArray(IArrayCreationOperation creation)
+    {
+        if (creation.DimensionSizes.Length != 1)
+        {
+            return this.Unsupported(creation);
+        }
+
+        var name = this.UdonType(creation.Type, LocationOf(creation));
+        var element = this.TypeOf(name.Substring(0, name.Length - "Array".Length));
+        var array = this.Extern(UdonExternSignatures.ArrayCreateInstanceSignature, creation, null, new[] { element, this.Lower(creation.DimensionSizes[0]) }, name);
+        for (var index = 0; index < creation.Initializer?.ElementValues.Length; index++)
+        {
+            this.Extern(UdonExternSignatures.ArraySetValueSignature, creation, array, new[] { this.ValueOf(creation.Initializer.ElementValues[index]), this.Index(index) }, "SystemVoid");
+        }
+
+        return array;
+    }
+
+    private ValueSpec ReadElement(IArrayElementReferenceOperation element) =>
+        element.Indices.Length != 1
+            ? this.Unsupported(element)
+            : this.Extern(UdonExternSignatures.ArrayGetValueSignature, element, this.Lower(element.ArrayReference), new[] { this.Lower(element.Indices[0]) }, this.UdonType(element.Type, LocationOf(element)));
+
+    /// <summary>foreach over an array walks its indices.</summary>
+    private void LowerForEach(IForEachLoopOperation loop)
+    {
+        var collection = loop.Collection is IConversionOperation { IsImplicit: true } conversion ? conversion.Operand : loop.Collection;
+        if (collection.Type is not IArrayTypeSymbol || loop.LoopControlVariable is not IVariableDeclaratorOperation declarator)
+        {
+            this.Unsupported(loop);
+            return;
+        }
+
+        var array = this.Lower(collection);
+        var index = this.slots.CreateTempSlot(IntType);
+        var top = this.NewLabel("foreach");
+        var exit = this.LabelOf(loop.ExitLabel);
+        var one = this.Index(1);
+        var intType = this.compilation.GetSpecialType(SpecialType.System_Int32);
+        this.nodes.Add(new PairNode(this.Index(0), index));
+        this.nodes.Add(new TextNode(top, false));
+        var length = this.Extern(UdonExternSignatures.ArrayLengthSignature, loop, array, Array.Empty<ValueSpec>(), IntType);
+        this.nodes.Add(new TypedNode(this.Operator(BinaryOperatorKind.LessThan, intType, index, length, loop), exit));
+        var item = this.Extern(UdonExternSignatures.ArrayGetValueSignature, loop, array, new[] { index }, this.UdonType(declarator.Symbol.Type, LocationOf(loop)));
+        this.Copy(item, this.Local(declarator.Symbol, declarator));
+        this.LowerStatement(loop.Body);
+        this.nodes.Add(new TextNode(this.LabelOf(loop.ContinueLabel), false));
+        this.Copy(this.Operator(BinaryOperatorKind.Add, intType, index, one, loop), index);
+        this.nodes.Add(new NameNode(top));
+        this.nodes.Add(new TextNode(exit, false));
+    }
+
+    /// <summary>A value that is stored somewhere: a struct of the program is copied, as C# copies it.</summary>
+    private ValueSpec ValueOf(IOperation operation)
+    {
+        var value = this.Lower(operation);
+        if (!IsObjectType(operation.Type) || !operation.Type.IsValueType || operation is IObjectCreationOperation or IInvocationOperation)
+        {
+            return value;
+        }
+
+        var size = this.Index(this.LayoutOf(operation.Type).GetLayoutSize());
+        var copy = this.Extern(UdonExternSignatures.ObjectArrayConstructorSignature, operation, null, new[] { size }, UdonTypeDescriptor.ObjectArray().UdonName());
+        this.Extern(UdonExternSignatures.ArrayCopySignature, operation, null, new[] { value, copy, size }, "SystemVoid");
+        return copy;
+    }
+
+    /// <summary>
+    /// The initial heap value an initializer gives without running: a constant, an array of
+    /// constant length, or an engine struct built from constant arguments.
+    /// </summary>
+    private static bool TryStartingValue(IOperation value, out object start)
+    {
+        start = value switch
+        {
+            { ConstantValue.HasValue: true } => value.ConstantValue.Value,
+            IArrayCreationOperation { DimensionSizes.Length: 1, Initializer: null } array when array.DimensionSizes[0].ConstantValue.Value is int length => new ArrayOfLength(length),
+            IObjectCreationOperation { Type.IsValueType: true, Initializer: null, Constructor: { } constructor } creation
+                when !InSource(constructor) && creation.Arguments.All(argument => argument.Value.ConstantValue.HasValue) =>
+                new ConstructedValue(creation.Arguments.Select(argument => argument.Value.ConstantValue.Value).ToArray()),
+            _ => value,
+        };
+        return start != value;
+    }
+
+    /// <summary>
+    /// The layout of a serialized value whose type is one of the program's serializable classes or
+    /// structs, an array or a List of them; otherwise null. A type inside itself is a plain slot.
+    /// </summary>
+    private LayoutMember SerializedLayout(ITypeSymbol type, SourceLocation location)
+    {
+        if (type is IArrayTypeSymbol array)
+        {
+            return this.SerializedLayout(array.ElementType, location) is { } element ? new LayoutMember.Array(element, this.UdonType(array, location)) : null;
+        }
+
+        if (type is INamedTypeSymbol { IsGenericType: true } list && list.ConstructedFrom.ToDisplayString() == "System.Collections.Generic.List<T>")
+        {
+            return this.SerializedLayout(list.TypeArguments[0], location) is { } item
+                ? new LayoutMember.List(item, this.UdonType(this.compilation.CreateArrayTypeSymbol(list.TypeArguments[0]), location))
+                : null;
+        }
+
+        if (!IsObjectType(type) || !((INamedTypeSymbol)type).IsSerializable || !this.openLayouts.Add(type))
+        {
+            return null;
+        }
+
+        var layout = this.LayoutOf(type);
+        var members = new Dictionary<int, LayoutMember.Member>();
+        foreach (var field in layout.GetInstanceFields())
+        {
+            members[this.FieldIndex(field)] = new LayoutMember.Member(
+                field.AssociatedSymbol?.Name ?? field.Name,
+                this.SerializedLayout(field.Type, location) ?? new LayoutMember.Scalar(this.UdonType(field.Type, location)));
+        }
+
+        this.openLayouts.Remove(type);
+        return new LayoutMember.Composite(layout.GetLayoutSize(), this.visibility.GetOrdinal((INamedTypeSymbol)type), members);
+    }
+}

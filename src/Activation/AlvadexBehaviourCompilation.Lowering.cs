@@ -251,6 +251,13 @@ internal sealed partial class AlvadexBehaviourCompilation
                 return combined;
             case IConditionalOperation conditional when conditional.Type != null:
                 return this.Choose(conditional);
+            case IEventAssignmentOperation assignment:
+                this.Subscribe(assignment);
+                return null;
+            case IInvocationOperation { Instance: IEventReferenceOperation or IFieldReferenceOperation { Field.AssociatedSymbol: IEventSymbol } } raise:
+                return this.Raise(raise.Instance, raise.Arguments, raise);
+            case IConditionalAccessOperation { Operation: var reference, WhenNotNull: IInvocationOperation raise }:
+                return this.Raise(reference, raise.Arguments, raise);
             case IInvocationOperation invocation when IsNetworkCall(invocation):
                 return this.LowerNetworkCall(invocation);
             case IInvocationOperation invocation:

@@ -24,6 +24,8 @@ internal sealed partial class AlvadexBehaviourCompilation
     private readonly Dictionary<INamedTypeSymbol, FieldEventLayout> layouts = new Dictionary<INamedTypeSymbol, FieldEventLayout>(SymbolEqualityComparer.Default);
     private readonly Dictionary<string, LayoutMember> layoutMembers = new Dictionary<string, LayoutMember>(StringComparer.Ordinal);
     private readonly HashSet<ITypeSymbol> openLayouts = new HashSet<ITypeSymbol>(SymbolEqualityComparer.Default);
+    private readonly Dictionary<IEventSymbol, (IReadOnlyList<ValueSpec>, ValueSpec, ValueSpec)> eventSlots = new Dictionary<IEventSymbol, (IReadOnlyList<ValueSpec>, ValueSpec, ValueSpec)>(SymbolEqualityComparer.Default);
+    private readonly Dictionary<(IEventSymbol, IMethodSymbol), string> stubs = new Dictionary<(IEventSymbol, IMethodSymbol), string>();
     private IReadOnlyList<INamedTypeSymbol> reached = Array.Empty<INamedTypeSymbol>();
 
     /// <summary>A class or struct of the program that is not a behaviour: an object array at run time.</summary>
@@ -124,6 +126,15 @@ internal sealed partial class AlvadexBehaviourCompilation
             {
                 var zero = this.slots.GetConstantSlot(this.UdonType(field.Type, FirstLocation(field)), Activator.CreateInstance(primitive));
                 this.SetElement(frame.Self, this.FieldIndex(field), zero, null);
+            }
+        }
+
+        foreach (var symbol in type.GetMembers().OfType<IEventSymbol>())
+        {
+            if (this.EventIndex(symbol) is { } index)
+            {
+                var none = this.Extern(UdonExternSignatures.ObjectArrayConstructorSignature, null, null, new[] { this.Index(0) }, UdonTypeDescriptor.ObjectArray().UdonName());
+                this.SetElement(frame.Self, index, none, null);
             }
         }
 
@@ -382,5 +393,159 @@ internal sealed partial class AlvadexBehaviourCompilation
 
         this.openLayouts.Remove(type);
         return new LayoutMember.Composite(layout.GetLayoutSize(), this.visibility.GetOrdinal((INamedTypeSymbol)type), members);
+    }
+
+    /// <summary>
+    /// A field-like event of an own class keeps, in its layout slot, an object array of handlers,
+    /// each a pair of the address of a stub that calls the handler and the handler's instance.
+    /// Raising the event runs each stub in order, through the event's argument slots; removing a
+    /// handler turns its last entry into one whose stub does nothing.
+    /// </summary>
+    private void Subscribe(IEventAssignmentOperation assignment)
+    {
+        if (this.EventOf(assignment.EventReference, out var symbol, out var instance) is not { } index ||
+            assignment.HandlerValue is not IDelegateCreationOperation { Target: IMethodReferenceOperation handler } || !InSource(handler.Method))
+        {
+            this.Unsupported(assignment);
+            return;
+        }
+
+        var self = this.Lower(instance);
+        var address = this.slots.GetConstantSlot(AddressType, new CodeAddress(this.HandlerStub(symbol, this.current.Substitution.SubstituteMethod(handler.Method))));
+        var target = handler.Instance == null ? this.slots.GetNullSlot("SystemObject") : this.Lower(handler.Instance);
+        var handlers = this.Element(self, index, UdonTypeDescriptor.ObjectArray().UdonName(), assignment);
+        var length = this.Extern(UdonExternSignatures.ArrayLengthSignature, assignment, handlers, Array.Empty<ValueSpec>(), IntType);
+        var intType = this.compilation.GetSpecialType(SpecialType.System_Int32);
+        if (assignment.Adds)
+        {
+            var entry = this.Extern(UdonExternSignatures.ObjectArrayConstructorSignature, assignment, null, new[] { this.Index(2) }, UdonTypeDescriptor.ObjectArray().UdonName());
+            this.SetElement(entry, 0, address, assignment);
+            this.SetElement(entry, 1, target, assignment);
+            var longer = this.Extern(UdonExternSignatures.ObjectArrayConstructorSignature, assignment, null, new[] { this.Operator(BinaryOperatorKind.Add, intType, length, this.Index(1), assignment) }, UdonTypeDescriptor.ObjectArray().UdonName());
+            this.Extern(UdonExternSignatures.ArrayCopySignature, assignment, null, new[] { handlers, longer, length }, "SystemVoid");
+            this.Extern(UdonExternSignatures.ObjectArraySetSignature, assignment, longer, new[] { length, entry }, "SystemVoid");
+            this.SetElement(self, index, longer, assignment);
+            return;
+        }
+
+        var at = this.slots.CreateTempSlot(IntType);
+        var top = this.NewLabel("unsubscribe");
+        var end = this.NewLabel("unsubscribed");
+        this.nodes.Add(new PairNode(length, at));
+        this.nodes.Add(new TextNode(top, false));
+        this.nodes.Add(new TypedNode(this.Operator(BinaryOperatorKind.GreaterThan, intType, at, this.Index(0), assignment), end));
+        this.Copy(this.Operator(BinaryOperatorKind.Subtract, intType, at, this.Index(1), assignment), at);
+        var found = this.Extern(UdonExternSignatures.ObjectArrayGetSignature, assignment, handlers, new[] { at }, UdonTypeDescriptor.ObjectArray().UdonName());
+        var sameStub = this.Extern(UdonExternSignatures.ObjectEqualsObjectSignature, assignment, null, new[] { this.Element(found, 0, AddressType, assignment), address }, "SystemBoolean");
+        this.nodes.Add(new TypedNode(sameStub, top));
+        var sameTarget = this.Extern(UdonExternSignatures.ObjectEqualsObjectSignature, assignment, null, new[] { this.Element(found, 1, "SystemObject", assignment), target }, "SystemBoolean");
+        this.nodes.Add(new TypedNode(sameTarget, top));
+        this.SetElement(found, 0, this.slots.GetConstantSlot(AddressType, new CodeAddress(this.HandlerStub(null, null))), assignment);
+        this.nodes.Add(new TextNode(end, false));
+    }
+
+    /// <summary>The layout index of a field-like event, read as the event or as its backing field.</summary>
+    private int? EventOf(IOperation reference, out IEventSymbol symbol, out IOperation instance)
+    {
+        (symbol, instance) = reference switch
+        {
+            IEventReferenceOperation named => (named.Event, named.Instance),
+            IFieldReferenceOperation { Field.AssociatedSymbol: IEventSymbol backed } field => (backed, field.Instance),
+            _ => (null, null),
+        };
+        return symbol == null ? null : this.EventIndex(symbol);
+    }
+
+    private int? EventIndex(IEventSymbol symbol) =>
+        !symbol.IsStatic && IsObjectType(symbol.ContainingType) && this.LayoutOf(symbol.ContainingType).TryGetEventIndex(symbol, out var index) ? index : null;
+
+    private ValueSpec Raise(IOperation reference, IEnumerable<IArgumentOperation> arguments, IOperation at)
+    {
+        if (this.EventOf(reference, out var symbol, out var instance) is not { } index)
+        {
+            return this.Unsupported(at);
+        }
+
+        var values = this.Arguments(arguments);
+        var handlers = this.Element(this.Lower(instance), index, UdonTypeDescriptor.ObjectArray().UdonName(), at);
+        var (parameters, target, address) = this.EventSlots(symbol);
+        var intType = this.compilation.GetSpecialType(SpecialType.System_Int32);
+        var position = this.slots.CreateTempSlot(IntType);
+        var top = this.NewLabel("raise");
+        var end = this.NewLabel("raised");
+        this.nodes.Add(new PairNode(this.Index(0), position));
+        this.nodes.Add(new TextNode(top, false));
+        var length = this.Extern(UdonExternSignatures.ArrayLengthSignature, at, handlers, Array.Empty<ValueSpec>(), IntType);
+        this.nodes.Add(new TypedNode(this.Operator(BinaryOperatorKind.LessThan, intType, position, length, at), end));
+        var entry = this.Extern(UdonExternSignatures.ObjectArrayGetSignature, at, handlers, new[] { position }, UdonTypeDescriptor.ObjectArray().UdonName());
+        for (var argument = 0; argument < values.Count; argument++)
+        {
+            this.Copy(values[argument], parameters[argument]);
+        }
+
+        this.Copy(this.Element(entry, 1, "SystemObject", at), target);
+        this.Copy(this.Element(entry, 0, AddressType, at), address);
+        var back = this.NewLabel("handled");
+        this.nodes.Add(new UnaryNode(this.slots.GetConstantSlot(AddressType, new CodeAddress(back))));
+        this.nodes.Add(new SpreadNode(address));
+        this.nodes.Add(new TextNode(back, false));
+        this.Copy(this.Operator(BinaryOperatorKind.Add, intType, position, this.Index(1), at), position);
+        this.nodes.Add(new NameNode(top));
+        this.nodes.Add(new TextNode(end, false));
+        return null;
+    }
+
+    /// <summary>The slots an event hands its arguments, its handler's instance and its stub's address through.</summary>
+    private (IReadOnlyList<ValueSpec> Parameters, ValueSpec Target, ValueSpec Address) EventSlots(IEventSymbol symbol)
+    {
+        symbol = symbol.OriginalDefinition;
+        if (!this.eventSlots.TryGetValue(symbol, out var found))
+        {
+            var invoke = ((INamedTypeSymbol)symbol.Type).DelegateInvokeMethod;
+            found = (
+                invoke.Parameters.Select(parameter => this.slots.CreateNamedSlot(symbol.Name + "_" + parameter.Name, this.UdonType(parameter.Type, FirstLocation(symbol)), null, false)).ToList(),
+                this.slots.CreateNamedSlot(symbol.Name + "_target", "SystemObject", null, false),
+                this.slots.CreateNamedSlot(symbol.Name + "_handler", AddressType, null, false));
+            this.eventSlots.Add(symbol, found);
+        }
+
+        return found;
+    }
+
+    /// <summary>
+    /// The label of the stub that hands an event's arguments and instance to one handler and
+    /// calls it, made once per event and handler; with no event, the stub that does nothing.
+    /// </summary>
+    private string HandlerStub(IEventSymbol symbol, IMethodSymbol handler)
+    {
+        var key = (symbol?.OriginalDefinition, handler);
+        if (!this.stubs.TryGetValue(key, out var label))
+        {
+            label = this.NewLabel(handler == null ? "noHandler" : handler.Name + "_handler");
+            var frame = new MethodFrame(null, label, this.slots.CreateNamedSlot(label + "_returnAddress", AddressType, null, false), null)
+            {
+                Body = () =>
+                {
+                    if (handler == null)
+                    {
+                        return;
+                    }
+
+                    var callee = this.FrameOf(handler, null);
+                    var (parameters, target, _) = this.EventSlots(symbol);
+                    for (var index = 0; index < handler.Parameters.Length; index++)
+                    {
+                        this.Copy(parameters[index], callee.Parameters[handler.Parameters[index].OriginalDefinition]);
+                    }
+
+                    this.Copy(target, callee.Self);
+                    this.Call(callee.Label, this.NewLabel(handler.Name + "_back"));
+                },
+            };
+            this.stubs.Add(key, label);
+            this.pendingBodies.Enqueue(frame);
+        }
+
+        return label;
     }
 }

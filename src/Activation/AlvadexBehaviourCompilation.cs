@@ -322,6 +322,13 @@ internal sealed partial class AlvadexBehaviourCompilation
         this.current = frame;
         this.slots.SetScope(frame.Label);
         this.nodes.Add(new TextNode(frame.Label, false));
+        if (frame.Body != null)
+        {
+            frame.Body();
+            this.Return(frame);
+            return;
+        }
+
         var operation = frame.Method.DeclaringSyntaxReferences
             .Select(reference => this.usage.GetSemanticModel(reference.SyntaxTree).GetOperation(reference.GetSyntax()))
             .FirstOrDefault(found => found != null);
@@ -499,5 +506,8 @@ internal sealed partial class AlvadexBehaviourCompilation
         public Dictionary<IParameterSymbol, ValueSpec> Parameters { get; } = new Dictionary<IParameterSymbol, ValueSpec>(SymbolEqualityComparer.Default);
         public GenericSubstitution Substitution { get; init; } = GenericSubstitution.Empty;
         public ValueSpec Self { get; init; }
+
+        /// <summary>The code of a subroutine that is not one of the program's methods.</summary>
+        public Action Body { get; init; }
     }
 }

@@ -48,6 +48,18 @@ public class OwnTypesTests
     }
 
     [Fact]
+    public void AFieldLikeEventCallsEachHandlerUntilItIsRemoved()
+    {
+        var machine = Run(
+            "public void Go() { var bell = new Bell(); var ear = new Ear(\"ear\"); bell.Rang += ear.Hear; bell.Rang += Heard; bell.Ring(1); bell.Rang -= ear.Hear; bell.Ring(2); }" +
+            "void Heard(int times) { Debug.Log(\"probe \" + times); }",
+            "public class Bell { public event Action<int> Rang; public void Ring(int times) { Rang?.Invoke(times); } }" +
+            "public class Ear { string name; public Ear(string name) { this.name = name; } public void Hear(int times) { Debug.Log(name + \" \" + times); } }");
+
+        Assert.Equal(new[] { "ear 1", "probe 1", "probe 2" }, machine.Log);
+    }
+
+    [Fact]
     public void AnInterfaceCallDispatchesToEachImplementer()
     {
         var machine = Run(

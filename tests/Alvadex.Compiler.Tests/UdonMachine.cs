@@ -129,7 +129,7 @@ internal sealed class UdonMachine
     private static Type ClrType(string udonType) => Type.GetType("System." + udonType.Substring("System".Length)) ?? typeof(object);
 
     private static bool IsStatic(string signature) =>
-        signature.Contains("__ctor__") || signature.Contains("__CreateInstance__") || signature.Contains("__Copy__") || signature.Contains(".__op_") || signature.StartsWith("SystemConvert.") || signature.StartsWith("SystemMath.") ||
+        signature.Contains("__ctor__") || signature.Contains("__Equals__SystemObject_SystemObject__") || signature.Contains("__CreateInstance__") || signature.Contains("__Copy__") || signature.Contains(".__op_") || signature.StartsWith("SystemConvert.") || signature.StartsWith("SystemMath.") ||
         signature.StartsWith("UnityEngineDebug.") || signature.StartsWith("UnityEngineTime.") || signature.Contains("__Concat__");
 
     /// <summary>The heap names an extern takes: instance, parameters and result; -1 when not one of the tests'.</summary>
@@ -140,7 +140,7 @@ internal sealed class UdonMachine
         var result = parts[^1] == "SystemVoid" ? 0 : 1;
         var known = signature.Contains(".__op_") || signature.Contains("__ToString__") || signature.Contains("__Concat__") ||
             signature.StartsWith("SystemConvert.") || signature.StartsWith("SystemMath.") || signature.StartsWith("UnityEngine") ||
-            signature.StartsWith(Receiver) || signature.StartsWith("SystemArray.") || signature.StartsWith("SystemObjectArray.");
+            signature.StartsWith(Receiver) || signature.StartsWith("SystemArray.") || signature.StartsWith("SystemObject");
         return known ? parameters + result + (IsStatic(signature) ? 0 : 1) : -1;
     }
 
@@ -155,7 +155,7 @@ internal sealed class UdonMachine
             "op_Multiplication" => values[0] * values[1],
             "op_Division" => values[0] / values[1],
             "op_Remainder" => values[0] % values[1],
-            "op_Equality" => Equals(values[0], values[1]),
+            "op_Equality" or "Equals" => Equals(values[0], values[1]),
             "op_Inequality" => !Equals(values[0], values[1]),
             "op_LessThan" => values[0] < values[1],
             "op_LessThanOrEqual" => values[0] <= values[1],

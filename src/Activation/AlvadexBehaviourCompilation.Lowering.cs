@@ -303,6 +303,11 @@ internal sealed partial class AlvadexBehaviourCompilation
 
     private ValueSpec ReadField(IFieldReferenceOperation reference)
     {
+        if (this.EmbeddedCell(reference) is { } cell)
+        {
+            return cell;
+        }
+
         if ((this.IsOwn(reference.Field) || reference.Field.IsStatic) && reference.Instance is null or IInstanceReferenceOperation &&
             this.slots.TryGetFieldSlot(reference.Field.OriginalDefinition, out var slot))
         {
@@ -386,6 +391,9 @@ internal sealed partial class AlvadexBehaviourCompilation
             case IFieldReferenceOperation field when (this.IsOwn(field.Field) || field.Field.IsStatic) && field.Instance is null or IInstanceReferenceOperation &&
                 this.slots.TryGetFieldSlot(field.Field.OriginalDefinition, out var fieldSlot):
                 this.Copy(value, fieldSlot);
+                return;
+            case IFieldReferenceOperation field when this.EmbeddedCell(field) is { } cell:
+                this.Copy(value, cell);
                 return;
             case IFieldReferenceOperation field when InSource(field.Field) && this.IsRemote(field.Instance):
                 this.SetRemote(this.Lower(field.Instance), field.Field.Name, value, target);

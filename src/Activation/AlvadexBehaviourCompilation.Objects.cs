@@ -26,6 +26,7 @@ internal sealed partial class AlvadexBehaviourCompilation
     private readonly HashSet<ITypeSymbol> openLayouts = new HashSet<ITypeSymbol>(SymbolEqualityComparer.Default);
     private readonly Dictionary<IEventSymbol, (IReadOnlyList<ValueSpec>, ValueSpec, ValueSpec)> eventSlots = new Dictionary<IEventSymbol, (IReadOnlyList<ValueSpec>, ValueSpec, ValueSpec)>(SymbolEqualityComparer.Default);
     private readonly Dictionary<(IEventSymbol, IMethodSymbol), string> stubs = new Dictionary<(IEventSymbol, IMethodSymbol), string>();
+    private readonly Dictionary<IFieldSymbol, Dictionary<IFieldSymbol, ValueSpec>> embedded = new Dictionary<IFieldSymbol, Dictionary<IFieldSymbol, ValueSpec>>(SymbolEqualityComparer.Default);
     private IReadOnlyList<INamedTypeSymbol> reached = Array.Empty<INamedTypeSymbol>();
 
     /// <summary>A class or struct of the program that is not a behaviour: an object array at run time.</summary>
@@ -122,10 +123,9 @@ internal sealed partial class AlvadexBehaviourCompilation
             {
                 this.SetElement(frame.Self, this.FieldIndex(field), this.ValueOf(initializer.Value), initializer);
             }
-            else if (field.Type.IsValueType && Type.GetType("System." + field.Type.MetadataName) is { IsPrimitive: true } primitive)
+            else if (ZeroOf(field.Type) is { } zero)
             {
-                var zero = this.slots.GetConstantSlot(this.UdonType(field.Type, FirstLocation(field)), Activator.CreateInstance(primitive));
-                this.SetElement(frame.Self, this.FieldIndex(field), zero, null);
+                this.SetElement(frame.Self, this.FieldIndex(field), this.slots.GetConstantSlot(this.UdonType(field.Type, FirstLocation(field)), zero), null);
             }
         }
 
@@ -548,4 +548,78 @@ internal sealed partial class AlvadexBehaviourCompilation
 
         return label;
     }
+
+    private static object ZeroOf(ITypeSymbol type) =>
+        type.IsValueType && Type.GetType("System." + type.MetadataName) is { IsPrimitive: true } primitive ? Activator.CreateInstance(primitive) : null;
+
+    /// <summary>
+    /// The default heap layout pairs each field of an object embedded in the behaviour with a slot
+    /// of its own: the object is a root field's new instance of an own class or struct, made with
+    /// no arguments, and the root's code only reads and writes its fields. With heapPairingOff the
+    /// object is kept whole in its one object-array slot. The paired slots are the cells that
+    /// CellsAdded counts.
+    /// </summary>
+    private bool Embed(IFieldSymbol field, ISymbolInitializerOperation initializer)
+    {
+        if (this.heapPairingOff || field.IsStatic ||
+            initializer?.Value is not IObjectCreationOperation { Arguments.Length: 0, Initializer: null, Constructor.IsImplicitlyDeclared: true } creation ||
+            !IsObjectType(creation.Type) || ((INamedTypeSymbol)creation.Type).IsGenericType || !this.OnlyMembersUsed(field))
+        {
+            return false;
+        }
+
+        var layout = this.LayoutOf(creation.Type);
+        var values = new List<object>();
+        foreach (var member in layout.GetInstanceFields())
+        {
+            object value = ZeroOf(member.Type);
+            if (this.InitializerOf(member) is { } memberInitializer && !TryStartingValue(memberInitializer.Value, out value))
+            {
+                return false;
+            }
+
+            values.Add(value);
+        }
+
+        if (layout.GetInstanceEvents().Count > 0)
+        {
+            return false;
+        }
+
+        var cells = new Dictionary<IFieldSymbol, ValueSpec>(SymbolEqualityComparer.Default);
+        for (var index = 0; index < values.Count; index++)
+        {
+            var member = layout.GetInstanceFields()[index];
+            cells[member.OriginalDefinition] = this.slots.CreateNamedSlot(field.Name + "_" + (member.AssociatedSymbol?.Name ?? member.Name), this.UdonType(member.Type, FirstLocation(member)), values[index], IsSerialized(field));
+        }
+
+        this.embedded.Add(field.OriginalDefinition, cells);
+        this.cellsAdded += cells.Count;
+        return true;
+    }
+
+    /// <summary>Whether every use of the field in the root's code is the instance of one of its fields.</summary>
+    private bool OnlyMembersUsed(IFieldSymbol field)
+    {
+        foreach (var reference in this.ownTypes.SelectMany(type => type.DeclaringSyntaxReferences))
+        {
+            var model = this.usage.GetSemanticModel(reference.SyntaxTree);
+            foreach (var name in reference.GetSyntax().DescendantNodes().OfType<Microsoft.CodeAnalysis.CSharp.Syntax.IdentifierNameSyntax>().Where(name => name.Identifier.ValueText == field.Name))
+            {
+                var node = name.Parent is Microsoft.CodeAnalysis.CSharp.Syntax.MemberAccessExpressionSyntax access && access.Name == name ? access : (SyntaxNode)name;
+                if (model.GetOperation(node) is IFieldReferenceOperation use && SymbolEqualityComparer.Default.Equals(use.Field.OriginalDefinition, field.OriginalDefinition) &&
+                    !(use.Parent is IFieldReferenceOperation { Field.IsStatic: false } member && member.Instance == use))
+                {
+                    return false;
+                }
+            }
+        }
+
+        return true;
+    }
+
+    /// <summary>The paired slot of a field of an embedded object, or null.</summary>
+    private ValueSpec EmbeddedCell(IFieldReferenceOperation reference) =>
+        reference.Instance is IFieldReferenceOperation { Instance: null or IInstanceReferenceOperation } owner &&
+        this.embedded.TryGetValue(owner.Field.OriginalDefinition, out var cells) && cells.TryGetValue(reference.Field.OriginalDefinition, out var cell) ? cell : null;
 }

@@ -187,6 +187,11 @@ internal sealed partial class AlvadexBehaviourCompilation
             }
 
             var initializer = this.InitializerOf(field);
+            if (this.Embed(field, initializer))
+            {
+                continue;
+            }
+
             var layout = IsSerialized(field) ? this.SerializedLayout(field.Type, FirstLocation(field)) : null;
             object value = layout == null ? null : new SerializedDefault(layout);
             if (layout == null && initializer != null && !TryStartingValue(initializer.Value, out value))

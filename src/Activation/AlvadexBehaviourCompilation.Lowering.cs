@@ -211,6 +211,8 @@ internal sealed partial class AlvadexBehaviourCompilation
 
         switch (operation)
         {
+            case var flow when this.IsSyncedFlow(flow):
+                return this.slots.GetNullSlot("SystemObject");
             case ILocalReferenceOperation local:
                 return this.Local(local.Local, operation);
             case IParameterReferenceOperation parameter when this.current.Parameters.TryGetValue(parameter.Parameter.OriginalDefinition, out var slot):

@@ -113,6 +113,7 @@ internal sealed partial class AlvadexBehaviourCompilation
             return null;
         }
 
+        this.ReportSyncedFlows();
         this.DeclareFields();
         this.DeclareEntryPoints();
         while (this.pendingBodies.Count > 0)

@@ -90,4 +90,25 @@ public class NetworkStateTests
 
         Assert.Equal(new[] { ("UDN0004", 3), ("UDN0004", 5), ("UDN0004", 6) }, result.Errors.Select(error => (error.Id, error.Location.Line)).OrderBy(error => error.Line));
     }
+
+    [Fact]
+    public void ASyncedValueReturnedAssignedOrAddedIsAnErrorThereWhileItsBehaviourFlowsAsAnyBehaviour()
+    {
+        var door = "using Alvadex; using UnityEngine; public class Door : MonoBehaviour { public Synced<bool> open; public void Knock(Door by) { } }";
+        var flows = AlvadexCompiler.CompileLicensed(Scripts.Request("Probe",
+            "using System.Collections.Generic; using Alvadex; using UnityEngine; public class Probe : MonoBehaviour {\n Synced<int> score; Synced<int> spare;\n" +
+            " public Synced<int> Score() {\n return score; }\n void Start() {\n spare = score;\n new List<Synced<int>>().Add(score);\n" +
+            " new Dictionary<string, Synced<int>>().Add(\"a\", score);\n new Tally(); } }\n" +
+            "public class Tally { Synced<int> count; public Synced<int> Count() => count; }", door));
+        var behaviours = AlvadexCompiler.CompileLicensed(Scripts.Request("Probe",
+            "using UnityEngine; public class Probe : MonoBehaviour { public Door door; Door[] doors = new Door[1];" +
+            " public void Go() { Door held = Pick(); doors[0] = held; door.Knock(held); Debug.Log(new Holder(held).door); } Door Pick() { return door; } }" +
+            "public class Holder { public Door door; public Holder(Door door) { this.door = door; } }", door));
+
+        // The containers themselves are externs the built-in set lacks, each a UDN0005 of its own.
+        Assert.Equal(new[] { ("UDN0010", 4, 9), ("UDN0011", 6, 2), ("UDN0012", 7, 30), ("UDN0012", 8, 49), ("UDN0010", 10, 71) },
+            flows.Errors.Where(error => error.Id != "UDN0005").Select(error => (error.Id, error.Location.Line, error.Location.Character)));
+        Assert.True(behaviours.Success, string.Join("\n", behaviours.Diagnostics));
+        Assert.Equal(new[] { "SetProgramVariable(Knock_by, )", "SendCustomEvent(Knock)", "" }, new UdonMachine(behaviours.Program).Run("Go").Log);
+    }
 }

@@ -660,7 +660,7 @@ internal sealed partial class AlvadexBehaviourCompilation
         var name = this.UdonType(type, LocationOf(at));
         if (kind is BinaryOperatorKind.Equals or BinaryOperatorKind.NotEquals && type.IsReferenceType && type.SpecialType != SpecialType.System_String)
         {
-            var unity = type.ToDisplayString() == "UnityEngine.Object" || type.AllInterfaces.Length >= 0 && InheritsUnityObject(type);
+            var unity = InheritsUnityObject(type);
             var signature = kind == BinaryOperatorKind.Equals
                 ? unity ? UdonExternSignatures.UnityObjectEqualitySignature : UdonExternSignatures.ObjectEqualitySignature
                 : unity ? UdonExternSignatures.UnityObjectInequalitySignature : UdonExternSignatures.ObjectInequalitySignature;

@@ -567,6 +567,10 @@ namespace Activation {
                 SendCustomNetworkEventSignature,
                 SendCustomNetworkEventWithValueSignature,
                 RequestSerializationSignature,
+                UnityObjectEqualitySignature,
+                UnityObjectInequalitySignature,
+                ObjectEqualitySignature,
+                ObjectInequalitySignature,
                 SendCustomEventDelayedSecondsSignature,
                 SendCustomEventDelayedFramesSignature,
             };

@@ -73,8 +73,8 @@ public class CompilerCoreTests
             "float f = 2.75f; int t = (int)f; Debug.Log(t); Debug.Log(-t); Debug.Log(f * 2);" +
             "bool yes = Check(1) && Check(2); bool no = Check(-1) && Check(3); bool any = Check(-2) || Check(4); Debug.Log(yes + \" \" + no + \" \" + any + \" \" + !any);" +
             "int post = i++; int pre = ++i; Debug.Log(post + \",\" + pre + \",\" + (i > 7 ? \"big\" : \"small\"));" +
-            "Early(true); Early(false); Debug.Log(total);",
-            "private int total = Seed() * 2; private static int Seed() { return 20; }" +
+            "Early(true); Early(false); Debug.Log(total); Debug.Log((target == null) + \" \" + (target != null));",
+            "public Transform target; private int total = Seed() * 2; private static int Seed() { return 20; }" +
             "private string Name(int k) { switch (k) { case 0: return \"zero\"; case 1: case 2: return \"some\"; default: return \"many\"; } }" +
             "private int Code(string s) { switch (s) { case \"zero\": return 0; default: return 1; } }" +
             "private bool Check(int v) { Debug.Log(\"check \" + v); return v > 0; }" +
@@ -84,7 +84,7 @@ public class CompilerCoreTests
         {
             "9", "0", "zero/0", "some/1", "some/1", "2", "-2", "5.5",
             "check 1", "check 2", "check -1", "check -2", "check 4", "True False True False",
-            "7,9,big", "41",
+            "7,9,big", "41", "True False",
         }, machine.Log);
     }
 

@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name { get; set; }
-
         public static bool operator ==(Object x, Object y) => throw new NotSupportedException();
 
         public static bool operator !=(Object x, Object y) => throw new NotSupportedException();
@@ -19,16 +17,10 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject => throw new NotSupportedException();
-
-        public Transform transform => throw new NotSupportedException();
-
-        public T GetComponent<T>() => throw new NotSupportedException();
     }
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; }
     }
 
     public class MonoBehaviour : Behaviour
@@ -37,15 +29,10 @@ namespace UnityEngine
 
     public sealed class GameObject : Object
     {
-        public Transform transform => throw new NotSupportedException();
-
-        public void SetActive(bool value) => throw new NotSupportedException();
     }
 
     public class Transform : Component
     {
-        public Vector3 position { get; set; }
-
         public void Rotate(float xAngle, float yAngle, float zAngle) => throw new NotSupportedException();
     }
 
@@ -66,8 +53,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime => throw new NotSupportedException();
-
-        public static float time => throw new NotSupportedException();
     }
 
     public static class Debug

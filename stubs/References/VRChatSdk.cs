@@ -6,7 +6,6 @@ namespace VRC.SDKBase
 {
     public class VRCPlayerApi
     {
-        public string displayName => throw new NotSupportedException();
     }
 }
 

@@ -168,15 +168,7 @@ internal sealed partial class AlvadexBehaviourCompilation
             return;
         }
 
-        this.nodes.Add(new TextNode(udonEvent.UdonSymbol, true));
-        if (initializer != null)
-        {
-            var initialized = this.NewLabel("initialized");
-            this.nodes.Add(new TypedNode(pending, initialized));
-            this.Call(initializer.Label, initialized);
-        }
-
-        this.CallSubscribers(udonEvent.UdonSymbol);
+        this.BeginEntryPoint(udonEvent.UdonSymbol, initializer, pending);
         this.nodes.Add(new EmptyNode());
     }
 }

@@ -308,20 +308,30 @@ internal sealed partial class AlvadexBehaviourCompilation
         }
 
         var array = this.Lower(collection);
+        this.EachIndex(array, this.LabelOf(loop.ContinueLabel), this.LabelOf(loop.ExitLabel), loop, index =>
+        {
+            var item = this.Extern(UdonExternSignatures.ArrayGetValueSignature, loop, array, new[] { index }, this.UdonType(declarator.Symbol.Type, LocationOf(loop)));
+            this.Copy(item, this.Local(declarator.Symbol, declarator));
+            this.LowerStatement(loop.Body);
+        });
+    }
+
+    /// <summary>
+    /// Walks an array's indices: the body runs for each, and the code at the next label moves to
+    /// the following one, until the index reaches the array's length and the walk ends at exit.
+    /// </summary>
+    private void EachIndex(ValueSpec array, string next, string exit, IOperation at, Action<ValueSpec> body)
+    {
         var index = this.slots.CreateTempSlot(IntType);
-        var top = this.NewLabel("foreach");
-        var exit = this.LabelOf(loop.ExitLabel);
-        var one = this.Index(1);
+        var top = this.NewLabel("each");
         var intType = this.compilation.GetSpecialType(SpecialType.System_Int32);
         this.nodes.Add(new PairNode(this.Index(0), index));
         this.nodes.Add(new TextNode(top, false));
-        var length = this.Extern(UdonExternSignatures.ArrayLengthSignature, loop, array, Array.Empty<ValueSpec>(), IntType);
-        this.nodes.Add(new TypedNode(this.Operator(BinaryOperatorKind.LessThan, intType, index, length, loop), exit));
-        var item = this.Extern(UdonExternSignatures.ArrayGetValueSignature, loop, array, new[] { index }, this.UdonType(declarator.Symbol.Type, LocationOf(loop)));
-        this.Copy(item, this.Local(declarator.Symbol, declarator));
-        this.LowerStatement(loop.Body);
-        this.nodes.Add(new TextNode(this.LabelOf(loop.ContinueLabel), false));
-        this.Copy(this.Operator(BinaryOperatorKind.Add, intType, index, one, loop), index);
+        var length = this.Extern(UdonExternSignatures.ArrayLengthSignature, at, array, Array.Empty<ValueSpec>(), IntType);
+        this.nodes.Add(new TypedNode(this.Operator(BinaryOperatorKind.LessThan, intType, index, length, at), exit));
+        body(index);
+        this.nodes.Add(new TextNode(next, false));
+        this.Copy(this.Operator(BinaryOperatorKind.Add, intType, index, this.Index(1), at), index);
         this.nodes.Add(new NameNode(top));
         this.nodes.Add(new TextNode(exit, false));
     }
@@ -469,29 +479,21 @@ internal sealed partial class AlvadexBehaviourCompilation
         var values = this.Arguments(arguments);
         var handlers = this.Element(this.Lower(instance), index, UdonTypeDescriptor.ObjectArray().UdonName(), at);
         var (parameters, target, address) = this.EventSlots(symbol);
-        var intType = this.compilation.GetSpecialType(SpecialType.System_Int32);
-        var position = this.slots.CreateTempSlot(IntType);
-        var top = this.NewLabel("raise");
-        var end = this.NewLabel("raised");
-        this.nodes.Add(new PairNode(this.Index(0), position));
-        this.nodes.Add(new TextNode(top, false));
-        var length = this.Extern(UdonExternSignatures.ArrayLengthSignature, at, handlers, Array.Empty<ValueSpec>(), IntType);
-        this.nodes.Add(new TypedNode(this.Operator(BinaryOperatorKind.LessThan, intType, position, length, at), end));
-        var entry = this.Extern(UdonExternSignatures.ObjectArrayGetSignature, at, handlers, new[] { position }, UdonTypeDescriptor.ObjectArray().UdonName());
-        for (var argument = 0; argument < values.Count; argument++)
+        this.EachIndex(handlers, this.NewLabel("nextHandler"), this.NewLabel("raised"), at, position =>
         {
-            this.Copy(values[argument], parameters[argument]);
-        }
+            var entry = this.Extern(UdonExternSignatures.ObjectArrayGetSignature, at, handlers, new[] { position }, UdonTypeDescriptor.ObjectArray().UdonName());
+            for (var argument = 0; argument < values.Count; argument++)
+            {
+                this.Copy(values[argument], parameters[argument]);
+            }
 
-        this.Copy(this.Element(entry, 1, "SystemObject", at), target);
-        this.Copy(this.Element(entry, 0, AddressType, at), address);
-        var back = this.NewLabel("handled");
-        this.nodes.Add(new UnaryNode(this.slots.GetConstantSlot(AddressType, new CodeAddress(back))));
-        this.nodes.Add(new SpreadNode(address));
-        this.nodes.Add(new TextNode(back, false));
-        this.Copy(this.Operator(BinaryOperatorKind.Add, intType, position, this.Index(1), at), position);
-        this.nodes.Add(new NameNode(top));
-        this.nodes.Add(new TextNode(end, false));
+            this.Copy(this.Element(entry, 1, "SystemObject", at), target);
+            this.Copy(this.Element(entry, 0, AddressType, at), address);
+            var back = this.NewLabel("handled");
+            this.nodes.Add(new UnaryNode(this.slots.GetConstantSlot(AddressType, new CodeAddress(back))));
+            this.nodes.Add(new SpreadNode(address));
+            this.nodes.Add(new TextNode(back, false));
+        });
         return null;
     }
 

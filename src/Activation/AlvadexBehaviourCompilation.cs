@@ -288,21 +288,30 @@ internal sealed partial class AlvadexBehaviourCompilation
                 continue;
             }
 
-            this.nodes.Add(new TextNode(label, true));
-            if (initializer != null)
-            {
-                var initialized = this.NewLabel("initialized");
-                this.nodes.Add(new TypedNode(pending, initialized));
-                this.Call(initializer.Label, initialized);
-            }
-
-            this.CallSubscribers(label);
+            this.BeginEntryPoint(label, initializer, pending);
             var end = this.NewLabel(label + "_end");
             this.Call(this.FrameOf(method, null).Label, end);
             this.nodes.Add(new EmptyNode());
         }
 
         this.DeclareDeserialization(exported, initializer, pending);
+    }
+
+    /// <summary>
+    /// An entry point's label, then the field initializers while they are pending and, for the
+    /// deserialization event, the subscribed handlers.
+    /// </summary>
+    private void BeginEntryPoint(string label, MethodFrame initializer, ValueSpec pending)
+    {
+        this.nodes.Add(new TextNode(label, true));
+        if (initializer != null)
+        {
+            var initialized = this.NewLabel("initialized");
+            this.nodes.Add(new TypedNode(pending, initialized));
+            this.Call(initializer.Label, initialized);
+        }
+
+        this.CallSubscribers(label);
     }
 
     private void EmitInitializer(MethodFrame frame, ValueSpec pending)

@@ -255,13 +255,14 @@ internal sealed partial class AlvadexBehaviourCompilation
 
     /// <summary>
     /// A method of another behaviour as a custom event: its arguments go into the callee's
-    /// parameter slots first, and its result is read from the callee's result slot.
+    /// parameter slots first, and its result is read from the callee's result slot. Parameter slots
+    /// are named by position, as an override or an implementation may rename a parameter.
     /// </summary>
     private ValueSpec CallRemote(IMethodSymbol method, ValueSpec behaviour, IReadOnlyList<ValueSpec> arguments, IOperation at)
     {
         for (var index = 0; index < arguments.Count; index++)
         {
-            this.SetRemote(behaviour, method.Name + "_" + method.Parameters[index].Name, arguments[index], at);
+            this.SetRemote(behaviour, method.Name + "_" + index, arguments[index], at);
         }
 
         this.Extern(UdonExternSignatures.SendCustomEventSignature, at, behaviour, new[] { this.slots.GetConstantSlot("SystemString", method.Name) }, "SystemVoid");

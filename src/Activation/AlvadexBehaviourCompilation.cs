@@ -389,9 +389,10 @@ internal sealed partial class AlvadexBehaviourCompilation
 
     /// <summary>
     /// The subroutine of one of the program's methods, made and queued for its body on first use.
-    /// An event's parameters are the slots the registry names. A generic method, or a method of a
-    /// generic type, has one subroutine per instantiation, its names suffixed with the type
-    /// arguments. A method of an own class keeps its instance in a slot of its own.
+    /// An event's parameters are the slots the registry names; other parameters are named by their
+    /// position. A generic method, or a method of a generic type, has one subroutine per
+    /// instantiation, its names suffixed with the type arguments. A method of an own class keeps
+    /// its instance in a slot of its own.
     /// </summary>
     private MethodFrame FrameOf(IMethodSymbol method, ExternMethod udonEvent)
     {
@@ -413,7 +414,7 @@ internal sealed partial class AlvadexBehaviourCompilation
             var parameter = method.Parameters[index];
             frame.Parameters[parameter.OriginalDefinition] = udonEvent != null
                 ? this.slots.CreateNamedSlot(udonEvent.Parameters[index].Name, udonEvent.Parameters[index].TypeName, null, false)
-                : this.slots.CreateNamedSlot(name + "_" + parameter.Name, this.UdonType(parameter.Type, location), null, false);
+                : this.slots.CreateNamedSlot(name + "_" + index, this.UdonType(parameter.Type, location), null, false);
         }
 
         this.frames.Add(method, frame);

@@ -109,6 +109,6 @@ public class NetworkStateTests
         Assert.Equal(new[] { ("UDN0010", 4, 9), ("UDN0011", 6, 2), ("UDN0012", 7, 30), ("UDN0012", 8, 49), ("UDN0010", 10, 71) },
             flows.Errors.Where(error => error.Id != "UDN0005").Select(error => (error.Id, error.Location.Line, error.Location.Character)));
         Assert.True(behaviours.Success, string.Join("\n", behaviours.Diagnostics));
-        Assert.Equal(new[] { "SetProgramVariable(Knock_by, )", "SendCustomEvent(Knock)", "" }, new UdonMachine(behaviours.Program).Run("Go").Log);
+        Assert.Equal(new[] { "SetProgramVariable(Knock_0, )", "SendCustomEvent(Knock)", "" }, new UdonMachine(behaviours.Program).Run("Go").Log);
     }
 }

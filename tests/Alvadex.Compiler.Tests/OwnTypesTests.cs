@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Alvadex.Compiler;
 using Alvadex.Compiler.Udon;
 using Xunit;
@@ -82,7 +83,7 @@ public class OwnTypesTests
         Assert.True(result.Success, string.Join("\n", result.Diagnostics));
         Assert.Contains("First_int_return: %SystemInt32", result.Program.Assembly);
         Assert.Contains("First_string_return: %SystemString", result.Program.Assembly);
-        Assert.Contains("Put_int_value: %SystemInt32", result.Program.Assembly);
+        Assert.Contains("Put_int_0: %SystemInt32", result.Program.Assembly);
         Assert.Equal(new[] { "4x" }, new UdonMachine(result.Program).Run("Go").Log);
     }
 
@@ -97,8 +98,24 @@ public class OwnTypesTests
         Assert.Equal(new[]
         {
             "GetProgramVariable(open, False)", "SetProgramVariable(open, True)",
-            "SetProgramVariable(Knock_times, 3)", "SendCustomEvent(Knock)", "GetProgramVariable(Knock_return, )", "",
+            "SetProgramVariable(Knock_0, 3)", "SendCustomEvent(Knock)", "GetProgramVariable(Knock_return, )", "",
         }, machine.Log);
+    }
+
+    [Fact]
+    public void ACallIntoAnotherBehaviourSetsTheSlotsItsProgramReadsThroughAnInterfaceOrAnOverride()
+    {
+        var request = Scripts.Request(null, "using UnityEngine; public interface IRing { void Ring(int times); }" +
+            "public class Horn : MonoBehaviour, IRing { public void Ring(int count) { Debug.Log(\"horn \" + count); } }" +
+            "public class Chime : MonoBehaviour { public virtual void Play(int notes) { } }" +
+            "public class Gong : Chime { public override void Play(int strikes) { Debug.Log(\"gong \" + strikes); } }" +
+            "public class Hall : MonoBehaviour { public Horn horn; public Chime chime; public Gong gong; public void Go() { IRing ring = horn; ring.Ring(3); chime.Play(4); gong.Play(5); } }");
+        var results = AlvadexCompiler.CompileAllLicensed(request, new[] { "Hall", "Horn", "Gong" }, null, CancellationToken.None);
+
+        Assert.Equal(new[] { "SetProgramVariable(Ring_0, 3)", "SetProgramVariable(Play_0, 4)", "SetProgramVariable(Play_0, 5)" },
+            new UdonMachine(results[0].Program).Run("Go").Log.Where(line => line.StartsWith("Set")));
+        Assert.Equal(new[] { "horn 3" }, new UdonMachine(results[1].Program) { ["Ring_0"] = 3 }.Run("Ring").Log);
+        Assert.Equal(new[] { "gong 4" }, new UdonMachine(results[2].Program) { ["Play_0"] = 4 }.Run("Play").Log);
     }
 
     [Fact]

@@ -513,6 +513,7 @@ internal sealed partial class AlvadexBehaviourCompilation
     private ValueSpec CallOwn(IMethodSymbol method, ValueSpec self, IReadOnlyList<ValueSpec> arguments, IOperation at)
     {
         var frame = this.FrameOf(method, null);
+        this.calls.Add((this.current, frame, at));
         var values = arguments.Select(argument => argument != null && argument.Type != Priority.Value2 && argument.Type != Priority.Value3
             ? this.Duplicate(argument)
             : argument).ToList();

@@ -42,6 +42,7 @@ internal sealed partial class AlvadexBehaviourCompilation
     private readonly List<string> evidence = new List<string>();
     private readonly Dictionary<IMethodSymbol, MethodFrame> frames = new Dictionary<IMethodSymbol, MethodFrame>(SymbolEqualityComparer.Default);
     private readonly Queue<MethodFrame> pendingBodies = new Queue<MethodFrame>();
+    private readonly List<(MethodFrame Caller, MethodFrame Callee, IOperation At)> calls = new List<(MethodFrame Caller, MethodFrame Callee, IOperation At)>();
     private readonly Dictionary<ILabelSymbol, string> labels = new Dictionary<ILabelSymbol, string>(SymbolEqualityComparer.Default);
     private readonly Dictionary<string, bool> usable = new Dictionary<string, bool>(StringComparer.Ordinal);
     private readonly Dictionary<string, ValueSpec> typeOfSlots = new Dictionary<string, ValueSpec>(StringComparer.Ordinal);
@@ -120,6 +121,8 @@ internal sealed partial class AlvadexBehaviourCompilation
         {
             this.EmitBody(this.pendingBodies.Dequeue());
         }
+
+        this.ReportRecursion();
 
         if (this.refusals.ErrorCount > errorsBefore)
         {
@@ -385,6 +388,24 @@ internal sealed partial class AlvadexBehaviourCompilation
         this.nodes.Add(new UnaryNode(this.slots.GetConstantSlot(AddressType, new CodeAddress(back))));
         this.nodes.Add(new NameNode(target));
         this.nodes.Add(new TextNode(back, false));
+    }
+
+    /// <summary>
+    /// A method has one set of slots, so a call that can reach its own caller again before that
+    /// returns would overwrite them: each such call is refused.
+    /// </summary>
+    private void ReportRecursion()
+    {
+        var callees = this.calls.ToLookup(call => call.Caller, call => call.Callee);
+        bool Reaches(MethodFrame from, MethodFrame to, HashSet<MethodFrame> seen) =>
+            from == to || seen.Add(from) && callees[from].Any(next => Reaches(next, to, seen));
+        foreach (var call in this.calls.Where(call => call.At != null && Reaches(call.Callee, call.Caller, new HashSet<MethodFrame>())).DistinctBy(call => call.At))
+        {
+            this.refusals.AddError(
+                DiagnosticCodes.Udn0004,
+                $"Alvadex cannot compile this recursive call to '{call.Callee.Method.Name}' to Udon: '{Snippet(call.At)}'. Each method has one set of slots, so rewrite the recursion as a loop.",
+                LocationOf(call.At));
+        }
     }
 
     /// <summary>

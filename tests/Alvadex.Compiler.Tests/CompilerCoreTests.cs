@@ -141,6 +141,19 @@ public class CompilerCoreTests
     }
 
     [Fact]
+    public void ACallThatCanReachItsOwnMethodAgainIsAnErrorAtTheCall()
+    {
+        var result = Compile("Probe", "using UnityEngine; public class Probe : MonoBehaviour {\n public void Go() { Debug.Log(Fact(5)); Debug.Log(Twice(Twice(3))); Ping(2); }\n" +
+            " int Fact(int n) { return n <= 1 ? 1 : n * Fact(n - 1); }\n int Twice(int v) { return v * 2; }\n" +
+            " void Ping(int n) { if (n > 0) { Pong(n); } }\n void Pong(int n) { Ping(n - 1); } }");
+
+        Assert.Equal(new[] { ("UDN0004", 3, 44), ("UDN0004", 5, 34), ("UDN0004", 6, 21) },
+            result.Errors.Select(error => (error.Id, error.Location.Line, error.Location.Character)).OrderBy(error => error.Line));
+        Assert.Contains("'Fact'", result.Errors.First(error => error.Location.Line == 3).Message);
+        Assert.Null(result.Program);
+    }
+
+    [Fact]
     public void CodeNestedTooDeeplyIsUdn0002()
     {
         // Roslyn binds a long chain of + without recursing, while the core lowers it recursively,

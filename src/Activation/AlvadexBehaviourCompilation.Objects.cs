@@ -477,6 +477,7 @@ internal sealed partial class AlvadexBehaviourCompilation
             return this.Unsupported(at);
         }
 
+        this.raises.Add((this.current, symbol.OriginalDefinition, at));
         var values = this.Arguments(arguments);
         var handlers = this.Element(this.Lower(instance), index, UdonTypeDescriptor.ObjectArray().UdonName(), at);
         var (parameters, target, address) = this.EventSlots(symbol);

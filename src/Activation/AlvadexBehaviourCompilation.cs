@@ -43,6 +43,7 @@ internal sealed partial class AlvadexBehaviourCompilation
     private readonly Dictionary<IMethodSymbol, MethodFrame> frames = new Dictionary<IMethodSymbol, MethodFrame>(SymbolEqualityComparer.Default);
     private readonly Queue<MethodFrame> pendingBodies = new Queue<MethodFrame>();
     private readonly List<(MethodFrame Caller, MethodFrame Callee, IOperation At)> calls = new List<(MethodFrame Caller, MethodFrame Callee, IOperation At)>();
+    private readonly List<(MethodFrame Caller, IEventSymbol Event, IOperation At)> raises = new List<(MethodFrame Caller, IEventSymbol Event, IOperation At)>();
     private readonly Dictionary<ILabelSymbol, string> labels = new Dictionary<ILabelSymbol, string>(SymbolEqualityComparer.Default);
     private readonly Dictionary<string, bool> usable = new Dictionary<string, bool>(StringComparer.Ordinal);
     private readonly Dictionary<string, ValueSpec> typeOfSlots = new Dictionary<string, ValueSpec>(StringComparer.Ordinal);
@@ -392,14 +393,17 @@ internal sealed partial class AlvadexBehaviourCompilation
 
     /// <summary>
     /// A method has one set of slots, so a call that can reach its own caller again before that
-    /// returns would overwrite them: each such call is refused.
+    /// returns would overwrite them: each such call is refused. Raising an event calls each
+    /// method subscribed to it anywhere in the program.
     /// </summary>
     private void ReportRecursion()
     {
-        var callees = this.calls.ToLookup(call => call.Caller, call => call.Callee);
+        var handlers = this.stubs.Keys.Where(key => key.Item2 != null).ToLookup(key => key.Item1, key => this.frames[key.Item2], SymbolEqualityComparer.Default);
+        var edges = this.calls.Concat(this.raises.SelectMany(raise => handlers[raise.Event].Select(handler => (raise.Caller, Callee: handler, raise.At)))).ToList();
+        var callees = edges.ToLookup(call => call.Caller, call => call.Callee);
         bool Reaches(MethodFrame from, MethodFrame to, HashSet<MethodFrame> seen) =>
             from == to || seen.Add(from) && callees[from].Any(next => Reaches(next, to, seen));
-        foreach (var call in this.calls.Where(call => call.At != null && Reaches(call.Callee, call.Caller, new HashSet<MethodFrame>())).DistinctBy(call => call.At))
+        foreach (var call in edges.Where(call => call.At != null && Reaches(call.Callee, call.Caller, new HashSet<MethodFrame>())).DistinctBy(call => call.At))
         {
             this.refusals.AddError(
                 DiagnosticCodes.Udn0004,

@@ -151,6 +151,15 @@ public class CompilerCoreTests
             result.Errors.Select(error => (error.Id, error.Location.Line, error.Location.Character)).OrderBy(error => error.Line));
         Assert.Contains("'Fact'", result.Errors.First(error => error.Location.Line == 3).Message);
         Assert.Null(result.Program);
+
+        // Raising an event calls the handlers subscribed to it, here after the raise is compiled.
+        var raised = Compile("Clock", "using System; using UnityEngine;\npublic class Ticker { public event Action<int> Tick; public void Fire(int n) { Tick(n); } }\n" +
+            "public class Clock : MonoBehaviour { Ticker ticker = new Ticker();\n void Interact() { ticker.Fire(2); }\n void Start() { ticker.Tick += OnTick; }\n" +
+            " void OnTick(int n) { if (n > 0) { ticker.Fire(n - 1); } } }");
+
+        Assert.Equal(new[] { ("UDN0004", 2, 80), ("UDN0004", 6, 36) },
+            raised.Errors.Select(error => (error.Id, error.Location.Line, error.Location.Character)).OrderBy(error => error.Line));
+        Assert.Null(raised.Program);
     }
 
     [Fact]

@@ -43,12 +43,12 @@ namespace Activation
 
             switch (role)
             {
-                case Role.Value0: return SimplifyAdd(node, right, nodeOf);
+                case Role.Value0: return SimplifyAdd(node, right, constantOf, nodeOf);
                 case Role.Value1: return SimplifySubtract(node, right, nodeOf);
-                case Role.Value2: return SimplifyMultiply(node, right, nodeOf);
+                case Role.Value2: return SimplifyMultiply(node, right, constantOf, nodeOf);
                 case Role.Value3: return SimplifyDivide(node, right);
                 case Role.Value4: return SimplifyRemainder(node, right);
-                case Role.Value5: return SimplifyAnd(node, right, nodeOf);
+                case Role.Value5: return SimplifyAnd(node, right, constantOf, nodeOf);
                 case Role.Value6: return SimplifyOr(node, right);
                 case Role.Value7: return SimplifyXor(node, right);
                 case Role.Value8:
@@ -57,7 +57,7 @@ namespace Activation
             }
         }
 
-        private static RewriteResult SimplifyAdd(Instruction node, long? right, Func<int, Instruction> nodeOf)
+        private static RewriteResult SimplifyAdd(Instruction node, long? right, Func<int, long?> constantOf, Func<int, Instruction> nodeOf)
         {
             // right is nullable, so a non-constant operand never equals 0L and these rules do not
             // apply to it.
@@ -67,8 +67,10 @@ namespace Activation
             // SimplifyNegation folds it.
             if (rightNode != null && rightNode.Kind() == Stage.Value6 && rightNode.Flags() == 0) return RewriteResult.WithKind(Instruction.CreateBranch(node.Target(), Role.Value1, node.Left(), rightNode.Left()), Opcode.Value27);
             Instruction leftNode = nodeOf(node.Left());
-            if (leftNode != null && leftNode.Kind() == Stage.Value5 && leftNode.Flags() == (int)Role.Value0 && right.HasValue)
-                return RewriteResult.WithKind(Instruction.CreateBranch(node.Target(), Role.Value0, leftNode.Left(), node.Right()), Opcode.Value31);
+            // (x + c1) + c2 becomes x + (c1 + c2), the folded constant carried in the immediate
+            // with no right register, as for a shift by a constant.
+            if (leftNode != null && leftNode.Kind() == Stage.Value5 && leftNode.Flags() == (int)Role.Value0 && right.HasValue && constantOf(leftNode.Right()) is long inner && ConstantFolder.TryFold(Role.Value0, inner, right.Value, out long sum))
+                return RewriteResult.WithKind(new Instruction(Stage.Value5, node.Target(), leftNode.Left(), -1, sum, (int)Role.Value0, null, null, null), Opcode.Value31);
             return RewriteResult.Keep(node);
         }
 
@@ -83,7 +85,7 @@ namespace Activation
             return RewriteResult.Keep(node);
         }
 
-        private static RewriteResult SimplifyMultiply(Instruction node, long? right, Func<int, Instruction> nodeOf)
+        private static RewriteResult SimplifyMultiply(Instruction node, long? right, Func<int, long?> constantOf, Func<int, Instruction> nodeOf)
         {
             if (right == 0L) return RewriteResult.WithKind(Instruction.CreateConstant(node.Target(), 0L), Opcode.Value4);
             if (right == 1L) return RewriteResult.WithKind(Instruction.CreateRegister(node.Target(), node.Left()), Opcode.Value5);
@@ -93,7 +95,7 @@ namespace Activation
             // register. For example, 8 becomes a shift by 3.
             if (right.HasValue && ConstantFolder.IsPowerOfTwo(right.Value)) return RewriteResult.WithKind(new Instruction(Stage.Value5, node.Target(), node.Left(), -1, ConstantFolder.Log2(right.Value), (int)Role.Value8, null, null, null), Opcode.Value7);
             Instruction leftNode = nodeOf(node.Left());
-            if (leftNode != null && leftNode.Kind() == Stage.Value5 && leftNode.Flags() == (int)Role.Value2 && right.HasValue) return RewriteResult.WithKind(Instruction.CreateBranch(node.Target(), Role.Value2, leftNode.Left(), node.Right()), Opcode.Value32);
+            if (leftNode != null && leftNode.Kind() == Stage.Value5 && leftNode.Flags() == (int)Role.Value2 && right.HasValue && constantOf(leftNode.Right()) is long inner && ConstantFolder.TryFold(Role.Value2, inner, right.Value, out long product)) return RewriteResult.WithKind(new Instruction(Stage.Value5, node.Target(), leftNode.Left(), -1, product, (int)Role.Value2, null, null, null), Opcode.Value32);
             return RewriteResult.Keep(node);
         }
 
@@ -110,7 +112,7 @@ namespace Activation
             return RewriteResult.Keep(node);
         }
 
-        private static RewriteResult SimplifyAnd(Instruction node, long? right, Func<int, Instruction> nodeOf)
+        private static RewriteResult SimplifyAnd(Instruction node, long? right, Func<int, long?> constantOf, Func<int, Instruction> nodeOf)
         {
             if (right == 0L) return RewriteResult.WithKind(Instruction.CreateConstant(node.Target(), 0L), Opcode.Value12);
             // -1 has every bit set, so and-ing with it keeps x, and or-ing with it gives -1.
@@ -118,8 +120,8 @@ namespace Activation
             // x & x and x | x both equal x, while x ^ x is 0.
             if (node.Left() == node.Right()) return RewriteResult.WithKind(Instruction.CreateRegister(node.Target(), node.Left()), Opcode.Value14);
             Instruction leftNode = nodeOf(node.Left());
-            if (leftNode != null && leftNode.Kind() == Stage.Value5 && leftNode.Flags() == (int)Role.Value5 && right.HasValue)
-                return RewriteResult.WithKind(Instruction.CreateBranch(node.Target(), Role.Value5, leftNode.Left(), node.Right()), Opcode.Value30);
+            if (leftNode != null && leftNode.Kind() == Stage.Value5 && leftNode.Flags() == (int)Role.Value5 && right.HasValue && constantOf(leftNode.Right()) is long inner && ConstantFolder.TryFold(Role.Value5, inner, right.Value, out long mask))
+                return RewriteResult.WithKind(new Instruction(Stage.Value5, node.Target(), leftNode.Left(), -1, mask, (int)Role.Value5, null, null, null), Opcode.Value30);
             return RewriteResult.Keep(node);
         }
 

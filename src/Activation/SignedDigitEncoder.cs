@@ -91,13 +91,13 @@ namespace Activation
         public static List<Instruction> BuildMaskedShiftNodes(Instruction node, int shift, ref int nextRegister)
         {
             List<Instruction> result = new List<Instruction>();
-            // Uses three fresh registers. For divisor 8, the final shift is 3 and the middle shift
-            // amount is 32 - 3 = 29.
+            // Uses three fresh registers. A negative dividend is biased by divisor - 1, so the
+            // final shift rounds toward zero: for divisor 8, the mask is 7 and the final shift 3.
             int sign = nextRegister++;
             int bias = nextRegister++;
             int biased = nextRegister++;
             result.Add(new Instruction(Stage.Value5, sign, node.Left(), -1, 31L, (int)Role.Value9, null, null, null));
-            result.Add(new Instruction(Stage.Value5, bias, sign, -1, 32L - shift, (int)Role.Value9, null, null, null));
+            result.Add(new Instruction(Stage.Value5, bias, sign, -1, (1L << shift) - 1, (int)Role.Value5, null, null, null));
             result.Add(Instruction.CreateBranch(biased, Role.Value0, node.Left(), bias));
             result.Add(new Instruction(Stage.Value5, node.Target(), biased, -1, shift, (int)Role.Value9, null, null, null));
             return result;

@@ -48,6 +48,9 @@ namespace Activation
                     // Every step of the block is visited again, including when the block was
                     // requeued for a new incoming edge, so its phis pick up that edge.
                     for (int step = 0; step < graph.Blocks()[block].Steps().Count; step++) Visit(graph, block, step, values, reachable, edges, blockWork, registerWork);
+                    // A block with no steps has no last step to fall through from, so it falls
+                    // through here.
+                    if (graph.Blocks()[block].Steps().Count == 0) foreach (int successor in graph.Blocks()[block].Successors()) MarkEdge(block, successor, reachable, edges, blockWork);
                 }
                 else
                 {

@@ -34,7 +34,7 @@ namespace Algorithms
                         }
                     }
                     // With no positive affinity left, the chain ends and a new one starts.
-                    if (best < 0)
+                    if (bestAffinity <= 0)
                         break;
                     // Remove drops only the first equal value, so repeated items are placed one at
                     // a time.

@@ -233,7 +233,7 @@ namespace Planning
             reservations.RemoveIfMatches(id, owner);
             foreach (var tag in tags)
             {
-                index.Contains(tag, id);
+                index.Add(tag, id);
             }
         }
     }

@@ -78,7 +78,8 @@ internal static class ControlFlowBuilder
 
         // A block that ends in a terminator gets edges only to its targets and has no
         // fall-through. Any other block falls through to the next block. The last block gets no
-        // edge in that case.
+        // edge in that case. A Value11 terminator kept its Operands as they were, so none of them
+        // is read as a block.
         for (int b = 0; b < starts.Count; b++)
         {
             List<Instruction> block = granular[b];
@@ -87,7 +88,7 @@ internal static class ControlFlowBuilder
             {
                 foreach (int target in tail.Operands())
                 {
-                    if (target >= 0)
+                    if (target >= 0 && tail.Kind() != Stage.Value11)
                     {
                         AddEdge(unconditional, conditional, b, target);
                     }

@@ -100,12 +100,15 @@ namespace App.Core
                 {
                     int rootA = FindRoot(parent, edge.Key), rootB = FindRoot(parent, edge.Value);
                     // The smaller root becomes the parent. Passes repeat until nothing merges, at
-                    // most copies.Count + 1 times.
-                    if (rootA != rootB && graph.CanCoalesce(rootA, rootB, registerLimit)) { parent[Math.Max(rootA, rootB)] = Math.Min(rootA, rootB); changed = true; }
+                    // most copies.Count + 1 times. No member of one class may interfere with a
+                    // member of the other, not only the roots.
+                    if (rootA != rootB && graph.CanCoalesce(rootA, rootB, registerLimit) && !Members(parent, rootA).Any(a => Members(parent, rootB).Any(b => graph.Interferes(a, b)))) { parent[Math.Max(rootA, rootB)] = Math.Min(rootA, rootB); changed = true; }
                 }
             }
             return parent;
         }
+
+        private static IEnumerable<int> Members(Dictionary<int, int> parent, int root) => parent.Keys.Where(node => FindRoot(parent, node) == root).Append(root);
 
         public static int FindRoot(Dictionary<int, int> parent, int node)
         {

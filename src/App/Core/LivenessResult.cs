@@ -28,7 +28,7 @@ internal sealed class LivenessResult
     }
 
     public bool IsLiveIn(int block, int bit)
-        => block >= 0 && block < LiveIn.Length && LiveIn[block].Contains(bit) && LiveOut[block].Contains(bit);
+        => block >= 0 && block < LiveIn.Length && LiveIn[block].Contains(bit);
 
     /// <summary>
     /// Counts registers live at entry or exit. Out-of-range blocks give 0. The clone keeps LiveIn

@@ -48,32 +48,30 @@ namespace App.Core
 			// Every depth is at least the step's own latency, so a lone load gets 3.
 			int count = block.Steps().Count;
 			int[] depths = new int[count];
-			Dictionary<int, int> lastDef = new Dictionary<int, int>();
+			Dictionary<int, int> deepestUse = new Dictionary<int, int>();
 			List<int> operands = new List<int>();
 			int index = count - 1;
 			while(index >= 0)
 			{
 				Instruction step = block.Steps()[index];
 				int deepest = 0;
-				operands.Clear();
-				step.CollectOperands(operands);
-				foreach(int operand in operands)
+				if(step.Target() >= 0 && deepestUse.TryGetValue(step.Target(), out int use))
 				{
-					foreach(KeyValuePair<int, int> def in lastDef)
-					{
-						if(def.Key == operand && def.Value > index)
-						{
-							deepest = Math.Max(deepest, depths[def.Value]);
-						}
-					}
+					deepest = use;
 				}
 				depths[index] = deepest + OpLatency.Latency(step.Kind());
 				if(step.Target() >= 0)
 				{
-					// Because the walk goes downward and overwrites, lastDef holds for each target
-					// the lowest index above the current step that defines it. Each operand scans
-					// the whole map.
-					lastDef[step.Target()] = index;
+					// The steps above that read this target read this definition, so an earlier
+					// definition of the same register does not wait for them.
+					deepestUse.Remove(step.Target());
+				}
+				operands.Clear();
+				step.CollectOperands(operands);
+				foreach(int operand in operands)
+				{
+					// deepestUse holds, for each register, the deepest step above that reads it.
+					deepestUse[operand] = Math.Max(deepestUse.TryGetValue(operand, out int other) ? other : 0, depths[index]);
 				}
 				index--;
 			}
@@ -97,7 +95,6 @@ namespace App.Core
 			int count = block.Steps().Count;
 			int[] depths = CriticalPath.CriticalPathDepths(block);
 			bool[] scheduled = new bool[count];
-			Dictionary<int, int> definedAt = new Dictionary<int, int>();
 			List<int> order = new List<int>(count);
 			List<int> operands = new List<int>();
 			int rounds = count + 1;
@@ -111,7 +108,7 @@ namespace App.Core
 				while(index < count)
 				{
 					// The strict comparison keeps the lowest index among equally deep candidates.
-					if(!scheduled[index] && ScheduleBuilder.IsReady(block, index, scheduled, definedAt, operands) && depths[index] > bestDepth)
+					if(!scheduled[index] && ScheduleBuilder.IsReady(block, index, scheduled, operands) && depths[index] > bestDepth)
 					{
 						best = index;
 						bestDepth = depths[index];
@@ -139,23 +136,23 @@ namespace App.Core
 				}
 				scheduled[best] = true;
 				order.Add(best);
-				Instruction step = block.Steps()[best];
-				if(step.Target() >= 0)
-				{
-					definedAt[step.Target()] = best;
-				}
 			}
 			return order;
 		}
-		private static bool IsReady(BasicBlock block, int index, bool[] scheduled, Dictionary<int, int> definedAt, List<int> operands)
+		private static bool IsReady(BasicBlock block, int index, bool[] scheduled, List<int> operands)
 		{
 			Instruction step = block.Steps()[index];
 			operands.Clear();
 			step.CollectOperands(operands);
 			foreach(int operand in operands)
 			{
-				int position;
-				if(definedAt.TryGetValue(operand, out position) && !scheduled[position])
+				// The nearest earlier step that defines the operand must already be issued.
+				int position = index - 1;
+				while(position >= 0 && block.Steps()[position].Target() != operand)
+				{
+					position--;
+				}
+				if(position >= 0 && !scheduled[position])
 				{
 					return false;
 				}

@@ -50,7 +50,8 @@ namespace App.Core
             switch (typeName)
             {
                 case "SystemByte": list.Add("SystemInt16"); list.Add("SystemUInt16"); list.Add("SystemInt32"); list.Add("SystemUInt32"); list.Add("SystemInt64"); list.Add("SystemSingle"); list.Add("SystemDouble"); break;
-                case "SystemSByte": case "SystemInt16": list.Add("SystemInt32"); list.Add("SystemInt64"); list.Add("SystemSingle"); list.Add("SystemDouble"); break;
+                case "SystemSByte": list.Add("SystemInt16"); goto case "SystemInt16";
+                case "SystemInt16": list.Add("SystemInt32"); list.Add("SystemInt64"); list.Add("SystemSingle"); list.Add("SystemDouble"); break;
                 case "SystemUInt16": list.Add("SystemInt32"); list.Add("SystemUInt32"); list.Add("SystemInt64"); list.Add("SystemSingle"); list.Add("SystemDouble"); break;
                 case "SystemInt32": list.Add("SystemInt64"); list.Add("SystemSingle"); list.Add("SystemDouble"); break;
                 case "SystemUInt32": list.Add("SystemInt64"); list.Add("SystemSingle"); list.Add("SystemDouble"); break;

@@ -80,7 +80,8 @@ public static class CompileWire
 
     /// <summary>
     /// The layout mirrors ReadResult. When there is no program, the output ends at the program
-    /// flag, and ReadResult then returns a refused result built from the diagnostics.
+    /// flag, and ReadResult then returns a result with no program, built from the diagnostics
+    /// and the reached sources.
     /// </summary>
     public static void WriteResult(BinaryWriter writer, CompilationResult result)
     {
@@ -136,7 +137,7 @@ public static class CompileWire
         }
         var reached = reader.ReadBoolean() ? Strings(reader) : null;
         if (!reader.ReadBoolean())
-            return CompilationResult.Refused(diagnostics);
+            return CompilationResult.Compiled(null, diagnostics, reached);
 
         var assembly = reader.ReadString();
         var heapSize = reader.ReadUInt32();

@@ -66,11 +66,18 @@ namespace Activation
             // x + (y negated with flags 0) becomes x - y. Flags 0 is the arithmetic negation, as
             // SimplifyNegation folds it.
             if (rightNode != null && rightNode.Kind() == Stage.Value6 && rightNode.Flags() == 0) return RewriteResult.WithKind(Instruction.CreateBranch(node.Target(), Role.Value1, node.Left(), rightNode.Left()), Opcode.Value27);
+            return Reassociate(node, Role.Value0, right, constantOf, nodeOf, Opcode.Value31);
+        }
+
+        /// <summary>
+        /// (x op c1) op c2 becomes x op (c1 op c2), the folded constant carried in the immediate
+        /// with no right register, as for a shift by a constant. Any other node is kept.
+        /// </summary>
+        private static RewriteResult Reassociate(Instruction node, Role role, long? right, Func<int, long?> constantOf, Func<int, Instruction> nodeOf, Opcode kind)
+        {
             Instruction leftNode = nodeOf(node.Left());
-            // (x + c1) + c2 becomes x + (c1 + c2), the folded constant carried in the immediate
-            // with no right register, as for a shift by a constant.
-            if (leftNode != null && leftNode.Kind() == Stage.Value5 && leftNode.Flags() == (int)Role.Value0 && right.HasValue && constantOf(leftNode.Right()) is long inner && ConstantFolder.TryFold(Role.Value0, inner, right.Value, out long sum))
-                return RewriteResult.WithKind(new Instruction(Stage.Value5, node.Target(), leftNode.Left(), -1, sum, (int)Role.Value0, null, null, null), Opcode.Value31);
+            if (leftNode != null && leftNode.Kind() == Stage.Value5 && leftNode.Flags() == (int)role && right.HasValue && constantOf(leftNode.Right()) is long inner && ConstantFolder.TryFold(role, inner, right.Value, out long folded))
+                return RewriteResult.WithKind(new Instruction(Stage.Value5, node.Target(), leftNode.Left(), -1, folded, (int)role, null, null, null), kind);
             return RewriteResult.Keep(node);
         }
 
@@ -94,9 +101,7 @@ namespace Activation
             // A power of two becomes a shift by its log2, carried in the immediate with no right
             // register. For example, 8 becomes a shift by 3.
             if (right.HasValue && ConstantFolder.IsPowerOfTwo(right.Value)) return RewriteResult.WithKind(new Instruction(Stage.Value5, node.Target(), node.Left(), -1, ConstantFolder.Log2(right.Value), (int)Role.Value8, null, null, null), Opcode.Value7);
-            Instruction leftNode = nodeOf(node.Left());
-            if (leftNode != null && leftNode.Kind() == Stage.Value5 && leftNode.Flags() == (int)Role.Value2 && right.HasValue && constantOf(leftNode.Right()) is long inner && ConstantFolder.TryFold(Role.Value2, inner, right.Value, out long product)) return RewriteResult.WithKind(new Instruction(Stage.Value5, node.Target(), leftNode.Left(), -1, product, (int)Role.Value2, null, null, null), Opcode.Value32);
-            return RewriteResult.Keep(node);
+            return Reassociate(node, Role.Value2, right, constantOf, nodeOf, Opcode.Value32);
         }
 
         private static RewriteResult SimplifyDivide(Instruction node, long? right)
@@ -119,10 +124,7 @@ namespace Activation
             if (right == -1L) return RewriteResult.WithKind(Instruction.CreateRegister(node.Target(), node.Left()), Opcode.Value13);
             // x & x and x | x both equal x, while x ^ x is 0.
             if (node.Left() == node.Right()) return RewriteResult.WithKind(Instruction.CreateRegister(node.Target(), node.Left()), Opcode.Value14);
-            Instruction leftNode = nodeOf(node.Left());
-            if (leftNode != null && leftNode.Kind() == Stage.Value5 && leftNode.Flags() == (int)Role.Value5 && right.HasValue && constantOf(leftNode.Right()) is long inner && ConstantFolder.TryFold(Role.Value5, inner, right.Value, out long mask))
-                return RewriteResult.WithKind(new Instruction(Stage.Value5, node.Target(), leftNode.Left(), -1, mask, (int)Role.Value5, null, null, null), Opcode.Value30);
-            return RewriteResult.Keep(node);
+            return Reassociate(node, Role.Value5, right, constantOf, nodeOf, Opcode.Value30);
         }
 
         private static RewriteResult SimplifyOr(Instruction node, long? right)

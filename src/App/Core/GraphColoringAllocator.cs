@@ -102,7 +102,7 @@ namespace App.Core
                     // The smaller root becomes the parent. Passes repeat until nothing merges, at
                     // most copies.Count + 1 times. No member of one class may interfere with a
                     // member of the other, not only the roots.
-                    if (rootA != rootB && graph.CanCoalesce(rootA, rootB, registerLimit) && !Members(parent, rootA).Any(a => Members(parent, rootB).Any(b => graph.Interferes(a, b)))) { parent[Math.Max(rootA, rootB)] = Math.Min(rootA, rootB); changed = true; }
+                    if (rootA != rootB && graph.CanCoalesce(rootA, rootB, registerLimit) && !Members(parent, rootA).Any(member => graph.Neighbors(member).Any(neighbor => FindRoot(parent, neighbor) == rootB))) { parent[Math.Max(rootA, rootB)] = Math.Min(rootA, rootB); changed = true; }
                 }
             }
             return parent;

@@ -634,9 +634,7 @@ namespace Planning
             var total = 0.0;
             foreach (var hedge in hedges)
             {
-                var first = hedge.Item1;
-                var second = hedge.Item2;
-                total += Math.Max(first, second);
+                total += Math.Max(hedge.Item1, hedge.Item2);
             }
             return total;
         }

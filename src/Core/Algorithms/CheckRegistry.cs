@@ -10,5 +10,5 @@ public void Register(string name,Func<bool>check){checks.Add((name,check));}
 /// Stops at the first failure in registration order, so later checks don't run. Success reports an
 /// empty name.
 /// </summary>
-public bool RunChecks(out string failedCheck){foreach((string Name,Func<bool>Check)entry in checks){string name=entry.Name;if(!entry.Check()){failedCheck=name;return false;}}failedCheck=string.Empty;return true;}}
+public bool RunChecks(out string failedCheck){foreach((string Name,Func<bool>Check)entry in checks){if(!entry.Check()){failedCheck=entry.Name;return false;}}failedCheck=string.Empty;return true;}}
 }

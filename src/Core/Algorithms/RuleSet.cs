@@ -10,5 +10,5 @@ public void AddRule(Func<TInput,bool>predicate,Func<TInput,TResult>evaluator){ru
 /// The first matching rule in add order wins, and later rules are not evaluated. No match gives
 /// default and false.
 /// </summary>
-public bool TryApply(TInput input,out TResult result){foreach((Func<TInput,bool>Predicate,Func<TInput,TResult>Evaluator)rule in rules){Func<TInput,bool>predicate=rule.Predicate;Func<TInput,TResult>evaluator=rule.Evaluator;if(predicate(input)){result=evaluator(input);return true;}}result=default;return false;}}
+public bool TryApply(TInput input,out TResult result){foreach((Func<TInput,bool>Predicate,Func<TInput,TResult>Evaluator)rule in rules){if(rule.Predicate(input)){result=rule.Evaluator(input);return true;}}result=default;return false;}}
 }

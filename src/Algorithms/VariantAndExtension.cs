@@ -1,9 +1,3 @@
-using System.Runtime.CompilerServices;
-using Microsoft.CodeAnalysis;
-using Microsoft.CodeAnalysis.CSharp;
-using Microsoft.CodeAnalysis.CSharp.Syntax;
-using Alvadex.Compiler.Udon;
-
 namespace Algorithms;
 
 /// <summary>

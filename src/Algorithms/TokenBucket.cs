@@ -8,23 +8,23 @@ namespace Algorithms
     /// </summary>
     internal sealed class TokenBucket
     {
-        private readonly double _budgetMs;
-        private readonly double _costPerCallMs;
+        private readonly double _capacity;
+        private readonly double _drainRate;
         private double _claimed;
 
-        public TokenBucket(double budgetMs, double costPerCallMs)
+        public TokenBucket(double capacity, double drainRate)
         {
-            _budgetMs = Math.Max(0, budgetMs);
-            _costPerCallMs = Math.Max(0, costPerCallMs);
+            _capacity = Math.Max(0, capacity);
+            _drainRate = Math.Max(0, drainRate);
         }
 
-        public bool TryConsume(double costs, long elapsed)
+        public bool TryConsume(double cost, long elapsed)
         {
             // Drain before checking: rate 2 over elapsed 3 frees 6, never going below zero.
-            _claimed = Math.Max(0, _claimed - _costPerCallMs * elapsed);
+            _claimed = Math.Max(0, _claimed - _drainRate * elapsed);
             // A rejected cost claims nothing; a cost that exactly fills the budget is accepted.
-            if ((_claimed + costs) > _budgetMs) return false;
-            _claimed += costs;
+            if ((_claimed + cost) > _capacity) return false;
+            _claimed += cost;
             return true;
         }
     }

@@ -7,15 +7,15 @@ namespace Algorithms2
     {
         public string Name;
 
-        public Func<bool> check;
+        public Func<bool> Check;
 
-        public string message;
+        public string Message;
 
         public NamedCheck(string name, Func<bool> check, string message)
         {
             this.Name = name;
-            this.check = check;
-            this.message = message;
+            this.Check = check;
+            this.Message = message;
         }
     }
 
@@ -28,12 +28,12 @@ namespace Algorithms2
         public static bool Run(NamedCheck namedCheck, out string failure)
         {
             failure = null;
-            if (namedCheck.check())
+            if (namedCheck.Check())
             {
                 return true;
             }
 
-            failure = namedCheck.Name + ": " + namedCheck.message;
+            failure = namedCheck.Name + ": " + namedCheck.Message;
             return false;
         }
 

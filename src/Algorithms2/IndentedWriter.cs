@@ -8,15 +8,15 @@ namespace Algorithms2
     {
         public int Indent;
 
-        public string text;
+        public string Text;
 
-        public long order;
+        public long Order;
 
         public Line(int indent, string text, long order)
         {
             this.Indent = indent;
-            this.text = text;
-            this.order = order;
+            this.Text = text;
+            this.Order = order;
         }
     }
 
@@ -66,7 +66,7 @@ namespace Algorithms2
             {
                 // Two spaces per level: indent 3 gives 6 spaces.
                 builder.Append(' ', line.Indent * 2);
-                builder.Append(line.text);
+                builder.Append(line.Text);
                 builder.Append('\n');
             }
 

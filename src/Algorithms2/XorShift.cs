@@ -23,7 +23,7 @@ namespace Algorithms2
         public double NextDouble()
         {
             // Divides by uint.MaxValue, so 1.0 itself can be returned.
-            return this.NextUInt() / 4294967295.0;
+            return this.NextUInt() / (double)uint.MaxValue;
         }
 
         public int NextBelow(int bound)

@@ -18,13 +18,13 @@ namespace App.Analysis
 			uint remaining = (uint)value;
 			if(remaining == 0u)
 			{
-				return "abcdefghijklmnopqrstuvwxyz0123456789"[0].ToString();
+				return Alphabet[0].ToString();
 			}
 			System.Text.StringBuilder builder = new System.Text.StringBuilder();
 			while(remaining != 0u)
 			{
-				builder.Insert(0, "abcdefghijklmnopqrstuvwxyz0123456789"[(int)(remaining % (uint)"abcdefghijklmnopqrstuvwxyz0123456789".Length)]);
-				remaining /= (uint)"abcdefghijklmnopqrstuvwxyz0123456789".Length;
+				builder.Insert(0, Alphabet[(int)(remaining % (uint)Alphabet.Length)]);
+				remaining /= (uint)Alphabet.Length;
 			}
 			return builder.ToString();
 		}

@@ -19,7 +19,7 @@ namespace App.Analysis
 				int depth = System.Math.Min(loops.LoopDepthOf(block), 6);
 				for(int level = 0; level < depth; level++)
 				{
-					weight *= 10L;
+					weight *= DecimalBase;
 				}
 				weights[block] = weight;
 			}

@@ -14,7 +14,7 @@ namespace App.Core
         /// </summary>
         public static bool IsDenseEnough(InterferenceGraph graph, int maxOverlap, int registerLimit)
         {
-            if (graph.Count > 96) return false;
+            if (graph.Count > MaxDenseNodes) return false;
             if (maxOverlap <= registerLimit) return false;
             int max = graph.Count == 0 ? 0 : graph.EdgeCount * 100 / System.Math.Max(1, graph.Count * (graph.Count - 1) / 2);
             return max > 15;

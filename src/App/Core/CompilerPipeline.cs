@@ -49,8 +49,8 @@ namespace App.Core
             // Peak pressure is computed here only for the report; the selector builds its own
             // intervals.
             int pressure = IntervalBuilder.MaxOverlap(IntervalBuilder.Build(graph, liveness, loops));
-            // A zero or negative limit falls back to 32, the same value as DefaultLimit.
-            AllocationResult allocation = AllocatorSelector.SelectAndAllocate(graph, liveness, loops, registerLimit > 0 ? registerLimit : 32, signatureCost, rematerializable);
+            // A zero or negative limit falls back to DefaultLimit.
+            AllocationResult allocation = AllocatorSelector.SelectAndAllocate(graph, liveness, loops, registerLimit > 0 ? registerLimit : DefaultLimit, signatureCost, rematerializable);
             int fingerprint = ComputeFingerprint(graph, numbering, allocation, context.SignatureCache, opcodeCounts);
             return new AllocationReport(graph.BlockCount(), graph.RegisterCount(), numbering.SlotCount, expanded, rounds, liveness.Iterations, pressure, allocation, opcodeCounts, fingerprint);
         }

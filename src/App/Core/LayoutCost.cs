@@ -13,7 +13,7 @@ namespace App.Core
 		{
 			int start = placement.Offset;
 			int end = placement.Offset + System.Math.Max(1, size) - 1;
-			int crosses = (start / 16 != end / 16) ? 1 : 0;
+			int crosses = (start / LineBytes != end / LineBytes) ? 1 : 0;
 			return 1 + crosses * 2 + placement.Padding;
 		}
 		public static int TotalCost(IReadOnlyList<Placement> placements, IReadOnlyList<SlotRequest> slots)

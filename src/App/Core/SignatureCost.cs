@@ -14,8 +14,8 @@ namespace App.Core
             // Example: "SystemInt32.__op_Addition__SystemInt32__SystemInt32__SystemInt32" parses
             // as an instance method because its first argument equals the receiver. That gives 6 +
             // 0 + (2 + 1 + 1) - 2 = 8. The total never drops below 1.
-            int total = 6 + CategoryOf(signature.DeclaringType()) + signature.Cost();
-            foreach (string t in signature.ParameterTypes()) if (t == "SystemObject") total += 3;
+            int total = BaseCost + CategoryOf(signature.DeclaringType()) + signature.Cost();
+            foreach (string t in signature.ParameterTypes()) if (t == "SystemObject") total += ObjectParamCost;
             if (signature.MethodName().StartsWith("op_", StringComparison.Ordinal)) total -= 2;
             return Math.Max(1, total);
         }

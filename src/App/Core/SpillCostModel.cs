@@ -17,7 +17,7 @@ namespace App.Core
             // Example: 3 uses × 100 + extra 5 = 305; pinned adds 400 to give 705; rematerializable
             // then takes 300 off to give 405. The result is capped at 16,777,216.
             int cost = Math.Max(1, interval.UsePositions.Count) * weight + extraCost;
-            if (interval.IsPinned) cost += (4 * weight);
+            if (interval.IsPinned) cost += (PinnedBonus * weight);
             if (rematerializable) cost = Math.Max(1, cost - (3 * weight));
             return Math.Min(cost, 1 << 24);
         }

@@ -10,75 +10,75 @@ namespace App.Core;
 internal sealed class Instruction
 {
     private readonly Stage _kind;
-    private readonly int _successor;
-    private readonly int _frontierDest;
-    private readonly int _visitCount;
-    private readonly long _cost;
-    private readonly int _gateMask;
-    private readonly IReadOnlyList<int> _switchTargets;
-    private readonly IReadOnlyList<int> _bitIndices;
-    private readonly string? _ident;
+    private readonly int _target;
+    private readonly int _left;
+    private readonly int _right;
+    private readonly long _immediate;
+    private readonly int _flags;
+    private readonly IReadOnlyList<int> _operands;
+    private readonly IReadOnlyList<int> _extras;
+    private readonly string? _label;
 
     public Instruction(
         Stage kind,
-        int successor,
-        int frontierDest,
-        int visitCount,
-        long cost,
-        int gateMask,
-        IReadOnlyList<int>? switchTargets,
-        IReadOnlyList<int>? bitIndices,
-        string? ident)
+        int target,
+        int left,
+        int right,
+        long immediate,
+        int flags,
+        IReadOnlyList<int>? operands,
+        IReadOnlyList<int>? extras,
+        string? label)
     {
         _kind = kind;
-        _successor = successor;
-        _frontierDest = frontierDest;
-        _visitCount = visitCount;
-        _cost = cost;
-        _gateMask = gateMask;
+        _target = target;
+        _left = left;
+        _right = right;
+        _immediate = immediate;
+        _flags = flags;
         // Null lists become empty arrays, so Operands and Extras are never null and callers can
         // loop over them without checks.
-        _switchTargets = switchTargets ?? Array.Empty<int>();
-        _bitIndices = bitIndices ?? Array.Empty<int>();
-        _ident = ident;
+        _operands = operands ?? Array.Empty<int>();
+        _extras = extras ?? Array.Empty<int>();
+        _label = label;
     }
 
     public Stage Kind() => _kind;
-    public int Target() => _successor;
-    public int Left() => _frontierDest;
-    public int Right() => _visitCount;
-    public long Immediate() => _cost;
-    public int Flags() => _gateMask;
-    public IReadOnlyList<int> Operands() => _switchTargets;
-    public IReadOnlyList<int> Extras() => _bitIndices;
-    public string? Label() => _ident;
+    public int Target() => _target;
+    public int Left() => _left;
+    public int Right() => _right;
+    public long Immediate() => _immediate;
+    public int Flags() => _flags;
+    public IReadOnlyList<int> Operands() => _operands;
+    public IReadOnlyList<int> Extras() => _extras;
+    public string? Label() => _label;
 
-    public static Instruction CreateRegister(int dest, int visitCount)
-        => new(Stage.Value1, dest, visitCount, -1, 0, 0, null, null, null);
+    public static Instruction CreateRegister(int dest, int source)
+        => new(Stage.Value1, dest, source, -1, 0, 0, null, null, null);
 
-    public static Instruction CreateConstant(int dest, long cost)
-        => new(Stage.Value2, dest, -1, -1, cost, 0, null, null, null);
+    public static Instruction CreateConstant(int dest, long value)
+        => new(Stage.Value2, dest, -1, -1, value, 0, null, null, null);
 
-    public static Instruction CreateBranch(int dest, Role role, int loopStart, int exitTarget)
-        => new(Stage.Value5, dest, loopStart, exitTarget, 0, (int)role, null, null, null);
+    public static Instruction CreateBranch(int dest, Role role, int left, int right)
+        => new(Stage.Value5, dest, left, right, 0, (int)role, null, null, null);
 
-    public static Instruction CreateCompare(int dest, Level level, int loopStart, int exitTarget)
-        => new(Stage.Value7, dest, loopStart, exitTarget, 0, (int)level, null, null, null);
+    public static Instruction CreateCompare(int dest, Level level, int left, int right)
+        => new(Stage.Value7, dest, left, right, 0, (int)level, null, null, null);
 
-    public static Instruction CreateBinary(int dest, int bitIndex, int visitCount)
-        => new(Stage.Value8, -1, dest, -1, 0, 0, new[] { bitIndex, visitCount }, null, null);
+    public static Instruction CreateBinary(int condition, int whenTrue, int whenFalse)
+        => new(Stage.Value8, -1, condition, -1, 0, 0, new[] { whenTrue, whenFalse }, null, null);
 
-    public static Instruction CreateReturn(int dest)
-        => new(Stage.Value9, -1, -1, -1, 0, 0, new[] { dest }, null, null);
+    public static Instruction CreateReturn(int target)
+        => new(Stage.Value9, -1, -1, -1, 0, 0, new[] { target }, null, null);
 
-    public static Instruction CreateJump(int ident)
-        => new(Stage.Value11, -1, ident, -1, 0, 0, null, null, null);
+    public static Instruction CreateJump(int value)
+        => new(Stage.Value11, -1, value, -1, 0, 0, null, null, null);
 
-    public static Instruction CreatePhi(int loopStart, IReadOnlyList<int> bitIndices)
-        => new(Stage.Value12, loopStart, -1, -1, 0, 0, null, bitIndices, null);
+    public static Instruction CreatePhi(int dest, IReadOnlyList<int> sources)
+        => new(Stage.Value12, dest, -1, -1, 0, 0, null, sources, null);
 
-    public static Instruction CreateLabel(int dest, string? ident, int loopStart, int exitTarget)
-        => new(Stage.Value13, dest, loopStart, exitTarget, 0, 0, null, null, ident);
+    public static Instruction CreateLabel(int dest, string? name, int left, int right)
+        => new(Stage.Value13, dest, left, right, 0, 0, null, null, name);
 
     /// <summary>
     /// A negative Target means the instruction writes no register.
@@ -129,6 +129,6 @@ internal sealed class Instruction
     public Instruction WithOperands(int left, int right)
         => new(Kind(), Target(), left, right, Immediate(), Flags(), Operands(), Extras(), Label());
 
-    public Instruction WithTarget(int successor)
-        => new(Kind(), successor, Left(), Right(), Immediate(), Flags(), Operands(), Extras(), Label());
+    public Instruction WithTarget(int target)
+        => new(Kind(), target, Left(), Right(), Immediate(), Flags(), Operands(), Extras(), Label());
 }

@@ -39,7 +39,7 @@ namespace Activation
             // Only a constant left operand paired with a non-constant right one is swapped. After
             // the swap, every per-role rule needs to inspect only the right operand, and the
             // swapped form cannot trigger this rule again.
-            if (left.HasValue && !right.HasValue && ValueKey.IsCommutative(role)) return RewriteResult.WithKind(Instruction.CreateBranch(node.Target(), role, node.Right(), node.Left()), Opcode.Value24); // commutative canonical
+            if (left.HasValue && !right.HasValue && ValueKey.IsCommutative(role)) return RewriteResult.WithKind(Instruction.CreateBinary(node.Target(), role, node.Right(), node.Left()), Opcode.Value24); // commutative canonical
 
             switch (role)
             {
@@ -65,7 +65,7 @@ namespace Activation
             Instruction rightNode = nodeOf(node.Right());
             // x + (y negated with flags 0) becomes x - y. Flags 0 is the arithmetic negation, as
             // SimplifyNegation folds it.
-            if (rightNode != null && rightNode.Kind() == Stage.Value6 && rightNode.Flags() == 0) return RewriteResult.WithKind(Instruction.CreateBranch(node.Target(), Role.Value1, node.Left(), rightNode.Left()), Opcode.Value27);
+            if (rightNode != null && rightNode.Kind() == Stage.Value6 && rightNode.Flags() == 0) return RewriteResult.WithKind(Instruction.CreateBinary(node.Target(), Role.Value1, node.Left(), rightNode.Left()), Opcode.Value27);
             return Reassociate(node, Role.Value0, right, constantOf, nodeOf, Opcode.Value31);
         }
 
@@ -88,7 +88,7 @@ namespace Activation
             if (node.Left() == node.Right()) return RewriteResult.WithKind(Instruction.CreateConstant(node.Target(), 0L), Opcode.Value3);
             Instruction rightNode = nodeOf(node.Right());
             // x - (-y) becomes x + y.
-            if (rightNode != null && rightNode.Kind() == Stage.Value6 && rightNode.Flags() == 0) return RewriteResult.WithKind(Instruction.CreateBranch(node.Target(), Role.Value0, node.Left(), rightNode.Left()), Opcode.Value28);
+            if (rightNode != null && rightNode.Kind() == Stage.Value6 && rightNode.Flags() == 0) return RewriteResult.WithKind(Instruction.CreateBinary(node.Target(), Role.Value0, node.Left(), rightNode.Left()), Opcode.Value28);
             return RewriteResult.Keep(node);
         }
 

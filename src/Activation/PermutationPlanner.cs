@@ -147,7 +147,7 @@ namespace Activation
 						if (graph.Blocks()[predecessor].Successors().Count > 1)
 						{
 							int splitId = blocks.Count;
-							moves.Add(Instruction.CreateReturn(blockIndex));
+							moves.Add(Instruction.CreateJump(blockIndex));
 							blocks.Add(new BasicBlock(splitId, moves, new int[1] { blockIndex }, new int[1] { predecessor }));
 							// Retargets the already-updated copy, so several splits from one
 							// predecessor all take effect.

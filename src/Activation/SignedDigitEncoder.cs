@@ -82,7 +82,7 @@ namespace Activation
                     // unchanged and every intermediate register is fresh. For 7, this gives r0 =
                     // -x, then r1 = x << 3, then target = r0 + r1.
                     int sum = i == digits.Count - 1 ? node.Target() : nextRegister++;
-                    result.Add(Instruction.CreateBranch(sum, term.IsNegative ? Role.Value1 : Role.Value0, accumulator, shifted)); accumulator = sum;
+                    result.Add(Instruction.CreateBinary(sum, term.IsNegative ? Role.Value1 : Role.Value0, accumulator, shifted)); accumulator = sum;
                 }
             }
             return result;
@@ -98,7 +98,7 @@ namespace Activation
             int biased = nextRegister++;
             result.Add(new Instruction(Stage.Value5, sign, node.Left(), -1, 31L, (int)Role.Value9, null, null, null));
             result.Add(new Instruction(Stage.Value5, bias, sign, -1, (1L << shift) - 1, (int)Role.Value5, null, null, null));
-            result.Add(Instruction.CreateBranch(biased, Role.Value0, node.Left(), bias));
+            result.Add(Instruction.CreateBinary(biased, Role.Value0, node.Left(), bias));
             result.Add(new Instruction(Stage.Value5, node.Target(), biased, -1, shift, (int)Role.Value9, null, null, null));
             return result;
         }

@@ -15,10 +15,10 @@ public class InternalPassesTests
     {
         var role = (Role)operation;
         // r2 = r0 op r1 and r3 = r2 op r4, with r1 and r4 constant.
-        var innerNode = Instruction.CreateBranch(2, role, 0, 1);
+        var innerNode = Instruction.CreateBinary(2, role, 0, 1);
         var constants = new Dictionary<int, long> { [1] = inner, [4] = outer };
         var rewritten = Simplifier.Simplify(
-            Instruction.CreateBranch(3, role, 2, 4),
+            Instruction.CreateBinary(3, role, 2, 4),
             register => constants.TryGetValue(register, out long value) ? value : null,
             register => register == 2 ? innerNode : null);
 
@@ -32,7 +32,7 @@ public class InternalPassesTests
     public void ASignedDivisionByEightRoundsTowardZero()
     {
         int next = 10;
-        var steps = SignedDigitEncoder.BuildMaskedShiftNodes(Instruction.CreateBranch(1, Role.Value3, 0, -1), 3, ref next);
+        var steps = SignedDigitEncoder.BuildMaskedShiftNodes(Instruction.CreateBinary(1, Role.Value3, 0, -1), 3, ref next);
 
         foreach (long x in new long[] { -9, -8, -1, 9 })
             Assert.Equal(x / 8, Run(steps, new Dictionary<int, long> { [0] = x }, 1));
@@ -46,7 +46,7 @@ public class InternalPassesTests
         {
             new BasicBlock(0, new[] { Instruction.CreateConstant(0, 5) }, new[] { 1 }, new int[0]),
             new BasicBlock(1, new Instruction[0], new[] { 2 }, new[] { 0 }),
-            new BasicBlock(2, new[] { Instruction.CreateBranch(1, Role.Value0, 0, 0) }, new int[0], new[] { 1 }),
+            new BasicBlock(2, new[] { Instruction.CreateBinary(1, Role.Value0, 0, 0) }, new int[0], new[] { 1 }),
         }, 2);
         LatticeValue sum = ValueFlow.ComputeValues(graph)[1];
         Assert.True(sum.IsConstant);
@@ -68,9 +68,9 @@ public class InternalPassesTests
         var graph = ControlFlowBuilder.Build(new[]
         {
             Instruction.CreateConstant(0, 1),
-            Instruction.CreateReturn(2),
-            Instruction.CreateBranch(1, Role.Value0, 0, 0),
-            Instruction.CreateJump(1),
+            Instruction.CreateJump(2),
+            Instruction.CreateBinary(1, Role.Value0, 0, 0),
+            Instruction.CreateReturn(1),
         });
         LivenessResult liveness = Liveness.Analyze(graph);
 
@@ -102,7 +102,7 @@ public class InternalPassesTests
         var block = new BasicBlock(0, new[]
         {
             Instruction.CreateConstant(1, 1),
-            Instruction.CreateBranch(2, Role.Value0, 1, 1),
+            Instruction.CreateBinary(2, Role.Value0, 1, 1),
             new Instruction(Stage.Value10, 4, -1, -1, 0, 0, null, null, null),
         }, new int[0], new int[0]);
 

@@ -59,25 +59,25 @@ internal sealed class Instruction
     public static Instruction CreateConstant(int dest, long value)
         => new(Stage.Value2, dest, -1, -1, value, 0, null, null, null);
 
-    public static Instruction CreateBranch(int dest, Role role, int left, int right)
+    public static Instruction CreateBinary(int dest, Role role, int left, int right)
         => new(Stage.Value5, dest, left, right, 0, (int)role, null, null, null);
 
     public static Instruction CreateCompare(int dest, Level level, int left, int right)
         => new(Stage.Value7, dest, left, right, 0, (int)level, null, null, null);
 
-    public static Instruction CreateBinary(int condition, int whenTrue, int whenFalse)
+    public static Instruction CreateBranch(int condition, int whenTrue, int whenFalse)
         => new(Stage.Value8, -1, condition, -1, 0, 0, new[] { whenTrue, whenFalse }, null, null);
 
-    public static Instruction CreateReturn(int target)
+    public static Instruction CreateJump(int target)
         => new(Stage.Value9, -1, -1, -1, 0, 0, new[] { target }, null, null);
 
-    public static Instruction CreateJump(int value)
+    public static Instruction CreateReturn(int value)
         => new(Stage.Value11, -1, value, -1, 0, 0, null, null, null);
 
     public static Instruction CreatePhi(int dest, IReadOnlyList<int> sources)
         => new(Stage.Value12, dest, -1, -1, 0, 0, null, sources, null);
 
-    public static Instruction CreateLabel(int dest, string? name, int left, int right)
+    public static Instruction CreateExtern(int dest, string? name, int left, int right)
         => new(Stage.Value13, dest, left, right, 0, 0, null, null, name);
 
     /// <summary>

@@ -8,22 +8,22 @@ namespace App.Core;
 /// </summary>
 internal sealed class BasicBlock
 {
-    private readonly int _index;
-    private readonly IReadOnlyList<Instruction> _statements;
-    private readonly IReadOnlyList<int> _unconditional;
-    private readonly IReadOnlyList<int> _conditional;
+    private readonly int _id;
+    private readonly IReadOnlyList<Instruction> _steps;
+    private readonly IReadOnlyList<int> _successors;
+    private readonly IReadOnlyList<int> _predecessors;
 
-    public int Id => _index;
-    public IReadOnlyList<Instruction> Steps() => _statements;
-    public IReadOnlyList<int> Successors() => _unconditional;
-    public IReadOnlyList<int> Predecessors() => _conditional;
+    public int Id => _id;
+    public IReadOnlyList<Instruction> Steps() => _steps;
+    public IReadOnlyList<int> Successors() => _successors;
+    public IReadOnlyList<int> Predecessors() => _predecessors;
 
-    public BasicBlock(int index, IReadOnlyList<Instruction> statements, IReadOnlyList<int> unconditional, IReadOnlyList<int> conditional)
+    public BasicBlock(int id, IReadOnlyList<Instruction> steps, IReadOnlyList<int> successors, IReadOnlyList<int> predecessors)
     {
-        _index = index;
-        _statements = statements;
-        _unconditional = unconditional;
-        _conditional = conditional;
+        _id = id;
+        _steps = steps;
+        _successors = successors;
+        _predecessors = predecessors;
     }
 
     /// <summary>
@@ -47,9 +47,9 @@ internal sealed class BasicBlock
     /// <summary>
     /// The edge lists are passed on as the same references, not copied.
     /// </summary>
-    public BasicBlock WithSteps(IReadOnlyList<Instruction> statements)
-        => new BasicBlock(Id, statements, Successors(), Predecessors());
+    public BasicBlock WithSteps(IReadOnlyList<Instruction> steps)
+        => new BasicBlock(Id, steps, Successors(), Predecessors());
 
-    public BasicBlock WithEdges(IReadOnlyList<int> unconditional, IReadOnlyList<int> conditional)
-        => new BasicBlock(Id, Steps(), unconditional, conditional);
+    public BasicBlock WithEdges(IReadOnlyList<int> successors, IReadOnlyList<int> predecessors)
+        => new BasicBlock(Id, Steps(), successors, predecessors);
 }

@@ -8,15 +8,15 @@ namespace App.Core;
 internal sealed class ControlFlowGraph
 {
     private readonly IReadOnlyList<BasicBlock> _blocks;
-    private readonly int _instructionCount;
+    private readonly int _registerCount;
 
     public IReadOnlyList<BasicBlock> Blocks() => _blocks;
-    public int RegisterCount() => _instructionCount;
+    public int RegisterCount() => _registerCount;
 
-    public ControlFlowGraph(IReadOnlyList<BasicBlock> blocks, int instructionCount)
+    public ControlFlowGraph(IReadOnlyList<BasicBlock> blocks, int registerCount)
     {
         _blocks = blocks;
-        _instructionCount = instructionCount;
+        _registerCount = registerCount;
     }
 
     public BasicBlock? Entry

@@ -33,14 +33,14 @@ internal static class ControlFlowBuilder
             blockFor[i] = starts.Count - 1;
         }
 
-        List<List<Instruction>> granular = new List<List<Instruction>>(starts.Count);
-        List<List<int>> unconditional = new List<List<int>>(starts.Count);
-        List<List<int>> conditional = new List<List<int>>(starts.Count);
+        List<List<Instruction>> steps = new List<List<Instruction>>(starts.Count);
+        List<List<int>> successors = new List<List<int>>(starts.Count);
+        List<List<int>> predecessors = new List<List<int>>(starts.Count);
         for (int b = 0; b < starts.Count; b++)
         {
-            granular.Add(new List<Instruction>());
-            unconditional.Add(new List<int>());
-            conditional.Add(new List<int>());
+            steps.Add(new List<Instruction>());
+            successors.Add(new List<int>());
+            predecessors.Add(new List<int>());
         }
 
         for (int i = 0; i < statements.Count; i++)
@@ -58,7 +58,7 @@ internal static class ControlFlowBuilder
                     remapped.Add(t >= 0 && t < statements.Count ? blockFor[t] : -1);
                 }
 
-                granular[b].Add(
+                steps[b].Add(
                     new Instruction(
                         statement.Kind(),
                         statement.Target(),
@@ -72,7 +72,7 @@ internal static class ControlFlowBuilder
             }
             else
             {
-                granular[b].Add(statement);
+                steps[b].Add(statement);
             }
         }
 
@@ -82,7 +82,7 @@ internal static class ControlFlowBuilder
         // is read as a block.
         for (int b = 0; b < starts.Count; b++)
         {
-            List<Instruction> block = granular[b];
+            List<Instruction> block = steps[b];
             Instruction? tail = block.Count > 0 ? block[block.Count - 1] : null;
             if (tail != null && tail.IsTerminator())
             {
@@ -90,20 +90,20 @@ internal static class ControlFlowBuilder
                 {
                     if (target >= 0 && tail.Kind() != Stage.Value11)
                     {
-                        AddEdge(unconditional, conditional, b, target);
+                        AddEdge(successors, predecessors, b, target);
                     }
                 }
             }
             else if (b + 1 < starts.Count)
             {
-                AddEdge(unconditional, conditional, b, b + 1);
+                AddEdge(successors, predecessors, b, b + 1);
             }
         }
 
         List<BasicBlock> blocks = new List<BasicBlock>(starts.Count);
         for (int b = 0; b < starts.Count; b++)
         {
-            blocks.Add(new BasicBlock(b, granular[b], unconditional[b], conditional[b]));
+            blocks.Add(new BasicBlock(b, steps[b], successors[b], predecessors[b]));
         }
 
         return new ControlFlowGraph(blocks, MaxIndex(statements));
@@ -146,16 +146,16 @@ internal static class ControlFlowBuilder
     /// Both lists stay free of duplicates, so a terminator that names the same block twice produces
     /// one edge. Contains is a linear scan.
     /// </summary>
-    private static void AddEdge(List<List<int>> unconditional, List<List<int>> conditional, int from, int to)
+    private static void AddEdge(List<List<int>> successors, List<List<int>> predecessors, int from, int to)
     {
-        if (!unconditional[from].Contains(to))
+        if (!successors[from].Contains(to))
         {
-            unconditional[from].Add(to);
+            successors[from].Add(to);
         }
 
-        if (!conditional[to].Contains(from))
+        if (!predecessors[to].Contains(from))
         {
-            conditional[to].Add(from);
+            predecessors[to].Add(from);
         }
     }
 
@@ -166,7 +166,7 @@ internal static class ControlFlowBuilder
     private static int MaxIndex(IReadOnlyList<Instruction> statements)
     {
         int max = -1;
-        List<int> edges = new List<int>();
+        List<int> operands = new List<int>();
         foreach (Instruction statement in statements)
         {
             if (statement.Target() > max)
@@ -174,13 +174,13 @@ internal static class ControlFlowBuilder
                 max = statement.Target();
             }
 
-            edges.Clear();
-            statement.CollectOperands(edges);
-            foreach (int edge in edges)
+            operands.Clear();
+            statement.CollectOperands(operands);
+            foreach (int operand in operands)
             {
-                if (edge > max)
+                if (operand > max)
                 {
-                    max = edge;
+                    max = operand;
                 }
             }
         }

@@ -16,18 +16,18 @@ namespace App.Core
         {
             if (graph.Count > MaxDenseNodes) return false;
             if (maxOverlap <= registerLimit) return false;
-            int max = graph.Count == 0 ? 0 : graph.EdgeCount * 100 / System.Math.Max(1, graph.Count * (graph.Count - 1) / 2);
-            return max > 15;
+            int density = graph.Count == 0 ? 0 : graph.EdgeCount * 100 / System.Math.Max(1, graph.Count * (graph.Count - 1) / 2);
+            return density > 15;
         }
 
         public static AllocationResult SelectAndAllocate(ControlFlowGraph graph, LivenessResult liveness, LoopInfo loops, int registerLimit, System.Func<int, int> extraCost, System.Func<int, bool> rematerializable)
         {
             // Intervals are built again here, independent of the pressure figure in the pipeline.
-            List<LiveInterval> list = IntervalBuilder.Build(graph, liveness, loops);
-            int weight = IntervalBuilder.MaxOverlap(list);
-            InterferenceGraph dep = InterferenceGraph.Build(graph.RegisterCount(), list);
+            List<LiveInterval> intervals = IntervalBuilder.Build(graph, liveness, loops);
+            int maxOverlap = IntervalBuilder.MaxOverlap(intervals);
+            InterferenceGraph interference = InterferenceGraph.Build(graph.RegisterCount(), intervals);
             // Only linear scan receives the rematerialization test.
-            return IsDenseEnough(dep, weight, registerLimit) ? GraphColoringAllocator.Allocate(dep, list, registerLimit, loops, extraCost) : LinearScanAllocator.Allocate(list, registerLimit, loops, extraCost, rematerializable);
+            return IsDenseEnough(interference, maxOverlap, registerLimit) ? GraphColoringAllocator.Allocate(interference, intervals, registerLimit, loops, extraCost) : LinearScanAllocator.Allocate(intervals, registerLimit, loops, extraCost, rematerializable);
         }
     }
 }

@@ -19,19 +19,19 @@ internal static class Liveness
         BitSet[] liveOut = new BitSet[blocks];
         // Holds, per block, the registers read by its phi instructions. These feed the live-out of
         // its predecessors.
-        BitSet[] settled = new BitSet[blocks];
+        BitSet[] phiReads = new BitSet[blocks];
         for (int i = 0; i < blocks; i++)
         {
             gen[i] = new BitSet(bits);
             kill[i] = new BitSet(bits);
             live[i] = new BitSet(bits);
             liveOut[i] = new BitSet(bits);
-            settled[i] = new BitSet(bits);
+            phiReads[i] = new BitSet(bits);
         }
 
         for (int block = 0; block < blocks; block++)
         {
-            Scan(graph, block, gen[block], kill[block], settled);
+            Scan(graph, block, gen[block], kill[block], phiReads);
         }
 
         IReadOnlyList<int> order = graph.ReversePostOrder();
@@ -58,7 +58,7 @@ internal static class Liveness
                     }
 
                     union.UnionWith(live[next]);
-                    union.UnionWith(settled[next]);
+                    union.UnionWith(phiReads[next]);
                 }
 
                 changed |= liveOut[block].UnionWith(union);
@@ -77,21 +77,21 @@ internal static class Liveness
     /// are recorded before the instruction's own write, so an instruction that reads and writes the
     /// same register puts it in gen.
     /// </summary>
-    private static void Scan(ControlFlowGraph graph, int block, BitSet gen, BitSet kill, BitSet[] phantomGen)
+    private static void Scan(ControlFlowGraph graph, int block, BitSet gen, BitSet kill, BitSet[] phiReads)
     {
-        List<int> witnesses = new List<int>();
+        List<int> operands = new List<int>();
         BasicBlock body = graph.Blocks()[block];
         foreach (Instruction stmt in body.Steps())
         {
             if (stmt.Kind() == Stage.Value12)
             {
-                // Phi reads go to this block's phantomGen instead of gen, and only as many are
+                // Phi reads go to this block's phiReads instead of gen, and only as many are
                 // taken as the block has predecessors.
                 for (int i = 0; i < stmt.Extras().Count && i < body.Predecessors().Count; i++)
                 {
                     if (stmt.Extras()[i] >= 0)
                     {
-                        phantomGen[block].Set(stmt.Extras()[i]);
+                        phiReads[block].Set(stmt.Extras()[i]);
                     }
                 }
 
@@ -102,9 +102,9 @@ internal static class Liveness
             }
             else
             {
-                witnesses.Clear();
-                stmt.CollectOperands(witnesses);
-                foreach (int target in witnesses)
+                operands.Clear();
+                stmt.CollectOperands(operands);
+                foreach (int target in operands)
                 {
                     if (!kill.Contains(target))
                     {
@@ -124,16 +124,16 @@ internal static class Liveness
     /// Walks back from LiveOut. Entry i is the set after removing instruction i's write and adding
     /// its reads.
     /// </summary>
-    public static System.Collections.Generic.List<BitSet> LiveAfterInstructions(ControlFlowGraph graph, LivenessResult signs, int block)
+    public static System.Collections.Generic.List<BitSet> LiveAfterInstructions(ControlFlowGraph graph, LivenessResult liveness, int block)
     {
         BasicBlock body = graph.Blocks()[block];
-        List<BitSet> model = new List<BitSet>(body.Steps().Count);
-        BitSet regsa = signs.LiveOut[block].Clone();
-        List<int> witnesses = new List<int>();
+        List<BitSet> result = new List<BitSet>(body.Steps().Count);
+        BitSet live = liveness.LiveOut[block].Clone();
+        List<int> operands = new List<int>();
         for (int i = 0; i < body.Steps().Count; i++)
         {
             // Pre-filled so the backward walk can assign entries by index.
-            model.Add(default);
+            result.Add(default);
         }
 
         for (int i = body.Steps().Count - 1; i >= 0; i--)
@@ -141,20 +141,20 @@ internal static class Liveness
             Instruction statement = body.Steps()[i];
             if (statement.Target() >= 0)
             {
-                regsa.Clear(statement.Target());
+                live.Clear(statement.Target());
             }
 
-            witnesses.Clear();
-            statement.CollectOperands(witnesses);
-            foreach (int target in witnesses)
+            operands.Clear();
+            statement.CollectOperands(operands);
+            foreach (int target in operands)
             {
-                regsa.Set(target);
+                live.Set(target);
             }
 
-            // Each entry must be its own snapshot, because the struct shares its array with regsa.
-            model[i] = regsa.Clone();
+            // Each entry must be its own snapshot, because the struct shares its array with live.
+            result[i] = live.Clone();
         }
 
-        return model;
+        return result;
     }
 }

@@ -8,7 +8,7 @@ namespace App.Core
     {
         public static AllocationResult Allocate(IReadOnlyList<LiveInterval> intervals, int registerLimit, LoopInfo loops, Func<int, int> extraCost, Func<int, bool> rematerializable)
         {
-            List<LiveInterval> ready = new List<LiveInterval>();
+            List<LiveInterval> active = new List<LiveInterval>();
             Dictionary<int, int> assigned = new Dictionary<int, int>();
             Dictionary<int, RegisterAssignment> pending = new Dictionary<int, RegisterAssignment>();
             Stack<int> free = new Stack<int>();
@@ -22,40 +22,40 @@ namespace App.Core
             {
                 // Frees registers of active intervals that ended before this start. The list is
                 // sorted by end, so the scan stops at the first one still live.
-                ExpireBefore(ready, current.Start, assigned, free);
-                int subtreeCost = SpillCostModel.SpillWeight(current, loops, extraCost(current.Id()), rematerializable(current.Id()));
+                ExpireBefore(active, current.Start, assigned, free);
+                int currentCost = SpillCostModel.SpillWeight(current, loops, extraCost(current.Id()), rematerializable(current.Id()));
                 if (free.Count > 0)
                 {
                     int reg = free.Pop();
                     assigned[current.Id()] = reg;
-                    pending[current.Id()] = new RegisterAssignment(current.Id(), reg, Scope2.Value0, subtreeCost);
-                    InsertSorted(ready, current);
+                    pending[current.Id()] = new RegisterAssignment(current.Id(), reg, Scope2.Value0, currentCost);
+                    InsertSorted(active, current);
                     maxUsed = Math.Max(maxUsed, reg);
                 }
                 else
                 {
                     int victimCost;
-                    LiveInterval victim = ChooseVictim(ready, current, loops, extraCost, rematerializable, out victimCost);
+                    LiveInterval victim = ChooseVictim(active, current, loops, extraCost, rematerializable, out victimCost);
                     // Evict only when the victim's cost density is below the current interval's;
                     // otherwise the current interval is spilled. The victim's register passes
                     // straight over and was already counted in maxUsed.
-                    if (victim != null && SpillCostModel.Density(victim, victimCost) < SpillCostModel.Density(current, subtreeCost))
+                    if (victim != null && SpillCostModel.Density(victim, victimCost) < SpillCostModel.Density(current, currentCost))
                     {
                         int reg = assigned[victim.Id()];
                         assigned.Remove(victim.Id());
                         // The victim leaves both the active list and the assigned map, so expiry
                         // can never return its register a second time.
-                        ready.Remove(victim);
+                        active.Remove(victim);
                         pending[victim.Id()] = new RegisterAssignment(victim.Id(), -1, SpillCostModel.ChooseKind(victim, current, false), victimCost);
                         assigned[current.Id()] = reg;
-                        pending[current.Id()] = new RegisterAssignment(current.Id(), reg, Scope2.Value0, subtreeCost);
-                        InsertSorted(ready, current);
+                        pending[current.Id()] = new RegisterAssignment(current.Id(), reg, Scope2.Value0, currentCost);
+                        InsertSorted(active, current);
                     }
                     else
                     {
                         // No register and no cheaper victim, so the current interval spills with
                         // kind Value1.
-                        pending[current.Id()] = new RegisterAssignment(current.Id(), -1, Scope2.Value1, subtreeCost);
+                        pending[current.Id()] = new RegisterAssignment(current.Id(), -1, Scope2.Value1, currentCost);
                     }
                 }
             }
@@ -87,11 +87,11 @@ namespace App.Core
             victimCost = 0;
             foreach (LiveInterval o in active)
             {
-                int subtree = SpillCostModel.SpillWeight(o, loops, extraCost(o.Id()), rematerializable(o.Id()));
-                int cost = SpillCostModel.Density(o, subtree);
+                int spillWeight = SpillCostModel.SpillWeight(o, loops, extraCost(o.Id()), rematerializable(o.Id()));
+                int cost = SpillCostModel.Density(o, spillWeight);
                 // Picks the lowest density. Among equal densities, the interval that ends last
                 // wins.
-                if (cost < bestCost || (cost == bestCost && victim != null && o.End > victim.End)) { victim = o; bestCost = cost; victimCost = subtree; }
+                if (cost < bestCost || (cost == bestCost && victim != null && o.End > victim.End)) { victim = o; bestCost = cost; victimCost = spillWeight; }
             }
             return victim;
         }
@@ -99,16 +99,16 @@ namespace App.Core
         internal static AllocationResult BuildResult(IReadOnlyList<LiveInterval> intervals, Dictionary<int, RegisterAssignment> pending, int registerCount)
         {
             List<RegisterAssignment> list = new List<RegisterAssignment>(intervals.Count);
-            int spills = 0, maxCout = 0;
+            int spills = 0, spillCost = 0;
             foreach (LiveInterval o in intervals)
             {
                 // An interval with no decision counts as a spill with zero cost. The output
                 // follows the order of the intervals.
                 if (!pending.TryGetValue(o.Id(), out RegisterAssignment state)) state = new RegisterAssignment(o.Id(), -1, Scope2.Value1, 0);
                 list.Add(state);
-                if (state.IsSpilled()) { spills++; maxCout += state.Cost; }
+                if (state.IsSpilled()) { spills++; spillCost += state.Cost; }
             }
-            return new AllocationResult(list, registerCount, spills, maxCout);
+            return new AllocationResult(list, registerCount, spills, spillCost);
         }
     }
 }

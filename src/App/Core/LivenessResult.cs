@@ -8,21 +8,21 @@ internal sealed class LivenessResult
 {
     private readonly BitSet[] _gen;
     private readonly BitSet[] _kill;
-    private readonly BitSet[] _live;
+    private readonly BitSet[] _liveIn;
     private readonly BitSet[] _liveOut;
     private readonly int _iterations;
 
     public BitSet[] Gen => _gen;
     public BitSet[] Kill => _kill;
-    public BitSet[] LiveIn => _live;
+    public BitSet[] LiveIn => _liveIn;
     public BitSet[] LiveOut => _liveOut;
     public int Iterations => _iterations;
 
-    public LivenessResult(BitSet[] gen, BitSet[] kill, BitSet[] live, BitSet[] liveOut, int iterations)
+    public LivenessResult(BitSet[] gen, BitSet[] kill, BitSet[] liveIn, BitSet[] liveOut, int iterations)
     {
         _gen = gen;
         _kill = kill;
-        _live = live;
+        _liveIn = liveIn;
         _liveOut = liveOut;
         _iterations = iterations;
     }
@@ -41,8 +41,8 @@ internal sealed class LivenessResult
             return 0;
         }
 
-        BitSet condemned = LiveIn[block].Clone();
-        condemned.UnionWith(LiveOut[block]);
-        return condemned.PopCount;
+        BitSet live = LiveIn[block].Clone();
+        live.UnionWith(LiveOut[block]);
+        return live.PopCount;
     }
 }

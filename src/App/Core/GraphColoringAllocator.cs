@@ -12,39 +12,39 @@ namespace App.Core
     {
         public static AllocationResult Allocate(InterferenceGraph graph, IReadOnlyList<LiveInterval> intervals, int registerLimit, LoopInfo loops, Func<int, int> extraCost)
         {
-            Dictionary<int, LiveInterval> byOrder = new Dictionary<int, LiveInterval>();
-            foreach (LiveInterval o in intervals) byOrder[o.Id()] = o;
-            List<int> all = new List<int>(byOrder.Keys);
+            Dictionary<int, LiveInterval> byId = new Dictionary<int, LiveInterval>();
+            foreach (LiveInterval o in intervals) byId[o.Id()] = o;
+            List<int> all = new List<int>(byId.Keys);
             // Ids are sorted so that simplify order, and so the coloring, is deterministic.
             all.Sort();
-            Stack<KeyValuePair<int, bool>> reverse = BuildSelectStack(graph, all, byOrder, registerLimit, loops, extraCost);
+            Stack<KeyValuePair<int, bool>> reverse = BuildSelectStack(graph, all, byId, registerLimit, loops, extraCost);
             Dictionary<int, int> assigned = new Dictionary<int, int>();
             Dictionary<int, RegisterAssignment> pending = new Dictionary<int, RegisterAssignment>();
             int maxReg = -1;
             while (reverse.Count > 0)
             {
                 KeyValuePair<int, bool> item = reverse.Pop();
-                int nodeOrder = item.Key;
+                int node = item.Key;
                 // Rematerialization is not considered here; the flag is always false.
-                int subtree = SpillCostModel.SpillWeight(byOrder[nodeOrder], loops, extraCost(nodeOrder), false);
-                int reg = PickColor(graph, nodeOrder, assigned, registerLimit);
+                int spillWeight = SpillCostModel.SpillWeight(byId[node], loops, extraCost(node), false);
+                int reg = PickColor(graph, node, assigned, registerLimit);
                 if (reg < 0)
                 {
                     // Nodes that were pushed as forced spill candidates get Value5 when no color
                     // is left, and the others get Value1.
-                    pending[nodeOrder] = new RegisterAssignment(nodeOrder, -1, item.Value ? Scope2.Value5 : Scope2.Value1, subtree);
+                    pending[node] = new RegisterAssignment(node, -1, item.Value ? Scope2.Value5 : Scope2.Value1, spillWeight);
                 }
                 else
                 {
-                    assigned[nodeOrder] = reg;
-                    pending[nodeOrder] = new RegisterAssignment(nodeOrder, reg, Scope2.Value0, subtree);
+                    assigned[node] = reg;
+                    pending[node] = new RegisterAssignment(node, reg, Scope2.Value0, spillWeight);
                     maxReg = Math.Max(maxReg, reg);
                 }
             }
             return LinearScanAllocator.BuildResult(intervals, pending, maxReg + 1);
         }
 
-        private static Stack<KeyValuePair<int, bool>> BuildSelectStack(InterferenceGraph graph, List<int> nodes, Dictionary<int, LiveInterval> byOrder, int registerLimit, LoopInfo loops, Func<int, int> extraCost)
+        private static Stack<KeyValuePair<int, bool>> BuildSelectStack(InterferenceGraph graph, List<int> nodes, Dictionary<int, LiveInterval> byId, int registerLimit, LoopInfo loops, Func<int, int> extraCost)
         {
             Stack<KeyValuePair<int, bool>> stack = new Stack<KeyValuePair<int, bool>>();
             List<int> ready = new List<int>(nodes); InterferenceGraph current = graph;
@@ -56,9 +56,9 @@ namespace App.Core
                 // Takes the lowest id whose degree is below the limit in the shrinking graph. If
                 // none qualifies, the cheapest candidate is still pushed and may yet receive a
                 // color.
-                foreach (int order in ready) if (current.Degree(order) < registerLimit) { next = order; break; }
+                foreach (int node in ready) if (current.Degree(node) < registerLimit) { next = node; break; }
                 bool forced = next < 0;
-                if (forced) next = ChooseSpillCandidate(ready, current, byOrder, loops, extraCost);
+                if (forced) next = ChooseSpillCandidate(ready, current, byId, loops, extraCost);
                 stack.Push(new KeyValuePair<int, bool>(next, forced));
                 // Degrees are read from the reduced graph, while PickColor checks neighbours in
                 // the full graph.
@@ -67,15 +67,15 @@ namespace App.Core
             return stack;
         }
 
-        private static int ChooseSpillCandidate(List<int> candidates, InterferenceGraph graph, Dictionary<int, LiveInterval> byOrder, LoopInfo loops, Func<int, int> extraCost)
+        private static int ChooseSpillCandidate(List<int> candidates, InterferenceGraph graph, Dictionary<int, LiveInterval> byId, LoopInfo loops, Func<int, int> extraCost)
         {
             int best = candidates[0]; long bestCost = long.MaxValue;
-            foreach (int order in candidates)
+            foreach (int candidate in candidates)
             {
                 // Spill weight per unit of degree, scaled by 256, computed in long. Example:
                 // weight 500 at degree 4 gives 32000. Ties keep the earlier candidate.
-                long value = ((long)SpillCostModel.SpillWeight(byOrder[order], loops, extraCost(order), false) << 8) / Math.Max(1, graph.Degree(order));
-                if (value < bestCost) { best = order; bestCost = value; }
+                long value = ((long)SpillCostModel.SpillWeight(byId[candidate], loops, extraCost(candidate), false) << 8) / Math.Max(1, graph.Degree(candidate));
+                if (value < bestCost) { best = candidate; bestCost = value; }
             }
             return best;
         }
@@ -84,7 +84,7 @@ namespace App.Core
         {
             // With a limit of 0 no color exists, so every node spills.
             bool[] blocked = new bool[registerLimit];
-            foreach (int order in graph.Neighbors(node)) if (assigned.TryGetValue(order, out int color) && color < registerLimit) blocked[color] = true;
+            foreach (int neighbor in graph.Neighbors(node)) if (assigned.TryGetValue(neighbor, out int color) && color < registerLimit) blocked[color] = true;
             for (int reg = 0; reg < registerLimit; reg++) if (!blocked[reg]) return reg;
             return -1;
         }

@@ -75,32 +75,32 @@ namespace App.Core
 
         private static int ComputeFingerprint(ControlFlowGraph graph, NumberingResult numbering, AllocationResult allocation, SignatureCache cache, Dictionary<Opcode, int> opcodeCounts)
         {
-            int num = Fingerprinter.Compute(graph.RegisterCount(), graph.BlockCount());
+            int hash = Fingerprinter.Compute(graph.RegisterCount(), graph.BlockCount());
             foreach (BasicBlock block in graph.Blocks())
             {
-                num = HashMixer.Combine(num, block.Steps().Count);
+                hash = HashMixer.Combine(hash, block.Steps().Count);
                 foreach (Instruction item in block.Steps())
                 {
                     // The fields are XORed, not packed into separate bits: flags of 256 or more
                     // reach the kind's byte, and only the low 16 bits of the target count.
-                    num = HashMixer.Combine(num, (int)item.Kind() << 24 ^ (item.Target() & 0xFFFF) ^ (item.Flags() << 16));
+                    hash = HashMixer.Combine(hash, (int)item.Kind() << 24 ^ (item.Target() & 0xFFFF) ^ (item.Flags() << 16));
                 }
             }
             for (int i = 0; i < numbering.Constants.Length; i++)
             {
-                num = HashMixer.Combine(num, numbering.Constants[i].HashValue());
+                hash = HashMixer.Combine(hash, numbering.Constants[i].HashValue());
             }
-            num = HashMixer.Combine(num, allocation.Fingerprint());
-            num = HashMixer.Combine(num, cache.Fingerprint());
+            hash = HashMixer.Combine(hash, allocation.Fingerprint());
+            hash = HashMixer.Combine(hash, cache.Fingerprint());
             // Dictionary enumeration order is not guaranteed, so the keys are sorted to keep the
             // fingerprint stable for the same input.
-            List<Opcode> list = new List<Opcode>(opcodeCounts.Keys);
-            list.Sort();
-            foreach (Opcode item2 in list)
+            List<Opcode> opcodes = new List<Opcode>(opcodeCounts.Keys);
+            opcodes.Sort();
+            foreach (Opcode opcode in opcodes)
             {
-                num = HashMixer.Combine(num, (int)item2 << 8 ^ opcodeCounts[item2]);
+                hash = HashMixer.Combine(hash, (int)opcode << 8 ^ opcodeCounts[opcode]);
             }
-            return num;
+            return hash;
         }
 
         public static string PassName(Tier tier)

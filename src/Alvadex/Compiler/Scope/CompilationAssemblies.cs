@@ -22,7 +22,7 @@ namespace Alvadex.Compiler.Scope
                 AssemblyEdges current = queue.Dequeue();
                 // Both sources only yield names taken from byName, so the indexer below cannot
                 // miss.
-                foreach (string next in Runtime(current, byName, runtime).Concat(Link(current, byName, runtime)))
+                foreach (string next in ReferencedBy(current, byName, runtime).Concat(Referencing(current, byName, runtime)))
                 {
                     // Root and runtime are never part of the result, and result.Add makes sure
                     // each assembly is expanded once. Example: A refs B and R, B refs R, C refs A
@@ -36,7 +36,7 @@ namespace Alvadex.Compiler.Scope
         }
 
         /// <summary>The non-editor assemblies in the root's reference closure that reference the runtime directly.</summary>
-        private static IEnumerable<string> Runtime(AssemblyEdges root, Dictionary<string, AssemblyEdges> byName, string runtime)
+        private static IEnumerable<string> ReferencedBy(AssemblyEdges root, Dictionary<string, AssemblyEdges> byName, string runtime)
         {
             List<string> result = new List<string>();
             // The runtime is seeded so it is never returned; an editor assembly is marked seen
@@ -63,7 +63,7 @@ namespace Alvadex.Compiler.Scope
 
         /// <summary>The other non-editor assemblies that reference the runtime directly and whose references reach the root, directly or
         /// through others.</summary>
-        private static IEnumerable<string> Link(AssemblyEdges root, Dictionary<string, AssemblyEdges> byName, string runtime)
+        private static IEnumerable<string> Referencing(AssemblyEdges root, Dictionary<string, AssemblyEdges> byName, string runtime)
         {
             return byName.Values
                 .Where(edges => !edges.Editor)
@@ -80,7 +80,7 @@ namespace Alvadex.Compiler.Scope
 
         private static bool ReachesRoot(AssemblyEdges from, string rootName, Dictionary<string, AssemblyEdges> byName)
         {
-            // Unlike Runtime, this walk passes through editor assemblies and ones that do not
+            // Unlike ReferencedBy, this walk passes through editor assemblies and ones that do not
             // reference the runtime, but not through unknown names.
             HashSet<string> seen = new HashSet<string>(StringComparer.Ordinal) { from.Name };
             Queue<AssemblyEdges> queue = new Queue<AssemblyEdges>();

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.CodeAnalysis;
 using Alvadex.Compiler.Diagnostics;
-using TypeSymbols = Activation.BehaviourScanner;
-using DiagnosticCollector = Activation.DiagnosticBag;
-using ReferenceGraph = Activation.ScanCache;
-using ClosureWalker = Activation.ClosureBuilder;
+using Activation;
 
 namespace Alvadex.Compiler.Scope
 {
@@ -75,48 +72,48 @@ namespace Alvadex.Compiler.Scope
                 throw new ArgumentNullException(nameof(rule));
             }
 
-            var diagnostics = new DiagnosticCollector();
+            var diagnostics = new DiagnosticBag();
             // A null set means nothing is excluded.
             var excludes = excluded ?? ExcludedSources.None;
-            var compiledBases = TypeSymbols.ResolveRootTypes(compilation, rule.RootBaseTypes, diagnostics);
-            var foreignBases = TypeSymbols.ResolveRootTypes(compilation, rule.ForeignBaseTypes, null);
-            var types = TypeSymbols.FindBehaviourTypes(compilation).ToArray();
+            var compiledBases = BehaviourScanner.ResolveRootTypes(compilation, rule.RootBaseTypes, diagnostics);
+            var foreignBases = BehaviourScanner.ResolveRootTypes(compilation, rule.ForeignBaseTypes, null);
+            var types = BehaviourScanner.FindBehaviourTypes(compilation).ToArray();
 
             // A type only partly excluded can be neither compiled nor left out.
             foreach (var partial in types.Where(t => excludes.Classify(t) == ExclusionState.Split))
             {
                 diagnostics.AddError(
                     "UDN0009",
-                    $"'{TypeSymbols.GetFullName(partial)}' is a partial type with some of its declarations excluded and some not, which has no answer: compiling it pulls in code the project asked to leave out. Exclude all of it or none of it.",
+                    $"'{BehaviourScanner.GetFullName(partial)}' is a partial type with some of its declarations excluded and some not, which has no answer: compiling it pulls in code the project asked to leave out. Exclude all of it or none of it.",
                     LocationOf(partial)
                 );
             }
 
             // Resolved once, so every root's reach is read from rather than re-derived per root.
-            var edges = new ReferenceGraph(compilation, excludes);
+            var edges = new ScanCache(compilation, excludes);
             var crossings = new List<BoundaryCrossing>();
             // Roots are walked in ordinal name order. When two roots find the same crossing, the
             // first root in that order supplies the message and location that are kept.
             var roots = types
                 .Where(t => IsCompiled(t, compiledBases, foreignBases, excludes))
-                .OrderBy(TypeSymbols.GetFullName, StringComparer.Ordinal)
+                .OrderBy(BehaviourScanner.GetFullName, StringComparer.Ordinal)
                 .Select(t => Compute(edges, t, crossings))
                 .ToArray();
 
             // Roots are added explicitly because Reached need not contain its own root. Distinct
             // under SymbolEqualityComparer keeps a type reached from several roots to one entry.
-            var compiled = TypeSymbols.SortByName(roots.SelectMany(r => r.Reached).Concat(roots.Select(r => r.Root)).Distinct(SymbolEqualityComparer.Default).Cast<INamedTypeSymbol>());
-            var excludedTypes = TypeSymbols.SortByName(types.Where(t => excludes.Classify(t) == ExclusionState.Excluded));
+            var compiled = BehaviourScanner.SortByName(roots.SelectMany(r => r.Reached).Concat(roots.Select(r => r.Root)).Distinct(SymbolEqualityComparer.Default).Cast<INamedTypeSymbol>());
+            var excludedTypes = BehaviourScanner.SortByName(types.Where(t => excludes.Classify(t) == ExclusionState.Excluded));
             // Contains is a linear scan, so this grows with types × compiled.
-            var notCompiled = TypeSymbols.SortByName(types
-                .Where(t => compiledBases.Any(b => TypeSymbols.InheritsFromType(t, b)))
+            var notCompiled = BehaviourScanner.SortByName(types
+                .Where(t => compiledBases.Any(b => BehaviourScanner.InheritsFromType(t, b)))
                 .Where(t => !compiled.Contains(t, SymbolEqualityComparer.Default))
                 .Where(t => !excludedTypes.Contains(t, SymbolEqualityComparer.Default)));
             // Sorted only after every root has been walked, so the report order doesn't depend on
             // which root found a crossing.
             var reported = crossings
-                .OrderBy(c => TypeSymbols.GetFullName(c.From), StringComparer.Ordinal)
-                .ThenBy(c => TypeSymbols.GetFullName(c.To), StringComparer.Ordinal)
+                .OrderBy(c => BehaviourScanner.GetFullName(c.From), StringComparer.Ordinal)
+                .ThenBy(c => BehaviourScanner.GetFullName(c.To), StringComparer.Ordinal)
                 .ToArray();
             foreach (var crossing in reported)
             {
@@ -130,12 +127,12 @@ namespace Alvadex.Compiler.Scope
         /// Adds this root's crossings to the shared list, dropping any whose From and To pair is
         /// already there.
         /// </summary>
-        private static RootClosure Compute(ReferenceGraph edges, INamedTypeSymbol root, List<BoundaryCrossing> crossings)
+        private static RootClosure Compute(ScanCache edges, INamedTypeSymbol root, List<BoundaryCrossing> crossings)
         {
             // Each root gets a fresh walker, so one root's visited types never hide a type from
             // another root's closure.
-            var reach = new ClosureWalker(edges, null);
-            var reached = TypeSymbols.SortByName(reach.CollectReachableTypes(root));
+            var reach = new ClosureBuilder(edges, null);
+            var reached = BehaviourScanner.SortByName(reach.CollectReachableTypes(root));
             foreach (var crossing in reach.Crossings())
             {
                 if (!crossings.Any(c => SymbolEqualityComparer.Default.Equals(c.From, crossing.From) && SymbolEqualityComparer.Default.Equals(c.To, crossing.To)))
@@ -171,11 +168,11 @@ namespace Alvadex.Compiler.Scope
                 return false;
             }
             // A foreign base wins over a root base.
-            if (foreignBaseTypes.Any(b => TypeSymbols.InheritsFromTypeChain(type, b)))
+            if (foreignBaseTypes.Any(b => BehaviourScanner.InheritsFromTypeChain(type, b)))
             {
                 return false;
             }
-            return rootBaseTypes.Any(b => TypeSymbols.InheritsFromType(type, b));
+            return rootBaseTypes.Any(b => BehaviourScanner.InheritsFromType(type, b));
         }
     }
 }

@@ -237,7 +237,7 @@ internal static class ProgramOptimizer
             case ListNode list:
                 return new ListNode(list.Name, list.Items.Select(Resolve).ToArray());
             case TypedNode typed:
-                return new TypedNode(Resolve(typed.ValueType), typed.Label);
+                return new TypedNode(Resolve(typed.Condition), typed.Label);
             case UnaryNode unary:
                 return new UnaryNode(Resolve(unary.Operand));
             case ParenNode paren:
@@ -320,7 +320,7 @@ internal static class ProgramOptimizer
 
                     break;
                 case TypedNode typed:
-                    Count(typed.ValueType);
+                    Count(typed.Condition);
                     break;
                 case UnaryNode unary:
                     Count(unary.Operand);

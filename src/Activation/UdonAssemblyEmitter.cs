@@ -83,7 +83,7 @@ internal static class UdonAssemblyEmitter
                     sb.AppendLine($"        EXTERN, \"{x.Name}\"");
                     break;
                 case TypedNode x:
-                    sb.AppendLine($"        PUSH, {x.ValueType.Name}");
+                    sb.AppendLine($"        PUSH, {x.Condition.Name}");
                     sb.AppendLine($"        JUMP_IF_FALSE, {x.Label}");
                     break;
                 case NameNode x:

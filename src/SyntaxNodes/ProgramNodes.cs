@@ -39,16 +39,16 @@ internal sealed class ListNode : NodeBase
     public IReadOnlyList<ValueSpec> Items { get; }
 }
 
-/// <summary>PUSH ValueType, then JUMP_IF_FALSE Label.</summary>
+/// <summary>PUSH Condition, then JUMP_IF_FALSE Label.</summary>
 internal sealed class TypedNode : NodeBase
 {
-    public TypedNode(ValueSpec valueType, string label)
+    public TypedNode(ValueSpec condition, string label)
     {
-        ValueType = valueType;
+        Condition = condition;
         Label = label;
     }
 
-    public ValueSpec ValueType { get; }
+    public ValueSpec Condition { get; }
 
     public string Label { get; }
 }

@@ -46,7 +46,7 @@ internal static class ProgramOptimizer
             nodes = collapsed;
         }
 
-        // Entry and LayoutMembers are carried over unchanged; only the parameter list and the
+        // SyncMode and LayoutMembers are carried over unchanged; only the parameter list and the
         // nodes are rewritten.
         return new ProgramLayout(
             program.Parameters
@@ -54,7 +54,7 @@ internal static class ProgramOptimizer
                 .Select(spec => RenameTypeOf(spec, renames))
                 .ToList(),
             nodes,
-            program.Entry,
+            program.SyncMode,
             program.LayoutMembers);
     }
 

@@ -111,6 +111,6 @@ internal static class UdonAssemblyEmitter
 
         // The heap size is the parameter count plus the distinct extern count. For example, 5
         // parameters and extern calls to 2 distinct names, 3 calls in all, give 7.
-        return new UdonProgramText(sb.ToString(), (uint)(program.Parameters.Count + externs.Count), initialHeap, entries, SyncModeName(program.Entry), program.LayoutMembers);
+        return new UdonProgramText(sb.ToString(), (uint)(program.Parameters.Count + externs.Count), initialHeap, entries, SyncModeName(program.SyncMode), program.LayoutMembers);
     }
 }

@@ -125,12 +125,12 @@ internal sealed class ProgramLayout
     public ProgramLayout(
         List<ValueSpec> parameters,
         List<NodeBase> outputs,
-        Access entry,
+        Access syncMode,
         IReadOnlyDictionary<string, LayoutMember> layoutMembers)
     {
         Parameters = parameters;
         Outputs = outputs;
-        Entry = entry;
+        SyncMode = syncMode;
         LayoutMembers = layoutMembers;
     }
 
@@ -139,7 +139,7 @@ internal sealed class ProgramLayout
     public IEnumerable<NodeBase> Outputs { get; }
 
     /// <summary>The sync mode: Value1 Continuous, Value2 Manual, otherwise None.</summary>
-    public Access Entry { get; }
+    public Access SyncMode { get; }
 
     public IReadOnlyDictionary<string, LayoutMember> LayoutMembers { get; }
 }

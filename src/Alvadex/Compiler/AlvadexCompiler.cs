@@ -363,7 +363,7 @@ namespace Alvadex.Compiler
             var initial = UdonAssemblyEmitter.Emit(ProgramOptimizer.Optimize(compiled));
             // A second compile with the other heap layout is tried only when the first
             // one is over budget, and its result is kept only if its heap is smaller.
-            if (initial.HeapSize > MaxProgramHeapWords && session.CellsAdded > 0)
+            if (initial.HeapSize > UdonProgramText.PruneThreshold && session.CellsAdded > 0)
             {
                 var paired = new DiagnosticBag();
                 var retry = new AlvadexBehaviourCompilation(
@@ -389,13 +389,13 @@ namespace Alvadex.Compiler
                 }
             }
             // A program whose heap cannot fit into an Udon heap is refused.
-            if (initial.HeapSize > MaximumProgramHeapWords)
+            if (initial.HeapSize > UdonProgramText.LiveHeapCeiling)
             {
                 // The limit is inclusive: 1,048,576 slots compile, while 1,048,577 are refused.
                 refusals.AddError(
                     "UDN0013",
                     $"This program needs {initial.HeapSize} heap slots and an Udon heap holds at most " +
-                    $"{MaximumProgramHeapWords}. A slot is every declared field, local, temporary and constant " +
+                    $"{UdonProgramText.LiveHeapCeiling}. A slot is every declared field, local, temporary and constant " +
                     "plus one per distinct extern signature. Split the behaviour in two, or shrink its surface.",
                     BestLocation(request, compilation, rootTypeName));
                 return CompilationResult.Refused(refusals.Snapshot());
@@ -405,12 +405,6 @@ namespace Alvadex.Compiler
                 refusals.Snapshot(),
                 session.VisibilityEvidence.ToArray());
         }
-
-        // The heap size above which the alternative heap layout is tried.
-        private const int MaxProgramHeapWords = 512;
-
-        // The most heap slots an Udon heap holds.
-        private const int MaximumProgramHeapWords = 1048576;
 
         /// <summary>
         /// The first source location of the root type, else the start of the first source.

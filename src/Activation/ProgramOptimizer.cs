@@ -18,7 +18,7 @@ internal static class ProgramOptimizer
 {
     public static ProgramLayout Optimize(ProgramLayout program)
     {
-        var nodes = program.Outputs.ToList();
+        var nodes = program.Nodes.ToList();
         var removed = new HashSet<string>(System.StringComparer.Ordinal);
         var renames = new Dictionary<string, string>(System.StringComparer.Ordinal);
 

@@ -62,7 +62,7 @@ internal static class UdonAssemblyEmitter
 
         // code layout.
         sb.AppendLine(".code_start");
-        foreach (var node in program.Outputs)
+        foreach (var node in program.Nodes)
         {
             switch (node)
             {

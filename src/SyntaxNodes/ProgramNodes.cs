@@ -124,19 +124,19 @@ internal sealed class ProgramLayout
 {
     public ProgramLayout(
         List<ValueSpec> parameters,
-        List<NodeBase> outputs,
+        List<NodeBase> nodes,
         Access syncMode,
         IReadOnlyDictionary<string, LayoutMember> layoutMembers)
     {
         Parameters = parameters;
-        Outputs = outputs;
+        Nodes = nodes;
         SyncMode = syncMode;
         LayoutMembers = layoutMembers;
     }
 
     public IReadOnlyList<ValueSpec> Parameters { get; }
 
-    public IEnumerable<NodeBase> Outputs { get; }
+    public IEnumerable<NodeBase> Nodes { get; }
 
     /// <summary>The sync mode: Value1 Continuous, Value2 Manual, otherwise None.</summary>
     public Access SyncMode { get; }

@@ -18,7 +18,7 @@ internal static class ProgramOptimizer
 {
     public static ProgramLayout Optimize(ProgramLayout program)
     {
-        var nodes = program.Outputs.ToList();
+        var nodes = program.Nodes.ToList();
         var removed = new HashSet<string>(System.StringComparer.Ordinal);
         var renames = new Dictionary<string, string>(System.StringComparer.Ordinal);
 
@@ -46,7 +46,7 @@ internal static class ProgramOptimizer
             nodes = collapsed;
         }
 
-        // Entry and LayoutMembers are carried over unchanged; only the parameter list and the
+        // SyncMode and LayoutMembers are carried over unchanged; only the parameter list and the
         // nodes are rewritten.
         return new ProgramLayout(
             program.Parameters
@@ -54,7 +54,7 @@ internal static class ProgramOptimizer
                 .Select(spec => RenameTypeOf(spec, renames))
                 .ToList(),
             nodes,
-            program.Entry,
+            program.SyncMode,
             program.LayoutMembers);
     }
 
@@ -237,7 +237,7 @@ internal static class ProgramOptimizer
             case ListNode list:
                 return new ListNode(list.Name, list.Items.Select(Resolve).ToArray());
             case TypedNode typed:
-                return new TypedNode(Resolve(typed.ValueType), typed.Label);
+                return new TypedNode(Resolve(typed.Condition), typed.Label);
             case UnaryNode unary:
                 return new UnaryNode(Resolve(unary.Operand));
             case ParenNode paren:
@@ -320,7 +320,7 @@ internal static class ProgramOptimizer
 
                     break;
                 case TypedNode typed:
-                    Count(typed.ValueType);
+                    Count(typed.Condition);
                     break;
                 case UnaryNode unary:
                     Count(unary.Operand);

@@ -62,7 +62,7 @@ internal static class UdonAssemblyEmitter
 
         // code layout.
         sb.AppendLine(".code_start");
-        foreach (var node in program.Outputs)
+        foreach (var node in program.Nodes)
         {
             switch (node)
             {
@@ -83,7 +83,7 @@ internal static class UdonAssemblyEmitter
                     sb.AppendLine($"        EXTERN, \"{x.Name}\"");
                     break;
                 case TypedNode x:
-                    sb.AppendLine($"        PUSH, {x.ValueType.Name}");
+                    sb.AppendLine($"        PUSH, {x.Condition.Name}");
                     sb.AppendLine($"        JUMP_IF_FALSE, {x.Label}");
                     break;
                 case NameNode x:
@@ -111,6 +111,6 @@ internal static class UdonAssemblyEmitter
 
         // The heap size is the parameter count plus the distinct extern count. For example, 5
         // parameters and extern calls to 2 distinct names, 3 calls in all, give 7.
-        return new UdonProgramText(sb.ToString(), (uint)(program.Parameters.Count + externs.Count), initialHeap, entries, SyncModeName(program.Entry), program.LayoutMembers);
+        return new UdonProgramText(sb.ToString(), (uint)(program.Parameters.Count + externs.Count), initialHeap, entries, SyncModeName(program.SyncMode), program.LayoutMembers);
     }
 }

@@ -39,16 +39,16 @@ internal sealed class ListNode : NodeBase
     public IReadOnlyList<ValueSpec> Items { get; }
 }
 
-/// <summary>PUSH ValueType, then JUMP_IF_FALSE Label.</summary>
+/// <summary>PUSH Condition, then JUMP_IF_FALSE Label.</summary>
 internal sealed class TypedNode : NodeBase
 {
-    public TypedNode(ValueSpec valueType, string label)
+    public TypedNode(ValueSpec condition, string label)
     {
-        ValueType = valueType;
+        Condition = condition;
         Label = label;
     }
 
-    public ValueSpec ValueType { get; }
+    public ValueSpec Condition { get; }
 
     public string Label { get; }
 }
@@ -124,22 +124,22 @@ internal sealed class ProgramLayout
 {
     public ProgramLayout(
         List<ValueSpec> parameters,
-        List<NodeBase> outputs,
-        Access entry,
+        List<NodeBase> nodes,
+        Access syncMode,
         IReadOnlyDictionary<string, LayoutMember> layoutMembers)
     {
         Parameters = parameters;
-        Outputs = outputs;
-        Entry = entry;
+        Nodes = nodes;
+        SyncMode = syncMode;
         LayoutMembers = layoutMembers;
     }
 
     public IReadOnlyList<ValueSpec> Parameters { get; }
 
-    public IEnumerable<NodeBase> Outputs { get; }
+    public IEnumerable<NodeBase> Nodes { get; }
 
     /// <summary>The sync mode: Value1 Continuous, Value2 Manual, otherwise None.</summary>
-    public Access Entry { get; }
+    public Access SyncMode { get; }
 
     public IReadOnlyDictionary<string, LayoutMember> LayoutMembers { get; }
 }

@@ -483,7 +483,7 @@ internal sealed partial class AlvadexBehaviourCompilation
         }
         else
         {
-            name = UdonTypeDescriptor.FromSource(h.B(type.ToDisplayString(TypeNameFormat))).UdonName();
+            name = UdonTypeDescriptor.FromSource(UdonTypeNames.SignatureName(type.ToDisplayString(TypeNameFormat))).UdonName();
         }
 
         if (this.externRegistry != null && !this.IsUsable(name, true))

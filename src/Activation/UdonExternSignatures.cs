@@ -681,9 +681,9 @@ namespace Activation {
         /// </summary>
         public static string ConvertSignature(string z, string aa, string ab) => BuildExternSignature("SystemConvert", $"To{ab}", new string[] { z }, aa);
         /// <summary>
-        /// Only parameter and return types pass through h.B; the declaring type z and the method
+        /// Only parameter and return types pass through UdonTypeNames.SignatureName; the declaring type z and the method
         /// name aa are used as given. With two parameters the result reads z.__aa__P1_P2__R, where
-        /// each P and R is what h.B returns. ad matters only when ab is empty: false gives
+        /// each P and R is what UdonTypeNames.SignatureName returns. ad matters only when ab is empty: false gives
         /// z.__aa__R and true gives z.__aa____R.
         /// </summary>
         public static string BuildExternSignature(string z, string aa, IReadOnlyList<string> ab, string ac, bool ad = false) {
@@ -694,13 +694,13 @@ namespace Activation {
             if (ab.Count > 0) {
                 ae = "_";
                 foreach (string af in ab) {
-                    ae += "_" + h.B(af);
+                    ae += "_" + UdonTypeNames.SignatureName(af);
                 }
             } else if (ad) {
                 ae = "__";
             }
 
-            return z + ".__" + aa + ae + "__" + h.B(ac);
+            return z + ".__" + aa + ae + "__" + UdonTypeNames.SignatureName(ac);
         }
         /// <summary>
         /// Same layout as BuildExternSignature, but every name is used exactly as passed, so

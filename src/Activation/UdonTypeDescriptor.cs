@@ -37,13 +37,13 @@ namespace Activation {
   }
 
   public static UdonTypeDescriptor FromSource(string typeName)
-   => new UdonTypeDescriptor(h.a(typeName), typeName, typeName, false);
+   => new UdonTypeDescriptor(UdonTypeNames.SourceName(typeName), typeName, typeName, false);
 
   public static UdonTypeDescriptor ObjectArray()
    => new UdonTypeDescriptor("SystemObjectArray", "SystemObject", "SystemObjectArray", false);
 
   public static UdonTypeDescriptor UdonBehaviourComponent()
-   => new UdonTypeDescriptor(h.a("UnityEngineComponent"), "UnityEngineComponent", "VRCUdonUdonBehaviour", false);
+   => new UdonTypeDescriptor(UdonTypeNames.SourceName("UnityEngineComponent"), "UnityEngineComponent", "VRCUdonUdonBehaviour", false);
 
   /// <summary>
   /// The system name stays SystemObject whatever runtime name is given, so the result is remapped
@@ -53,6 +53,6 @@ namespace Activation {
    => new UdonTypeDescriptor("SystemObjectArray", "SystemObject", udonName, false);
 
   public static UdonTypeDescriptor FromUdonArray(string udonName)
-   => new UdonTypeDescriptor(h.a(udonName), "SystemObject", udonName, true);
+   => new UdonTypeDescriptor(UdonTypeNames.SourceName(udonName), "SystemObject", udonName, true);
  }
 }

@@ -4,19 +4,19 @@ namespace Activation;
 /// Type-name forms for extern signatures and type descriptors. A name in final form, such as
 /// SystemInt32 or SystemInt32Array, comes back unchanged.
 /// </summary>
-internal static class h
+internal static class UdonTypeNames
 {
     /// <summary>
     /// The source name of a type descriptor: its name in final form.
     /// </summary>
-    public static string a(string name) => B(name);
+    public static string SourceName(string name) => SignatureName(name);
 
     /// <summary>
     /// The final form of a type name in a signature: namespace dots, nesting marks and generic
     /// punctuation dropped, and array brackets written as "Array", so System.Int32[] gives
     /// SystemInt32Array.
     /// </summary>
-    public static string B(string name)
+    public static string SignatureName(string name)
     {
         var builder = new System.Text.StringBuilder(name.Length);
         for (var index = 0; index < name.Length; index++)

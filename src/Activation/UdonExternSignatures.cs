@@ -502,7 +502,7 @@ namespace Activation {
             // Ordinal comparison makes membership case-sensitive and culture-independent. Entries
             // listed here and entries in AllowedSignatures end up in the same set, so either place
             // registers a signature equally.
-            HashSet<string> z = new HashSet<string>(System.StringComparer.Ordinal) {
+            HashSet<string> externs = new HashSet<string>(System.StringComparer.Ordinal) {
                 "UnityEngineTransform.__Rotate__SystemSingle_SystemSingle_SystemSingle__SystemVoid",
                 "UnityEngineTime.__get_deltaTime__SystemSingle",
                 "UnityEngineDebug.__Log__SystemObject__SystemVoid",
@@ -576,13 +576,13 @@ namespace Activation {
             };
             // The order of adding does not change the resulting set. A string already present,
             // from the list above or from another source, is dropped by HashSet.Add without error.
-            foreach (string v in OperatorSignatures()) {
-                z.Add(v);
+            foreach (string signature in OperatorSignatures()) {
+                externs.Add(signature);
             }
-            foreach (string v in AllowedSignatures) {
-                z.Add(v);
+            foreach (string signature in AllowedSignatures) {
+                externs.Add(signature);
             }
-            return z;
+            return externs;
         }
 
         /// <summary>
@@ -620,87 +620,88 @@ namespace Activation {
         /// operand type as the result type and comparison kinds return SystemBoolean. Any other
         /// kind returns false with both outputs null.
         /// </summary>
-        public static bool TryGetBinaryOperatorSignature(BinaryOperatorKind z, string aa, out string ab, out string ac) {
-            if (ArithmeticOperatorNames.TryGetValue(z, out string v)) {
-                ac = aa;
+        public static bool TryGetBinaryOperatorSignature(BinaryOperatorKind kind, string operandType, out string signature, out string resultType) {
+            if (ArithmeticOperatorNames.TryGetValue(kind, out string methodName)) {
+                resultType = operandType;
                 // Shift counts are always SystemInt32 whatever the left type. LeftShift on
                 // "SystemInt64" gives operands SystemInt64 and SystemInt32 with result
                 // SystemInt64, while Add on "SystemSingle" gives two SystemSingle operands and a
                 // SystemSingle result.
-                string va = z == BinaryOperatorKind.LeftShift || z == BinaryOperatorKind.RightShift ? "SystemInt32" : aa;
-                ab = BuildExternSignature(aa, v, new[] { aa, va }, ac);
+                string rightType = kind == BinaryOperatorKind.LeftShift || kind == BinaryOperatorKind.RightShift ? "SystemInt32" : operandType;
+                signature = BuildExternSignature(operandType, methodName, new[] { operandType, rightType }, resultType);
                 return true;
             }
-            if (ComparisonOperatorNames.TryGetValue(z, out string vb)) {
-                ac = "SystemBoolean";
-                ab = BuildExternSignature(aa, vb, new[] { aa, aa }, ac);
+            if (ComparisonOperatorNames.TryGetValue(kind, out string comparisonName)) {
+                resultType = "SystemBoolean";
+                signature = BuildExternSignature(operandType, comparisonName, new[] { operandType, operandType }, resultType);
                 return true;
             }
-            ab = null;
-            ac = null;
+            signature = null;
+            resultType = null;
             return false;
         }
         /// <summary>
         /// The result type always equals the operand type, and the signature is built whether or
         /// not the machine supports it. On false the output is null.
         /// </summary>
-        public static bool TryGetUnaryOperatorSignature(UnaryOperatorKind z, string aa, out string ab) {
-            if (UnaryOperatorNames.TryGetValue(z, out string v)) {
-                ab = BuildExternSignature(aa, v, new[] { aa }, aa);
+        public static bool TryGetUnaryOperatorSignature(UnaryOperatorKind kind, string operandType, out string signature) {
+            if (UnaryOperatorNames.TryGetValue(kind, out string methodName)) {
+                signature = BuildExternSignature(operandType, methodName, new[] { operandType }, operandType);
                 return true;
             }
 
 
-            ab = null;
+            signature = null;
             return false;
         }
         /// <summary>
         /// With "SystemObjectArray" this gives exactly ObjectArrayConstructorSignature. The single
         /// parameter is always SystemInt32, and the constructed type is also the return type.
         /// </summary>
-        public static string CreateConstructorSignature(string z) => BuildRawSignature(z, "ctor", new[] { "SystemInt32" }, z);
+        public static string CreateConstructorSignature(string type) => BuildRawSignature(type, "ctor", new[] { "SystemInt32" }, type);
         /// <summary>
         /// GetIndexerSignature("SystemObjectArray", "SystemObject") equals ObjectArrayGetSignature.
-        /// The index is always SystemInt32 and aa is the returned element type.
+        /// The index is always SystemInt32 and elementType is the returned element type.
         /// </summary>
-        public static string GetIndexerSignature(string z, string aa) => BuildRawSignature(z, "Get", new[] { "SystemInt32" }, aa);
+        public static string GetIndexerSignature(string type, string elementType) => BuildRawSignature(type, "Get", new[] { "SystemInt32" }, elementType);
         /// <summary>
         /// SetIndexerSignature("SystemObjectArray", "SystemObject") equals ObjectArraySetSignature.
         /// The index comes before the value, which is the reverse of ArraySetValueSignature.
         /// </summary>
-        public static string SetIndexerSignature(string z, string aa) => BuildRawSignature(z, "Set", new[] { "SystemInt32", aa }, "SystemVoid");
+        public static string SetIndexerSignature(string type, string elementType) => BuildRawSignature(type, "Set", new[] { "SystemInt32", elementType }, "SystemVoid");
         /// <summary>
         /// Lookup is an exact, case-sensitive ordinal match, so a signature that differs by one
         /// underscore or in letter case is reported as unsupported.
         /// </summary>
-        public static bool IsKnownExtern(string z) => KnownExterns.Contains(z);
+        public static bool IsKnownExtern(string signature) => KnownExterns.Contains(signature);
         /// <summary>
-        /// The method name is "To" followed by ab, so ab must be the short form such as "Double".
-        /// Passing "SystemDouble" would give "ToSystemDouble", which no entry in the tables has. z
-        /// is the single source type and aa the result type.
+        /// The method name is "To" followed by shortName, so it must be the short form such as
+        /// "Double". Passing "SystemDouble" would give "ToSystemDouble", which no entry in the tables
+        /// has. sourceType is the single source type and resultType the result type.
         /// </summary>
-        public static string ConvertSignature(string z, string aa, string ab) => BuildExternSignature("SystemConvert", $"To{ab}", new string[] { z }, aa);
+        public static string ConvertSignature(string sourceType, string resultType, string shortName) => BuildExternSignature("SystemConvert", $"To{shortName}", new string[] { sourceType }, resultType);
         /// <summary>
-        /// Only parameter and return types pass through UdonTypeNames.SignatureName; the declaring type z and the method
-        /// name aa are used as given. With two parameters the result reads z.__aa__P1_P2__R, where
-        /// each P and R is what UdonTypeNames.SignatureName returns. ad matters only when ab is empty: false gives
-        /// z.__aa__R and true gives z.__aa____R.
+        /// Only parameter and return types pass through UdonTypeNames.SignatureName; the declaring
+        /// type and the method name are used as given. With two parameters the result reads
+        /// type.__method__P1_P2__R, where each P and R is what UdonTypeNames.SignatureName returns.
+        /// emptyParameters matters only when parameters is empty: false gives type.__method__R and
+        /// true gives type.__method____R.
         /// </summary>
-        public static string BuildExternSignature(string z, string aa, IReadOnlyList<string> ab, string ac, bool ad = false) {
-            string ae = string.Empty;
+        public static string BuildExternSignature(string type, string method, IReadOnlyList<string> parameters, string returnType, bool emptyParameters = false) {
+            string parameterPart = string.Empty;
             // With parameters the block starts with one underscore and each parameter adds "_"
             // plus its name. Two parameters give "__P1_P2", and the "__" added in the return line
             // then separates them from the return type.
-            if (ab.Count > 0) {
-                ae = "_";
-                foreach (string af in ab) {
-                    ae += "_" + UdonTypeNames.SignatureName(af);
+            if (parameters.Count > 0) {
+                parameterPart = "_";
+                foreach (string parameter in parameters) {
+                    parameterPart += "_" + UdonTypeNames.SignatureName(parameter);
                 }
-            } else if (ad) {
-                ae = "__";
+            } else if (emptyParameters) {
+                parameterPart = "__";
             }
 
-            return z + ".__" + aa + ae + "__" + UdonTypeNames.SignatureName(ac);
+            return type + ".__" + method + parameterPart + "__" + UdonTypeNames.SignatureName(returnType);
         }
         /// <summary>
         /// Same layout as BuildExternSignature, but every name is used exactly as passed, so
@@ -708,18 +709,18 @@ namespace Activation {
         /// ["SystemInt32"], "SystemObjectArray") gives
         /// "SystemObjectArray.__ctor__SystemInt32__SystemObjectArray".
         /// </summary>
-        private static string BuildRawSignature(string z, string aa, IReadOnlyList<string> ab, string ac, bool ad = false) {
-            string ae = string.Empty;
-            if (ab.Count > 0) {
-                ae = "_";
-                foreach (string af in ab) {
-                    ae += "_" + af;
+        private static string BuildRawSignature(string type, string method, IReadOnlyList<string> parameters, string returnType, bool emptyParameters = false) {
+            string parameterPart = string.Empty;
+            if (parameters.Count > 0) {
+                parameterPart = "_";
+                foreach (string parameter in parameters) {
+                    parameterPart += "_" + parameter;
                 }
-            } else if (ad) {
-                ae = "__";
+            } else if (emptyParameters) {
+                parameterPart = "__";
             }
 
-            return z + ".__" + aa + ae + "__" + ac;
+            return type + ".__" + method + parameterPart + "__" + returnType;
         }
 
         /// <summary>
@@ -739,8 +740,8 @@ namespace Activation {
         public const string ObjectArrayConstructorSignature = "SystemObjectArray.__ctor__SystemInt32__SystemObjectArray";
         /// <summary>
         /// With no parameters this form has four underscores between the name and the return type,
-        /// the shape both builders produce when ad is true. ArrayLengthSignature uses the
-        /// two-underscore form that they produce when ad is false.
+        /// the shape both builders produce when emptyParameters is true. ArrayLengthSignature uses
+        /// the two-underscore form that they produce when emptyParameters is false.
         /// </summary>
         public const string ObjectConstructorSignature = "SystemObject.__ctor____SystemObject";
         public const string ObjectArrayGetSignature = "SystemObjectArray.__Get__SystemInt32__SystemObject";

@@ -419,7 +419,7 @@ internal sealed partial class AlvadexBehaviourCompilation
     /// instantiation, its names suffixed with the type arguments. A method of an own class keeps
     /// its instance in a slot of its own.
     /// </summary>
-    private MethodFrame FrameOf(IMethodSymbol method, ExternMethod udonEvent)
+    private MethodFrame FrameOf(IMethodSymbol method, UdonEvent udonEvent)
     {
         if (this.frames.TryGetValue(method, out var frame))
         {

@@ -15,7 +15,7 @@ namespace Activation
         /// Keyed by event name and filled once from _udonEvents in the static constructor. It is
         /// never written afterwards, so lookups need no locking.
         /// </summary>
-        private static readonly Dictionary<string, ExternMethod> _events;
+        private static readonly Dictionary<string, UdonEvent> _events;
         /// <summary>
         /// Ordinal and case-sensitive, so "start" is not a lifecycle message. Every name here also
         /// appears in _udonEvents. The 2D callbacks (OnCollisionEnter2D, OnTriggerEnter2D,
@@ -42,7 +42,7 @@ namespace Activation
         /// ending in Array, e.g. SystemStringArray. Names must stay unique: a duplicate makes
         /// ToDictionary in the static constructor throw.
         /// </summary>
-        private static readonly IReadOnlyList<ExternMethod> _udonEvents = new[]
+        private static readonly IReadOnlyList<UdonEvent> _udonEvents = new[]
         {
             CreateEventData("FixedUpdate"),
             CreateEventData("InputDrop",
@@ -389,7 +389,7 @@ namespace Activation
         /// Returns false, with value set to null, for any name not in the catalogue, including
         /// wrong case.
         /// </summary>
-        public static bool TryGetEvent(string key, out ExternMethod value)
+        public static bool TryGetEvent(string key, out UdonEvent value)
         {
             // Dictionary.TryGetValue throws on a null key, so null is mapped to the empty string.
             // No entry has an empty name, so a null key returns false instead of throwing.
@@ -401,7 +401,7 @@ namespace Activation
         /// engine lifecycle events too, so callers that need only the others must filter with
         /// IsLifecycleMessage.
         /// </summary>
-        public static IReadOnlyList<ExternMethod> Events => _udonEvents;
+        public static IReadOnlyList<UdonEvent> Events => _udonEvents;
 
         /// <summary>
         /// A plain set lookup, independent of the catalogue: a name can be a lifecycle message
@@ -413,11 +413,11 @@ namespace Activation
         /// A call with no tuples gives an event with an empty parameter list, as for Start or
         /// Interact. The tuples keep their order, so the first tuple becomes the first parameter.
         /// </summary>
-        private static ExternMethod CreateEventData(string eventName, params (string Name, string Type)[] parameters)
+        private static UdonEvent CreateEventData(string eventName, params (string Name, string Type)[] parameters)
         {
             // Select preserves the order of the tuples. ToArray takes a copy, so the entry does
             // not share the params array.
-            return new ExternMethod(eventName, parameters.Select(entry => new UdonParameter(entry.Name, entry.Type)).ToArray());
+            return new UdonEvent(eventName, parameters.Select(entry => new UdonParameter(entry.Name, entry.Type)).ToArray());
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Activation
         public override string ToString() => "this";
     }
 
-    /// <summary>A parameter of an extern method: its name and type name.</summary>
+    /// <summary>A parameter of an Udon event: its name and type name.</summary>
     internal sealed class UdonParameter
     {
         /// <summary>
@@ -34,12 +34,12 @@ namespace Activation
     }
 
     /// <summary>
-    /// An extern method with its parameters; its Udon symbol is the name with a leading
+    /// An Udon event with its parameters; its Udon symbol is the name with a leading
     /// underscore and a lower-case first letter.
     /// </summary>
-    internal sealed class ExternMethod
+    internal sealed class UdonEvent
     {
-        public ExternMethod(string name, params UdonParameter[] parameters)
+        public UdonEvent(string name, params UdonParameter[] parameters)
         {
             Name = name;
             // The name must be non-empty: an empty name throws from name[0], and null throws
@@ -62,7 +62,7 @@ namespace Activation
         /// Marking is one-way, since nothing clears IsMarked, and returns this so calls can be
         /// chained.
         /// </summary>
-        public ExternMethod Mark()
+        public UdonEvent Mark()
         {
             IsMarked = true;
             return this;

@@ -534,7 +534,7 @@ internal sealed partial class AlvadexBehaviourCompilation
 
     private ValueSpec Duplicate(ValueSpec value)
     {
-        var copy = this.slots.CreateTempSlot(value.Format);
+        var copy = this.slots.CreateTempSlot(value.TypeName);
         this.nodes.Add(new PairNode(value, copy));
         return copy;
     }

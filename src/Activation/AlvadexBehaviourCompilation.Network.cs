@@ -61,7 +61,7 @@ internal sealed partial class AlvadexBehaviourCompilation
             return Access.Value0;
         }
 
-        return this.syncedSlots.Values.Any(slot => slot.Modifier != Qualifier.Value0) ? Access.Value1 : Access.Value2;
+        return this.syncedSlots.Values.Any(slot => slot.Interpolation != Qualifier.Value0) ? Access.Value1 : Access.Value2;
     }
 
     private ValueSpec OwnSyncedSlot(IOperation instance) =>

@@ -73,7 +73,7 @@ internal static class ProgramOptimizer
             target = next;
         }
 
-        return new ValueSpec(spec.Name, spec.Format, spec.Type, spec.IsOptional, new TypeOfSymbol(target), spec.Modifier);
+        return new ValueSpec(spec.Name, spec.TypeName, spec.Kind, spec.IsExported, new TypeOfSymbol(target), spec.Interpolation);
     }
 
     /// <summary>
@@ -101,9 +101,9 @@ internal static class ProgramOptimizer
                 // A use count of exactly 2 means t appears only as the list tail and as the pair
                 // source, so nothing else reads it after the pair is dropped.
                 if (last != null &&
-                    last.Type == Priority.Value2 &&
+                    last.Kind == Priority.Value2 &&
                     string.Equals(last.Name, pair.First.Name, System.StringComparison.Ordinal) &&
-                    string.Equals(last.Format, pair.Second.Format, System.StringComparison.Ordinal) &&
+                    string.Equals(last.TypeName, pair.Second.TypeName, System.StringComparison.Ordinal) &&
                     uses[last.Name] == 2)
                 {
                     var items = list.Items.ToArray();
@@ -126,7 +126,7 @@ internal static class ProgramOptimizer
     }
 
     /// <summary>
-    /// Finds pairs (s, v) where s has type Value3, v has type Value2, their formats match, and v is
+    /// Finds pairs (s, v) where s has kind Value3, v has kind Value2, their type names match, and v is
     /// counted once by CountVariableUses. Each such v is replaced by s wherever it appears, and its
     /// defining pair is dropped.
     /// </summary>
@@ -141,9 +141,9 @@ internal static class ProgramOptimizer
         foreach (var node in nodes)
         {
             if (node is PairNode pair &&
-                pair.First.Type == Priority.Value3 &&
-                pair.Second.Type == Priority.Value2 &&
-                string.Equals(pair.First.Format, pair.Second.Format, System.StringComparison.Ordinal) &&
+                pair.First.Kind == Priority.Value3 &&
+                pair.Second.Kind == Priority.Value2 &&
+                string.Equals(pair.First.TypeName, pair.Second.TypeName, System.StringComparison.Ordinal) &&
                 uses[pair.Second.Name] == 1)
             {
                 sources[pair.Second.Name] = pair.First;
@@ -169,7 +169,7 @@ internal static class ProgramOptimizer
         {
             // The pair that defined a forwarded value is dropped. Its source now sits directly in
             // every place that read the value.
-            if (node is PairNode pair && pair.First.Type == Priority.Value3 && sources.ContainsKey(pair.Second.Name))
+            if (node is PairNode pair && pair.First.Kind == Priority.Value3 && sources.ContainsKey(pair.Second.Name))
             {
                 continue;
             }
@@ -181,8 +181,8 @@ internal static class ProgramOptimizer
     }
 
     /// <summary>
-    /// Merges pair (a, t) followed by pair (t, b) into pair (a, b) when t has type Value2 or
-    /// Value1, all three formats agree, and t is used exactly twice, once written and once read. t
+    /// Merges pair (a, t) followed by pair (t, b) into pair (a, b) when t has kind Value2 or
+    /// Value1, all three type names agree, and t is used exactly twice, once written and once read. t
     /// is then removed and renamed to b.
     /// </summary>
     private static (List<NodeBase> Nodes, HashSet<string> Removed, Dictionary<string, string> Renames) CollapsePairChains(
@@ -199,10 +199,10 @@ internal static class ProgramOptimizer
             if (index + 1 < nodes.Count &&
                 nodes[index] is PairNode first &&
                 nodes[index + 1] is PairNode second &&
-                (first.Second.Type == Priority.Value2 || first.Second.Type == Priority.Value1) &&
+                (first.Second.Kind == Priority.Value2 || first.Second.Kind == Priority.Value1) &&
                 string.Equals(first.Second.Name, second.First.Name, System.StringComparison.Ordinal) &&
-                string.Equals(first.First.Format, first.Second.Format, System.StringComparison.Ordinal) &&
-                string.Equals(second.Second.Format, first.Second.Format, System.StringComparison.Ordinal) &&
+                string.Equals(first.First.TypeName, first.Second.TypeName, System.StringComparison.Ordinal) &&
+                string.Equals(second.Second.TypeName, first.Second.TypeName, System.StringComparison.Ordinal) &&
                 uses[first.Second.Name] == 2)
             {
                 result.Add(new PairNode(first.First, second.Second));

@@ -44,14 +44,14 @@ internal static class UdonAssemblyEmitter
         sb.AppendLine(".data_start");
         foreach (var variable in program.Parameters)
         {
-            if (variable.IsOptional) sb.AppendLine($"    .export {variable.Name}");
-            if (variable.Modifier is { } sync) sb.AppendLine($"    .sync {variable.Name}, {InterpolationName(sync)}");
+            if (variable.IsExported) sb.AppendLine($"    .export {variable.Name}");
+            if (variable.Interpolation is { } sync) sb.AppendLine($"    .sync {variable.Name}, {InterpolationName(sync)}");
             // A parameter that defaults to this marker is declared as `this` and kept out of the
             // initial heap.
-            if (variable.DefaultValue is ThisMarker) sb.AppendLine($"    {variable.Name}: %{variable.Format}, this");
+            if (variable.DefaultValue is ThisMarker) sb.AppendLine($"    {variable.Name}: %{variable.TypeName}, this");
             else
             {
-                sb.AppendLine($"    {variable.Name}: %{variable.Format}, null");
+                sb.AppendLine($"    {variable.Name}: %{variable.TypeName}, null");
                 // Other parameters are declared null, and any default goes into the initial heap.
                 // Add throws on a repeated parameter name.
                 if (variable.DefaultValue is not null) initialHeap.Add(variable.Name, variable.DefaultValue);

@@ -1,31 +1,31 @@
 namespace Activation;
 
 /// <summary>
-/// One heap variable. Type is the slot kind VariableAllocator gives it, IsOptional marks it
-/// exported, DefaultValue is its initial heap value and Modifier its sync interpolation.
+/// One heap variable. Kind is the slot kind VariableAllocator gives it, IsExported marks it
+/// exported, DefaultValue is its initial heap value and Interpolation its sync interpolation.
 /// </summary>
 internal sealed class ValueSpec
 {
-    public ValueSpec(string name, string format, Priority type, bool isOptional, object defaultValue, Qualifier? modifier)
+    public ValueSpec(string name, string typeName, Priority kind, bool isExported, object defaultValue, Qualifier? interpolation)
     {
         Name = name;
-        Format = format;
-        Type = type;
-        IsOptional = isOptional;
+        TypeName = typeName;
+        Kind = kind;
+        IsExported = isExported;
         DefaultValue = defaultValue;
-        Modifier = modifier;
+        Interpolation = interpolation;
     }
 
     public string Name { get; }
 
-    /// <summary>The Udon type name, written as `name: %Format`.</summary>
-    public string Format { get; }
+    /// <summary>The Udon type name, written as `name: %TypeName`.</summary>
+    public string TypeName { get; }
 
-    public Priority Type { get; }
+    public Priority Kind { get; }
 
-    public bool IsOptional { get; }
+    public bool IsExported { get; }
 
     public object DefaultValue { get; }
 
-    public Qualifier? Modifier { get; }
+    public Qualifier? Interpolation { get; }
 }

@@ -47,14 +47,14 @@ namespace Activation {
             return result;
         }
 
-        public ValueSpec GetFieldSlot(IFieldSymbol fieldSymbol, string type, bool emitsOwnerFlag, object defaultValue, string unprefixedName = null, Qualifier? visibility = null) {
-            // Later calls return the first slot and ignore the type, default and visibility passed
+        public ValueSpec GetFieldSlot(IFieldSymbol fieldSymbol, string type, bool exported, object defaultValue, string unprefixedName = null, Qualifier? interpolation = null) {
+            // Later calls return the first slot and ignore the type, default and interpolation passed
             // in.
             if (this.fields.TryGetValue(fieldSymbol, out var existing)) {
                 return existing;
             }
 
-            var created = this.Add(new ValueSpec(this.MakeUniqueName(unprefixedName ?? fieldSymbol.Name), type, Priority.Value0, emitsOwnerFlag, defaultValue, visibility));
+            var created = this.Add(new ValueSpec(this.MakeUniqueName(unprefixedName ?? fieldSymbol.Name), type, Priority.Value0, exported, defaultValue, interpolation));
             this.fields.Add(fieldSymbol, created);
             return created;
         }
@@ -76,8 +76,8 @@ namespace Activation {
         /// <summary>
         /// Always allocates a new package per call (not shared with others).
         /// </summary>
-        public ValueSpec CreateNamedSlot(string unprefixed, string runtimeType, object defaultValue, bool emitsGlobalIfEmbedded, Qualifier? visibility = null) {
-            return this.Add(new ValueSpec(this.MakeUniqueName(unprefixed), runtimeType, Priority.Value0, emitsGlobalIfEmbedded, defaultValue, visibility));
+        public ValueSpec CreateNamedSlot(string unprefixed, string runtimeType, object defaultValue, bool exported, Qualifier? interpolation = null) {
+            return this.Add(new ValueSpec(this.MakeUniqueName(unprefixed), runtimeType, Priority.Value0, exported, defaultValue, interpolation));
         }
 
         public ValueSpec GetLocalSlot(ILocalSymbol symbol, string type) {
@@ -121,9 +121,9 @@ namespace Activation {
                 return member;
             }
 
-            var newThis = this.Add(new ValueSpec(this.MakeUniqueName("null_" + type), type, Priority.Value3, false, null, null));
-            this.nullMembers.Add(type, newThis);
-            return newThis;
+            var created = this.Add(new ValueSpec(this.MakeUniqueName("null_" + type), type, Priority.Value3, false, null, null));
+            this.nullMembers.Add(type, created);
+            return created;
         }
 
         public ValueSpec CreateTempSlot(string type) {
@@ -141,9 +141,9 @@ namespace Activation {
             }
 
             // constId grows only when a new slot is created, so const names count distinct keys.
-            var newThis = this.Add(new ValueSpec(this.MakeUniqueName($"const_{this.constId++}"), type, Priority.Value3, false, value, null));
-            this.constMembers.Add(key, newThis);
-            return newThis;
+            var created = this.Add(new ValueSpec(this.MakeUniqueName($"const_{this.constId++}"), type, Priority.Value3, false, value, null));
+            this.constMembers.Add(key, created);
+            return created;
         }
 
         private static string SerializeConstant(object value)

@@ -56,9 +56,9 @@ internal static class BehaviourScanner
     /// <summary>
     /// Starts at the base type, so a symbol never counts as inheriting from itself.
     /// </summary>
-    public static bool InheritsFromType(INamedTypeSymbol symbol, INamedTypeSymbol monoBehaviourSymbol)
+    public static bool InheritsFromType(INamedTypeSymbol symbol, INamedTypeSymbol baseTypeSymbol)
     {
-        return InheritsFromTypeChain(symbol.BaseType, monoBehaviourSymbol);
+        return InheritsFromTypeChain(symbol.BaseType, baseTypeSymbol);
     }
 
     public static bool InheritsFromTypeChain(INamedTypeSymbol? symbol, INamedTypeSymbol baseTypeSymbol)
@@ -80,12 +80,12 @@ internal static class BehaviourScanner
     {
         // Types with no source declaration, such as those that exist only in metadata, are never
         // treated as behaviours.
-        if (symbol is not INamedTypeSymbol i || i.DeclaringSyntaxReferences.Length == 0)
+        if (symbol is not INamedTypeSymbol named || named.DeclaringSyntaxReferences.Length == 0)
         {
             return false;
         }
 
-        for (INamedTypeSymbol? current = i.BaseType; current is not null; current = current.BaseType)
+        for (INamedTypeSymbol? current = named.BaseType; current is not null; current = current.BaseType)
         {
             if (IsUnityEngineMonoBehaviour(current))
             {

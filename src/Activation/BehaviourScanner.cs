@@ -136,7 +136,7 @@ internal static class BehaviourScanner
             // An unresolved name is skipped after it is reported, and it is only reported when a
             // bag is supplied.
             diagnostics?.AddError(
-                "UDN0006",
+                DiagnosticCodes.Udn0006,
                 "Alvadex cannot find the root type '" + name + "', so nothing in this compilation can be a program. " +
                 "That is a missing reference rather than a project with no behaviours in it.",
                 SourceLocation.None);

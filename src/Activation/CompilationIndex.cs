@@ -60,9 +60,9 @@ namespace Activation
             return this.classDeclarations.Value;
         }
 
-        public IReadOnlyList<INamedTypeSymbol> GetImplementors(INamedTypeSymbol args)
+        public IReadOnlyList<INamedTypeSymbol> GetImplementors(INamedTypeSymbol interfaceType)
         {
-            return this.implementorCache.GetOrAdd(args, this.CreateImplementorQuery).Value;
+            return this.implementorCache.GetOrAdd(interfaceType, this.CreateImplementorQuery).Value;
         }
 
         public void BuildOperationCache(CancellationToken ct)
@@ -82,20 +82,20 @@ namespace Activation
         {
             // Takes the bodies of methods, constructors, operators and destructors, then accessor
             // bodies found anywhere under the members. Declarations without a body give null.
-            var symbols = typeDeclarationSyntax.Members.OfType<BaseMethodDeclarationSyntax>().Select(c => c.Body ?? (SyntaxNode)c.ExpressionBody) // null can be in body and ExpressionBody.
+            var bodies = typeDeclarationSyntax.Members.OfType<BaseMethodDeclarationSyntax>().Select(c => c.Body ?? (SyntaxNode)c.ExpressionBody) // null can be in body and ExpressionBody.
                 .Concat(typeDeclarationSyntax.Members.SelectMany(c => c.DescendantNodes().OfType<AccessorDeclarationSyntax>()).Select(c => c.Body ?? (SyntaxNode)c.ExpressionBody));
 
             var result = new List<OperationScanner>();
-            foreach (var symbol in symbols)
+            foreach (var body in bodies)
             {
-                if (symbol == null)
+                if (body == null)
                 {
                     continue;
                 }
 
-                var semanticModel = this.GetSemanticModel(symbol.SyntaxTree);
+                var semanticModel = this.GetSemanticModel(body.SyntaxTree);
                 // This can be null when the node has no operation, and such nodes are skipped.
-                var operation = semanticModel.GetOperation(symbol);
+                var operation = semanticModel.GetOperation(body);
                 if (operation != null)
                 {
                     result.Add(new OperationScanner(operation, semanticModel));
@@ -132,7 +132,7 @@ namespace Activation
             return this.compilation.GetSemanticModel(syntaxTree);
         }
 
-        Lazy<IReadOnlyList<INamedTypeSymbol>> CreateImplementorQuery(INamedTypeSymbol derivedType)
+        Lazy<IReadOnlyList<INamedTypeSymbol>> CreateImplementorQuery(INamedTypeSymbol interfaceType)
         {
             return new Lazy<IReadOnlyList<INamedTypeSymbol>>(() =>
             {
@@ -140,7 +140,7 @@ namespace Activation
                 // interfaces. Sorting by name with ordinal comparison gives the same order no
                 // matter how trees or parallel work are ordered, and equal names keep their prior
                 // order.
-                return this.concreteTypes.Value.Where(c => c.AllInterfaces.Contains(derivedType, SymbolEqualityComparer.Default))
+                return this.concreteTypes.Value.Where(c => c.AllInterfaces.Contains(interfaceType, SymbolEqualityComparer.Default))
                     .OrderBy(c => c.Name, System.StringComparer.Ordinal).ToList();
             });
         }

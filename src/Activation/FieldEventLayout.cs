@@ -67,10 +67,10 @@ namespace Activation
             }
         }
 
-        public bool TryGetEventIndex(IEventSymbol symbol, out int objectInitializationMask)
+        public bool TryGetEventIndex(IEventSymbol symbol, out int index)
         {
             // The lookup uses the original definition too, matching how the keys were stored.
-            return this.eventIndices.TryGetValue(symbol.OriginalDefinition, out objectInitializationMask);
+            return this.eventIndices.TryGetValue(symbol.OriginalDefinition, out index);
         }
 
         /// <summary>
@@ -125,14 +125,14 @@ namespace Activation
             return result;
         }
 
-        public static int Increment(int baseInitializationBitCount)
+        public static int Increment(int position)
         {
-            return baseInitializationBitCount + 1; // object is initialized at first.
+            return position + 1; // object is initialized at first.
         }
 
-        public bool TryGetFieldIndex(IFieldSymbol symbol, out int objectInitializationMask)
+        public bool TryGetFieldIndex(IFieldSymbol symbol, out int index)
         {
-            return this.fieldIndices.TryGetValue(symbol.OriginalDefinition, out objectInitializationMask);
+            return this.fieldIndices.TryGetValue(symbol.OriginalDefinition, out index);
         }
 
         public static IReadOnlyList<IFieldSymbol> CollectFields(INamedTypeSymbol namedType)

@@ -22,7 +22,7 @@ namespace Activation
         /// OnJointBreak2D) and PostLateUpdate are not in this set, so IsLifecycleMessage returns
         /// false for them.
         /// </summary>
-        private static readonly HashSet<string> _excludeMethods = new HashSet<string>(StringComparer.Ordinal){
+        private static readonly HashSet<string> _lifecycleMessages = new HashSet<string>(StringComparer.Ordinal){
             // Unity Events
             "Start", "Update", "LateUpdate", "FixedUpdate", "OnEnable", "OnDisable", "OnDestroy", 
             "OnTriggerEnter", "OnTriggerExit", "OnTriggerStay", "OnCollisionEnter", "OnCollisionExit", "OnCollisionStay", 
@@ -381,7 +381,7 @@ namespace Activation
         static EventRegistry()
         {
             // ToDictionary throws ArgumentException if two entries share a name. The comparer is
-            // ordinal, matching _excludeMethods, so both lookups treat case the same way.
+            // ordinal, matching _lifecycleMessages, so both lookups treat case the same way.
             _events = _udonEvents.ToDictionary(o => o.Name, StringComparer.Ordinal);
         }
 
@@ -407,7 +407,7 @@ namespace Activation
         /// A plain set lookup, independent of the catalogue: a name can be a lifecycle message
         /// without being looked up in _events. A null name returns false.
         /// </summary>
-        public static bool IsLifecycleMessage(string name) => _excludeMethods.Contains(name);
+        public static bool IsLifecycleMessage(string name) => _lifecycleMessages.Contains(name);
 
         /// <summary>
         /// A call with no tuples gives an event with an empty parameter list, as for Start or

@@ -30,10 +30,10 @@ namespace Activation {
                 if (child is IInvocationOperation invocation) {
                     // Every invocation is wrapped, but only those with a filtered argument or a
                     // matched Add/SetValue pattern are kept.
-                    var emit = new CollectionAddCall(invocation);
+                    var call = new CollectionAddCall(invocation);
                     
-                    if (emit.HasCollectionEffect()) {
-                        list.Add(emit);
+                    if (call.HasCollectionEffect()) {
+                        list.Add(call);
                     }
                     continue;
                 }

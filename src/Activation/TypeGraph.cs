@@ -38,9 +38,9 @@ namespace Activation
                 if (type.IsAbstract || BehaviourScanner.IsUnityBehaviour(type)) continue;
                 // AllInterfaces includes interfaces reached through bases and other interfaces, so
                 // a type is listed under each of them.
-                foreach (var i in type.AllInterfaces)
+                foreach (var iface in type.AllInterfaces)
                 {
-                    if (!implementors.TryGetValue(i, out var list)) implementors[i] = list = new List<INamedTypeSymbol>();
+                    if (!implementors.TryGetValue(iface, out var list)) implementors[iface] = list = new List<INamedTypeSymbol>();
                     list.Add(type);
                 }
             }

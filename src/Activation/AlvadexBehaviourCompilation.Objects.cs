@@ -439,14 +439,14 @@ internal sealed partial class AlvadexBehaviourCompilation
             return;
         }
 
-        var at = this.slots.CreateTempSlot(IntType);
+        var position = this.slots.CreateTempSlot(IntType);
         var top = this.NewLabel("unsubscribe");
         var end = this.NewLabel("unsubscribed");
-        this.nodes.Add(new PairNode(length, at));
+        this.nodes.Add(new PairNode(length, position));
         this.nodes.Add(new TextNode(top, false));
-        this.nodes.Add(new TypedNode(this.Operator(BinaryOperatorKind.GreaterThan, intType, at, this.Index(0), assignment), end));
-        this.Copy(this.Operator(BinaryOperatorKind.Subtract, intType, at, this.Index(1), assignment), at);
-        var found = this.Extern(UdonExternSignatures.ObjectArrayGetSignature, assignment, handlers, new[] { at }, UdonTypeDescriptor.ObjectArray().UdonName());
+        this.nodes.Add(new TypedNode(this.Operator(BinaryOperatorKind.GreaterThan, intType, position, this.Index(0), assignment), end));
+        this.Copy(this.Operator(BinaryOperatorKind.Subtract, intType, position, this.Index(1), assignment), position);
+        var found = this.Extern(UdonExternSignatures.ObjectArrayGetSignature, assignment, handlers, new[] { position }, UdonTypeDescriptor.ObjectArray().UdonName());
         var sameStub = this.Extern(UdonExternSignatures.ObjectEqualsObjectSignature, assignment, null, new[] { this.Element(found, 0, AddressType, assignment), address }, "SystemBoolean");
         this.nodes.Add(new TypedNode(sameStub, top));
         var sameTarget = this.Extern(UdonExternSignatures.ObjectEqualsObjectSignature, assignment, null, new[] { this.Element(found, 1, "SystemObject", assignment), target }, "SystemBoolean");

@@ -514,7 +514,7 @@ internal sealed partial class AlvadexBehaviourCompilation
     {
         var frame = this.FrameOf(method, null);
         this.calls.Add((this.current, frame, at));
-        var values = arguments.Select(argument => argument != null && argument.Type != Priority.Value2 && argument.Type != Priority.Value3
+        var values = arguments.Select(argument => argument != null && argument.Kind != Priority.Value2 && argument.Kind != Priority.Value3
             ? this.Duplicate(argument)
             : argument).ToList();
         for (var index = 0; index < values.Count; index++)

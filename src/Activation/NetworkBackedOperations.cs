@@ -96,9 +96,9 @@ namespace Activation {
         private readonly bool isInstanceTargetBacked;
         private readonly IReadOnlyList<IArgumentOperation> arguments;
 
-        private readonly ITypeSymbol adder;
+        private readonly ITypeSymbol addedType;
         private readonly IOperation valueToAdd;
-        private readonly ITypeSymbol setter;
+        private readonly ITypeSymbol assignedType;
         private readonly IOperation setValue;
         
         public CollectionAddCall(IInvocationOperation operation) {
@@ -119,7 +119,7 @@ namespace Activation {
                     && operation.Instance?.Type is INamedTypeSymbol instanceNamedType
                     && instanceNamedType.IsNetworkStateBackedBehaviourContainer()) {
                     if (instanceNamedType.TypeArguments[0].IsNetworkStateBacked()) {
-                        this.adder = instanceNamedType.TypeArguments[0];
+                        this.addedType = instanceNamedType.TypeArguments[0];
                         this.valueToAdd = operation.Arguments[FirstArgumentIndex].Value;
                     }
                 }
@@ -129,12 +129,12 @@ namespace Activation {
             if (name is nameAddFunc or nameSetFunc) {
                 // Two-argument Add or SetValue, as in a key/value Add(key, value): the second type
                 // argument and the second argument are used. The argument counts keep this branch
-                // and the one above exclusive, so at most one of adder and setter is set.
+                // and the one above exclusive, so at most one of addedType and assignedType is set.
                 if (operation.Arguments.Length == 2
                     && operation.Instance?.Type is INamedTypeSymbol innerClass
                     && innerClass.GenericClassHasNetworkStateType()) {
                     if (innerClass.TypeArguments[1].IsNetworkStateBacked()) {
-                        this.setter = innerClass.TypeArguments[1];
+                        this.assignedType = innerClass.TypeArguments[1];
                         this.setValue = operation.Arguments[SecondArgumentIndex].Value;
                     }
                 }
@@ -145,9 +145,9 @@ namespace Activation {
         public bool IsExternalInstance() => this.isInstanceTargetBacked;
         public IReadOnlyList<IArgumentOperation> GetFilteredArguments() => this.arguments;
 
-        public ITypeSymbol GetAddedType() => this.adder;
+        public ITypeSymbol GetAddedType() => this.addedType;
         public IOperation GetAddedValue() => this.valueToAdd;
-        public ITypeSymbol GetAssignedType() => this.setter;
+        public ITypeSymbol GetAssignedType() => this.assignedType;
         public IOperation GetAssignedValue() => this.setValue;
         /// <summary>
         /// When a check does not match, its type and value stay null.

@@ -419,7 +419,7 @@ internal sealed partial class AlvadexBehaviourCompilation
     /// instantiation, its names suffixed with the type arguments. A method of an own class keeps
     /// its instance in a slot of its own.
     /// </summary>
-    private MethodFrame FrameOf(IMethodSymbol method, ExternMethod udonEvent)
+    private MethodFrame FrameOf(IMethodSymbol method, UdonEvent udonEvent)
     {
         if (this.frames.TryGetValue(method, out var frame))
         {
@@ -483,7 +483,7 @@ internal sealed partial class AlvadexBehaviourCompilation
         }
         else
         {
-            name = UdonTypeDescriptor.FromSource(h.B(type.ToDisplayString(TypeNameFormat))).UdonName();
+            name = UdonTypeDescriptor.FromSource(UdonTypeNames.SignatureName(type.ToDisplayString(TypeNameFormat))).UdonName();
         }
 
         if (this.externRegistry != null && !this.IsUsable(name, true))

@@ -68,7 +68,7 @@ internal static class UdonAssemblyEmitter
             {
                 case TextNode x:
                     // Exported labels also become entry points, in the order they appear.
-                    if (x.IsOptional) { sb.AppendLine($"    .export {x.Text}"); entries.Add(x.Text); }
+                    if (x.IsExported) { sb.AppendLine($"    .export {x.Text}"); entries.Add(x.Text); }
                     sb.AppendLine($"    {x.Text}:");
                     break;
                 case PairNode x:

@@ -102,18 +102,18 @@ internal sealed class SpreadNode : NodeBase
     public ValueSpec Source { get; }
 }
 
-/// <summary>A label; an optional one is exported as an entry point.</summary>
+/// <summary>A label; an exported one is an entry point.</summary>
 internal sealed class TextNode : NodeBase
 {
-    public TextNode(string text, bool isOptional)
+    public TextNode(string text, bool isExported)
     {
         Text = text;
-        IsOptional = isOptional;
+        IsExported = isExported;
     }
 
     public string Text { get; }
 
-    public bool IsOptional { get; }
+    public bool IsExported { get; }
 }
 
 /// <summary>

@@ -290,8 +290,8 @@ public static class CompileWire
             }
             case HeapValueKind.ArrayValue:
             {
-                // The element type is resolved by name before the length, in the order WriteValue
-                // wrote them.
+                // The element type is resolved by name before the length, in the order the
+                // writing Value wrote them.
                 var element = Type(reader.ReadString());
                 var length = reader.ReadInt32();
                 // Each item is read back with its own kind and stored into the typed array. For
